@@ -1,0 +1,733 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using Sydetro.CoreBL;
+using Microsoft.Practices.EnterpriseLibrary.Data;
+using System.Web.Services.Protocols;
+using FT.BL;
+using BtnPagination;
+using ScripsearchControl;
+using FT;
+using GenericDBManipulation;
+using GenericDBManipulation.DPGateway;
+using FT.GenericBL;
+using IPO;
+
+public partial class DPGateway_DPHoldingView : FT.DP.BasePage
+{
+    #region btnReleaseRequest_Click
+
+    protected void btnReleaseRequest_Click(object sender, System.EventArgs e)
+    {
+        try
+        {
+            if (hidIsDPVendorMapped.Value == "true")
+            {
+                List<object> requestQtyTupleList = new List<object>();
+
+                for (int i = 0; i < gvHoldingView.Rows.Count; i++)
+                {
+                    CheckBox chkRelease;
+                    TextBox txtQuantity;
+                    string strScriptName = string.Empty;
+                    string strISINCode = string.Empty;
+                    Boolean blnChecked = false;
+
+                    if (hidProduct.Value.ToUpper() == "IWIN"
+                        || hidProduct.Value.ToUpper() == "NET.NET HT MOBILE"
+                        || hidProduct.Value.ToUpper() == "APIMOBILE"
+                        || (hidProduct.Value.ToUpper() == "WMS" && Utility.DetectMobileDevice()))
+                    {
+                        GridViewRow row = gvHoldingView.Rows[i];
+                        chkRelease = new CheckBox();
+                        txtQuantity = (TextBox)row.FindControl("txtQuantity");
+                        strScriptName = ((HtmlGenericControl)row.FindControl("lblScrip")).InnerText.Trim();
+                        strISINCode = ((HtmlGenericControl)row.FindControl("lblISIN")).InnerText.Trim();
+                        blnChecked = txtQuantity.Text.Trim() != string.Empty;
+
+                    }
+                    else
+                    {
+                        GridViewRow row = gvHoldingView.Rows[i];
+                        chkRelease = (CheckBox)row.Cells[6].FindControl("chkRelease");
+                        txtQuantity = (TextBox)row.Cells[8].FindControl("txtQuantity");
+                        strScriptName = row.Cells[1].Text.Trim();
+                        strISINCode = row.Cells[2].Text.Trim();
+                        blnChecked = chkRelease.Checked;
+                    }
+
+                    if (blnChecked)
+                    {
+                        var requestQty = new HoldingScrip<string, string, string>(strScriptName, strISINCode, txtQuantity.Text.Trim());
+                        requestQtyTupleList.Add(requestQty);
+                    }
+                }
+
+                FetchHoldingsfromNodeAPI(3, requestQtyTupleList);
+            }
+            else
+            {
+                Session["PageIndex"] = gvHoldingView.PageIndex;
+                Session["BOBBankResponseMsgs"] = null;
+                string strResponse = "";
+                hidReturnURL.Value = "";
+                Boolean blnReleaseAll = false;
+
+                if (((Button)sender).ID == "btnReleaseAllRequest")
+                {
+                    blnReleaseAll = true;
+                }
+
+                if (!CheckValidationsForRelease(out strResponse, blnReleaseAll))
+                {
+                    lblDPErrMsg.Text = strResponse;
+                    return;
+                }
+
+                if (objUser == null)
+                {
+                    objUser = SessionManager.GetLoggedinUser;
+                }
+                string strToGetDPDetailsQuery = "Exec stp_GetDPDetails '" + ddlDPBank.SelectedValue.Trim().Replace("'", "''") + "'";
+                int intErrorStatus = 0;
+                string strErrorDescription = "";
+                string strDPConString = GenericConfigManager.DPGATEWAY_CONN_STRING;
+                string strOMConString = objUser.UserInfo.OMConString;
+
+                dataFetcher = new GenericDBManipulation.DataFetcher(GenericConfigManager.DPGATEWAY_CONN_STRING);
+                DataTable dtDPBankDetails = dataFetcher.ExecuteTable(strToGetDPDetailsQuery, ref intErrorStatus, ref strErrorDescription);
+                dataFetcher.CloseConnection();
+
+                hidBatchId.Value = GenericMethods.GenerateBatchId(hidUserId.Value.Trim());
+
+                if (intErrorStatus == 0)
+                {
+
+                    if (dtDPBankDetails != null)
+                    {
+                        string strDPBankURL = Convert.ToString(dtDPBankDetails.Rows[0]["sDPReleaseURL"]);
+                        string strBrokerId = Convert.ToString(dtDPBankDetails.Rows[0]["sBrokerId"]);
+                        string strDPBankId = Convert.ToString(dtDPBankDetails.Rows[0]["sDPBankId"]);
+                        string stRelationId = Convert.ToString(dtDPBankDetails.Rows[0]["sRelationId"]);
+                        dtDPBankDetails.Dispose();
+                        if (strDPBankURL.Trim() != "")
+                        {
+                            if (ddlClientBeneficiaryId.Items.Count > 0)
+                            {
+                                String strDPInfo = ddlClientBeneficiaryId.SelectedValue;
+                                string[] strDPInfoArray = strDPInfo.Split('#');
+                                string strClientId = strDPInfoArray[1];
+                                string strDPBenificiaryId = strDPInfoArray[0];
+                                string strUserId = hidUserId.Value;
+
+                                if (PGConfigManager.DP_MULTIDP_URL_OPTION != null
+                                    && PGConfigManager.DP_MULTIDP_URL_OPTION == "ON"
+                                    && strDPBenificiaryId.StartsWith("IN")
+                                    && dtDPBankDetails.Columns.Contains("sMultiDPReleaseURL"))
+                                {
+                                    strDPBankURL = Convert.ToString(dtDPBankDetails.Rows[0]["sMultiDPReleaseURL"]);
+                                }
+
+                                LogWriter.WriteLog("DPHoldingView.aspx", "DP Bank details: Bank: " + strDPBankId + " User Id: " + strUserId + " DPId: " + strDPBenificiaryId + " ", "DP");
+
+                                if (strDPBankId == "PNB")
+                                {
+                                    DataTable dt = new DataTable();
+                                    dt.Columns.Add("ISIN", typeof(string));
+                                    dt.Columns.Add("Quantity", typeof(string));
+                                    dt.Columns.Add("ScripName", typeof(string));
+                                    string strResultMsg1 = "";
+
+                                    for (int i = 0; i < gvHoldingView.Rows.Count; i++)
+                                    {
+                                        string strScriptName = string.Empty;
+                                        string strISINCode = string.Empty;
+                                        bool blnChecked = false;
+                                        CheckBox chkRelease;
+                                        TextBox txtQuantity;
+                                        DataRow dr1 = null;
+
+                                        if (hidProduct.Value.ToUpper() == "IWIN"
+                                                || hidProduct.Value.ToUpper() == "NET.NET HT MOBILE"
+                                                  || hidProduct.Value.ToUpper() == "APIMOBILE"
+                                                   || (hidProduct.Value.ToUpper() == "WMS" && Utility.DetectMobileDevice())
+                                            )
+                                        {
+                                            GridViewRow row = gvHoldingView.Rows[i];
+                                            chkRelease = new CheckBox();
+                                            txtQuantity = (TextBox)row.FindControl("txtQuantity");
+                                            strScriptName = ((HtmlGenericControl)row.FindControl("lblScrip")).InnerText.Trim();
+                                            strISINCode = ((HtmlGenericControl)row.FindControl("lblISIN")).InnerText.Trim();
+                                            blnChecked = txtQuantity.Text.Trim() != string.Empty;
+
+                                        }
+                                        else
+                                        {
+                                            GridViewRow row = gvHoldingView.Rows[i];
+                                            chkRelease = (CheckBox)row.Cells[7].FindControl("chkRelease");
+                                            txtQuantity = (TextBox)row.Cells[8].FindControl("txtQuantity");
+                                            strScriptName = row.Cells[1].Text.Trim();
+                                            strISINCode = row.Cells[2].Text.Trim();
+                                            blnChecked = chkRelease.Checked;
+
+                                        }
+
+                                        if (blnChecked)
+                                        {
+                                            string strResultMsg2 = "";
+                                            dr1 = dt.NewRow();
+                                            dr1[0] = strISINCode;
+                                            dr1[1] = txtQuantity.Text.Trim();
+                                            dr1[2] = strScriptName;
+                                            clsDPSendRequest objSendRequest = new clsDPSendRequest();
+                                            int intRequestType = Convert.ToInt32(ConfigManager.DP_DEALLOCATION_MSGCODE.ToString().Trim());
+                                            string strTransactionRef = objSendRequest.GetDPTransactionRefNo(hidUserId.Value);
+                                            objOmsReq = new clsDPOMSRequest();
+                                            objOmsReq.DPAllocDeallocRequest(objUser.UserInfo.OMIP, strOMConString, strDPConString, hidUserId.Value.Trim(), hidGroupId.Value.Trim(), "NSE", "PNB", strISINCode, strDPBenificiaryId.Trim(), (Convert.ToInt32(txtQuantity.Text.Trim())) * (-1), 0, hidUserCode.Value.Trim(), 0, 0, intRequestType, "", strTransactionRef, objUser.ManagerVersion);
+                                            string strOMSResMsg = objOmsReq.CheckResponse(strTransactionRef, strDPConString);
+                                            string[] strResponse1 = strOMSResMsg.Split('|');
+
+                                            LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Release Response from Manager - " + strResponse1[0] + "|" + strResponse1[1], "DP");
+
+                                            if (strResponse1[0].Trim() == "N")
+                                            {
+                                                LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
+                                                strResultMsg2 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
+                                            }
+                                            else if (strOMSResMsg == "E")
+                                            {
+                                                LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Sql Error occured for ISIN No - " + strISINCode, "DP");
+                                                strResultMsg2 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
+                                            }
+                                            else if (strResponse1[1].Trim() == "")
+                                            {
+                                                LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
+                                                strResultMsg2 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
+                                            }
+                                            else if (strResponse1[1].Trim() == "-227")
+                                            {
+                                                LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
+                                                strResultMsg2 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Not enough Quantity available for Release \\n";
+                                            }
+                                            else
+                                            {
+                                                strResultMsg2 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Release Success \\n";
+                                                dt.Rows.Add(dr1);
+                                            }
+
+                                            strResultMsg1 += strResultMsg2;
+                                        }
+
+                                        dr1 = null;
+                                    }
+
+                                    if (dt.Rows.Count == 0)
+                                    {
+                                        if (strResultMsg1.Trim() != "")
+                                        {
+                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg1", "<script language='javascript'>alert('" + strResultMsg1 + "');</script>");
+                                        }
+
+                                        LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Display Message - " + strResultMsg1, "DP");
+                                        hidReturnURL.Value = "";
+                                        return;
+                                    }
+
+                                    clsDPSendRequest objOMS = new clsDPSendRequest();
+                                    objOMS.MessageValue = 2;
+                                    objOMS.DPBankId = "PNB";
+                                    objOMS.ClientId = strClientId.Trim();
+                                    objOMS.BrokerId = strBrokerId.Trim();
+                                    objOMS.DPBenificiaryId = strDPBenificiaryId.Trim();
+                                    objOMS.HoldReleaseValue = dt;
+                                    objOMS.Exchange = "NSE";
+                                    objOMS.TransactionReferenceNo = objOMS.GetDPTransactionRefNo(hidUserId.Value);
+                                    objOMS.DateTime = DateTime.Now.ToString("dd-MMM-yyyy");
+                                    objOMS.ManagerId = objUser.UserInfo.OMIP;
+                                    objOMS.Description = "RELEASE REQUEST";
+                                    objOMS.BatchId = hidBatchId.Value;
+                                    objOMS.InsertDPBankRequest("", hidUserId.Value.Trim(), hidGroupId.Value.Trim(), hidUserCode.Value.Trim(), objOMS);
+                                    string strQueryStringValue = objOMS.FormQueryString("1");
+                                    strDPBankURL = strDPBankURL + "?" + strQueryStringValue;
+
+                                    LogWriter.WriteLog("DPHoldingView.aspx", "RELEASE REQUEST", strDPBankURL, "DP");
+                                    hidReturnURL.Value = strDPBankURL;
+
+                                    this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg2", "<script language='javascript'>alert('" + strResultMsg1 + "');</script>");
+                                    return;
+                                }
+                                else if (strDPBankId == "BOM" || strDPBankId == "SIB" || strDPBankId == "CBI" || strDPBankId == "OBC" || strDPBankId == "HDFC" ||
+                                    strDPBankId == "ANDHRA" || strDPBankId == "UBI" || strDPBankId == "BOB" || strDPBankId == "AXISNSDL" || strDPBankId == "AXISCDSL" || strDPBankId == "SHCIL")
+                                {
+                                    String[] strAllocationDetails = new string[3];
+                                    strAllocationDetails[0] = "true";
+                                    if (strDPBankId.Trim() == "BOB" || strDPBankId == "AXISNSDL" || strDPBankId == "AXISCDSL" || strDPBankId == "SHCIL")
+                                    {
+                                        strAllocationDetails = CheckNetNetServiceConnection();
+                                    }
+
+                                    if (strAllocationDetails[0] == "true")
+                                    {
+
+                                        int intTotalBlockedQty = 0;
+                                        int intRecordCount = 0;
+                                        DataTable dt = new DataTable();
+                                        dt.Columns.Add("SRNO", typeof(string));
+                                        dt.Columns.Add("ISIN", typeof(string));
+                                        dt.Columns.Add("Quantity", typeof(string));
+                                        dt.Columns.Add("ScripName", typeof(string));
+                                        dt.Columns.Add("DuplicateFlag", typeof(string));
+                                        dt.Columns.Add("SegmentId", typeof(string));
+                                        dt.Columns.Add("nLCP", typeof(decimal));
+                                        dt.Columns.Add("nHairCutPer", typeof(decimal));
+                                        dt.Columns.Add("nCollateralValue", typeof(decimal));
+                                        string strResultMsg = string.Empty;
+
+                                        for (int i = 0; i < gvHoldingView.Rows.Count; i++)
+                                        {
+                                            string strScriptName = string.Empty;
+                                            string strISINCode = string.Empty;
+                                            Boolean blnChecked = false;
+                                            string strQuantity = "0";
+                                            int intSegmentId = 0;
+
+
+                                            if (hidProduct.Value.ToUpper() == "IWIN"
+                                                || hidProduct.Value.ToUpper() == "NET.NET HT MOBILE"
+                                                || hidProduct.Value.ToUpper() == "APIMOBILE"
+                                                || (hidProduct.Value.ToUpper() == "WMS" && Utility.DetectMobileDevice()))
+                                            {
+                                                GridViewRow row = gvHoldingView.Rows[i];
+                                                CheckBox chkRelease = new CheckBox();
+                                                TextBox txtQuantity = (TextBox)row.FindControl("txtQuantity");
+                                                strScriptName = ((HtmlGenericControl)row.FindControl("lblScrip")).InnerText.Trim();
+                                                strISINCode = ((HtmlGenericControl)row.FindControl("lblISIN")).InnerText.Trim();
+                                                blnChecked = txtQuantity.Text.Trim() != string.Empty;
+                                                strQuantity = txtQuantity.Text.Trim();
+                                            }
+                                            else
+                                            {
+                                                GridViewRow row = gvHoldingView.Rows[i];
+                                                CheckBox chkRelease = (CheckBox)row.Cells[7].FindControl("chkRelease");
+                                                TextBox txtQuantity = (TextBox)row.Cells[8].FindControl("txtQuantity");
+                                                strScriptName = row.Cells[1].Text.Trim();
+                                                strISINCode = row.Cells[2].Text.Trim();
+                                                blnChecked = chkRelease.Checked;
+
+                                                if (strDPBankId == "AXISNSDL" || strDPBankId == "AXISCDSL")
+                                                {
+                                                    intSegmentId = Convert.ToInt32(((DropDownList)row.Cells[18].FindControl("ddlSegment")).SelectedValue);
+                                                }
+
+                                                if (!blnReleaseAll)
+                                                {
+                                                    strQuantity = txtQuantity.Text.Trim();
+                                                }
+                                                else
+                                                {
+                                                    if (!string.IsNullOrEmpty(row.Cells[4].Text.Trim()) && Convert.ToInt32(row.Cells[4].Text.Trim()) > 0)
+                                                    {
+                                                        strQuantity = row.Cells[4].Text.Trim();
+                                                    }
+                                                }
+                                            }
+
+                                            if (blnChecked)
+                                            {
+                                                string strResultMsg2 = string.Empty;
+                                                clsDPSendRequest objSendRequest = new clsDPSendRequest();
+                                                int intRequestType = Convert.ToInt32(ConfigManager.DP_DEALLOCATION_MSGCODE);
+                                                string strTransactionRef = objSendRequest.GetDPTransactionRefNo(hidUserId.Value);
+                                                objOmsReq = new clsDPOMSRequest();
+
+                                                if (strDPBankId.Trim() == "AXISNSDL" || strDPBankId.Trim() == "AXISCDSL")
+                                                {
+                                                    DataTable dtHolding = objOmsReq.GetTodaysHoldQuantity(hidUserId.Value, strDPBankId.Trim(), strISINCode, strDPBenificiaryId, strClientId, intSegmentId);
+                                                    if (dtHolding != null && dtHolding.Rows.Count > 0)
+                                                    {
+                                                        int intAlreadyHoldQty = Convert.ToInt32(dtHolding.Rows[0]["nNetHoldQty"]);
+                                                        double dblLCP = Convert.ToDouble(dtHolding.Rows[0]["nCollateralValue"]);
+                                                        LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Axis DP : Hold Qty - " + intAlreadyHoldQty + " | lCollateralValue - " + dblLCP, "DP");
+                                                        if (Convert.ToInt32(strQuantity) > intAlreadyHoldQty)
+                                                        {
+                                                            strResultMsg2 = "Scrip Name : " + strScriptName + " | Quantity : " + strQuantity + " | Message : Not enough Quantity available for Release \\n";
+                                                            LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", strResultMsg2, "DP");
+                                                        }
+                                                        else
+                                                        {
+                                                            DataSet dataSet = new DataSet();
+                                                            Microsoft.Practices.EnterpriseLibrary.Data.Database database;
+                                                            database = DatabaseFactory.CreateDatabase(objUser.UserInfo.OMConString, true);
+                                                            dataSet = database.ExecuteDataSet("stp_RMSBasedFundsViewForAll", objUser.UserId, objUser.GroupId);
+                                                            double dblBalAmount = GetBalanceAmount(intSegmentId, dataSet);
+                                                            dblLCP = dblLCP * Convert.ToInt32(strQuantity);
+                                                            if (dblLCP > dblBalAmount)
+                                                            {
+                                                                strResultMsg2 = "Scrip Name : " + strScriptName + " | Quantity : " + strQuantity + " | Message : Not enough Collateral available for Release \\n";
+                                                                LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", strResultMsg2, "DP");
+                                                            }
+                                                            else
+                                                            {
+                                                                objOmsReq.SendDPReleaseResponseToManager(objUser.UserId, objUser.GroupId, strTransactionRef, intSegmentId, strDPBankId, dblLCP, strManagerId, objUser.ManagerVersion);
+
+                                                                DataRow dr1 = dt.NewRow();
+                                                                dr1["SRNO"] = intRecordCount + 1;
+                                                                dr1["ISIN"] = strISINCode;
+                                                                dr1["Quantity"] = strQuantity;
+                                                                dr1["ScripName"] = strScriptName;
+                                                                dr1["DuplicateFlag"] = "N";
+                                                                dr1["SegmentId"] = Convert.ToString(intSegmentId);
+                                                                dr1["nLCP"] = 0;
+                                                                dr1["nHairCutPer"] = 0;
+                                                                dr1["nCollateralValue"] = dblLCP;
+                                                                dt.Rows.Add(dr1);
+
+                                                                dr1 = null;
+                                                                intRecordCount++;
+                                                                intTotalBlockedQty += Convert.ToInt32(strQuantity);
+                                                            }
+                                                        }
+                                                    }
+                                                }
+                                                else
+                                                {
+                                                    objOmsReq.DPAllocDeallocRequest(objUser.UserInfo.OMIP, strOMConString, strDPConString, hidUserId.Value.Trim(), hidGroupId.Value.Trim(), "NSE", strDPBankId, strISINCode, strDPBenificiaryId.Trim(), (Convert.ToInt32(strQuantity)) * (-1), 0, hidUserCode.Value.Trim(), 0, 0, intRequestType, "", strTransactionRef, objUser.ManagerVersion);
+                                                    string strOMSResMsg = objOmsReq.CheckResponse(strTransactionRef, strDPConString);
+                                                    string[] strResponse1 = strOMSResMsg.Split('|');
+
+                                                    LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Release Response from Manager - " + strResponse1[0] + "|" + strResponse1[1], "DP");
+
+                                                    if (strResponse1[0].Trim() == "N")
+                                                    {
+                                                        LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
+                                                        strResultMsg2 = "Scrip Name : " + strScriptName + " | Quantity : " + strQuantity + " | Message : Confirmation not received from OMS \\n";
+                                                    }
+                                                    else if (strOMSResMsg == "E")
+                                                    {
+                                                        LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Sql Error occured for ISIN No - " + strISINCode, "DP");
+                                                        strResultMsg2 = "Scrip Name : " + strScriptName + " | Quantity : " + strQuantity + " | Message : Confirmation not received from OMS \\n";
+                                                    }
+                                                    else if (strResponse1[1].Trim() == string.Empty)
+                                                    {
+                                                        LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
+                                                        strResultMsg2 = "Scrip Name : " + strScriptName + " | Quantity : " + strQuantity + " | Message : Confirmation not received from OMS \\n";
+                                                    }
+                                                    else if (strResponse1[1].Trim() == "-227")
+                                                    {
+                                                        LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
+                                                        strResultMsg2 = "Scrip Name : " + strScriptName + " | Quantity : " + strQuantity + " | Message : Not enough Quantity available for Release \\n";
+                                                    }
+                                                    else
+                                                    {
+                                                        DataRow dr1 = dt.NewRow();
+                                                        dr1["SRNO"] = intRecordCount + 1;
+                                                        dr1["ISIN"] = strISINCode;
+                                                        dr1["Quantity"] = strQuantity;
+                                                        dr1["ScripName"] = strScriptName;
+                                                        dr1["DuplicateFlag"] = "N";
+                                                        dt.Rows.Add(dr1);
+
+                                                        dr1 = null;
+                                                        intRecordCount++;
+                                                        intTotalBlockedQty += Convert.ToInt32(strQuantity);
+                                                    }
+                                                }
+
+                                                strResultMsg += strResultMsg2;
+                                            }
+                                        }
+
+                                        if (dt.Rows.Count == 0)
+                                        {
+                                            if (strResultMsg.Trim() != string.Empty)
+                                            {
+                                                this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg3", "<script language='javascript'>alert('" + strResultMsg + "');</script>");
+                                            }
+                                            return;
+                                        }
+                                        else
+                                        {
+                                            if (strResultMsg.Trim() != string.Empty)
+                                            {
+                                                this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg4", "<script language='javascript'>alert('" + strResultMsg + "Rest of the Scrips will be processed');</script>");
+                                            }
+                                        }
+
+                                        clsDPSendRequest objOMS = new clsDPSendRequest();
+                                        objOMS.MessageVersion = "DPIF0200";
+                                        if (strDPBankId == "SHCIL")
+                                        {
+                                            objOMS.MessageVersion = "DPISHCIL200";
+                                        }
+                                        objOMS.MessageType = "HRRQ";
+                                        objOMS.RelationID = stRelationId;
+                                        objOMS.SystemID = strBrokerId;
+                                        objOMS.Exchange = "NSE";
+                                        objOMS.DateTime = DateTime.Now.ToString("yyyyMMddHH:mm:ss");
+                                        objOMS.RecordCount = intRecordCount;
+                                        objOMS.TotalBlockedQty = intTotalBlockedQty;
+                                        objOMS.DPBenificiaryId = strDPBenificiaryId;
+                                        objOMS.ClientId = strClientId.Trim();
+                                        objOMS.DPBankId = strDPBankId;
+                                        objOMS.BrokerId = strBrokerId.Trim();
+                                        objOMS.DPBenificiaryId = strDPBenificiaryId.Trim();
+                                        objOMS.ManagerId = objUser.UserInfo.OMIP;
+                                        objOMS.Description = "RELEASE REQUEST";
+                                        objOMS.BatchId = hidBatchId.Value;
+                                        objOMS.ClientKey = GetClientKey(strDPBenificiaryId.Trim(), strClientId.Trim());
+                                        objOMS.UserId = hidUserId.Value.Trim();
+                                        objOMS.GroupId = hidGroupId.Value.Trim();
+                                        objOMS.DematAccNo = objOMS.ClientKey;
+                                        objOMS.TransactionReferenceNo = objOMS.GetDPTransactionRefNo(string.Empty);
+                                        objOMS.HoldReleaseDetails = dt;
+                                        objOMS.InsertDPBankRequest(string.Empty, hidUserId.Value.Trim(), hidGroupId.Value.Trim(), hidUserCode.Value.Trim(), objOMS, string.Empty);
+
+                                        var strReleaseRedirectionURL = strDPBankURL + "/ReleaseHolding";
+
+                                        if (strDPBankId == "BOM")
+                                        {
+                                            ProcessBOMRequest(strReleaseRedirectionURL, objOMS);
+                                            return;
+                                        }
+                                        else if (strDPBankId == "CBI")
+                                        {
+                                            ProcessBankRequest(strReleaseRedirectionURL, "6", objOMS);
+                                            return;
+                                        }
+                                        else if (strDPBankId == "SIB")
+                                        {
+                                            ProcessBankRequest(strReleaseRedirectionURL, "5", objOMS);
+                                        }
+                                        else if (strDPBankId == "OBC")
+                                        {
+                                            ProcessBankRequest(strReleaseRedirectionURL, "7", objOMS);
+                                        }
+                                        else if (strDPBankId == "HDFC")
+                                        {
+                                            ProcessBankRequest(strReleaseRedirectionURL, "8", objOMS);
+                                        }
+                                        else if (strDPBankId == "ANDHRA")
+                                        {
+                                            ProcessBankRequest(strReleaseRedirectionURL, "9", objOMS);
+                                        }
+                                        else if (strDPBankId == "UBI")
+                                        {
+                                            ProcessBankRequest(strReleaseRedirectionURL, "10", objOMS);
+                                        }
+                                        else if (strDPBankId == "BOB")
+                                        {
+                                            ProcessBankRequest(strReleaseRedirectionURL, "12", objOMS);
+                                            Session["BOBBankResponseMsgs"] = strBOBResponseMsgs;
+                                        }
+                                        else if (strDPBankId == "AXISNSDL")
+                                        {
+                                            ProcessBankRequest(strReleaseRedirectionURL, "13", objOMS);
+                                            Session["BOBBankResponseMsgs"] = strBOBResponseMsgs;
+                                        }
+                                        else if (strDPBankId == "AXISCDSL")
+                                        {
+                                            ProcessBankRequest(strReleaseRedirectionURL, "14", objOMS);
+                                            Session["BOBBankResponseMsgs"] = strBOBResponseMsgs;
+                                        }
+                                        else if (strDPBankId == "SHCIL")
+                                        {
+                                            ProcessBankRequest(strReleaseRedirectionURL, "15", objOMS);
+                                            Session["BOBBankResponseMsgs"] = strBOBResponseMsgs;
+                                        }
+                                    }
+                                    else if (strAllocationDetails[2] == "1")
+                                    {
+                                        lblErrMsg.Text = strAllocationDetails[1];
+                                    }
+                                    else
+                                    {
+                                        this.ClientScript.RegisterClientScriptBlock(typeof(DPGateway_DPHoldingView), "btnReleaseRequest_Click", "<script>alert('" + strAllocationDetails[1] + "');</script>");
+                                    }
+                                }
+                                else if (strDPBankId.Trim() == "ING")
+                                {
+                                    clsDPSendRequest objOMS = new clsDPSendRequest();
+                                    int intRecordCount = 0;
+                                    DataTable dt = new DataTable();
+                                    dt.Columns.Add("SRNO", typeof(string));
+                                    dt.Columns.Add("TransRefNo", typeof(string));
+                                    dt.Columns.Add("ISIN", typeof(string));
+                                    dt.Columns.Add("Quantity", typeof(string));
+                                    dt.Columns.Add("ScripName", typeof(string));
+                                    dt.Columns.Add("DuplicateFlag", typeof(string));
+                                    string strResultMsg = string.Empty;
+
+                                    for (int i = 0; i < gvHoldingView.Rows.Count; i++)
+                                    {
+                                        string strScriptName = string.Empty;
+                                        string strISINCode = string.Empty;
+                                        Boolean blnChecked = false;
+                                        CheckBox chkRelease;
+                                        TextBox txtQuantity;
+
+                                        if (hidProduct.Value.ToUpper() == "IWIN"
+                                            || hidProduct.Value.ToUpper() == "NET.NET HT MOBILE"
+                                            || hidProduct.Value.ToUpper() == "APIMOBILE"
+                                            || (hidProduct.Value.ToUpper() == "WMS" && Utility.DetectMobileDevice()))
+                                        {
+                                            GridViewRow row = gvHoldingView.Rows[i];
+                                            chkRelease = new CheckBox();
+                                            txtQuantity = (TextBox)row.FindControl("txtQuantity");
+                                            strScriptName = ((HtmlGenericControl)row.FindControl("lblScrip")).InnerText.Trim();
+                                            strISINCode = ((HtmlGenericControl)row.FindControl("lblISIN")).InnerText.Trim();
+                                            blnChecked = txtQuantity.Text.Trim() != string.Empty;
+                                        }
+                                        else
+                                        {
+                                            GridViewRow row = gvHoldingView.Rows[i];
+                                            chkRelease = (CheckBox)row.Cells[7].FindControl("chkRelease");
+                                            txtQuantity = (TextBox)row.Cells[8].FindControl("txtQuantity");
+                                            strScriptName = row.Cells[1].Text.Trim();
+                                            strISINCode = row.Cells[2].Text.Trim();
+                                            blnChecked = chkRelease.Checked;
+                                        }
+
+                                        if (blnChecked)
+                                        {
+                                            clsDPSendRequest objSendRequest = new clsDPSendRequest();
+                                            int intRequestType = Convert.ToInt32(ConfigManager.DP_DEALLOCATION_MSGCODE.ToString().Trim());
+                                            string strTransactionRef = objSendRequest.GetDPTransactionRefNo(hidUserId.Value);
+                                            objOmsReq = new clsDPOMSRequest();
+                                            objOmsReq.DPAllocDeallocRequest(objUser.UserInfo.OMIP, strOMConString, strDPConString, hidUserId.Value.Trim(), hidGroupId.Value.Trim(), "NSE", "ING", strISINCode, strDPBenificiaryId.Trim(), (Convert.ToInt32(txtQuantity.Text.Trim())) * (-1), 0, hidUserCode.Value.Trim(), 0, 0, intRequestType, "", strTransactionRef, objUser.ManagerVersion);
+                                            string strOMSResMsg = objOmsReq.CheckResponse(strTransactionRef, strDPConString);
+                                            string[] strResponse1 = strOMSResMsg.Split('|');
+
+                                            LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Release Response from Manager - " + strResponse1[0] + "|" + strResponse1[1], "DP");
+
+                                            string strResultMsg1 = string.Empty;
+                                            if (strResponse1[0].Trim() == "N")
+                                            {
+                                                LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
+                                                strResultMsg1 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
+                                            }
+                                            else if (strOMSResMsg == "E")
+                                            {
+                                                LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Sql Error occured for ISIN No - " + strISINCode, "DP");
+                                                strResultMsg1 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
+                                            }
+                                            else if (strResponse1[1].Trim() == "")
+                                            {
+                                                LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
+                                                strResultMsg1 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
+                                            }
+                                            else if (strResponse1[1].Trim() == "-227")
+                                            {
+                                                LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
+                                                strResultMsg1 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Not enough Quantity available for Release \\n";
+                                            }
+                                            else
+                                            {
+                                                strResultMsg1 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Release Request \\n";
+                                                DataRow dr1 = dt.NewRow();
+                                                dr1["SRNO"] = intRecordCount + 1;
+                                                dr1["TransRefNo"] = strTransactionRef;
+                                                dr1["ISIN"] = strISINCode;
+                                                dr1["Quantity"] = txtQuantity.Text.Trim();
+                                                dr1["ScripName"] = strScriptName;
+                                                dr1["DuplicateFlag"] = "N";
+                                                dt.Rows.Add(dr1);
+
+                                                dr1 = null;
+                                                intRecordCount++;
+                                            }
+
+                                            strResultMsg += strResultMsg1;
+                                        }
+                                    }
+
+                                    if (dt.Rows.Count == 0)
+                                    {
+                                        if (strResultMsg.Trim() != string.Empty)
+                                        {
+                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg3", "<script language='javascript'>alert('" + strResultMsg + "');</script>");
+                                        }
+                                        return;
+                                    }
+                                    else
+                                    {
+                                        if (strResultMsg.Trim() != string.Empty)
+                                        {
+                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg4", "<script language='javascript'>alert('" + strResultMsg + "Rest of the Scrips will be processed');</script>");
+                                        }
+                                    }
+
+                                    objOMS.MessageVersion = "DPIF0100";
+                                    objOMS.MessageType = "HRRQ";
+                                    objOMS.RelationID = stRelationId;
+                                    objOMS.SystemID = strBrokerId;
+                                    objOMS.Exchange = "NSE";
+                                    objOMS.DateTime = DateTime.Now.ToString("yyyyMMddHH:mm:ss");
+                                    objOMS.RecordCount = intRecordCount;
+                                    objOMS.HoldReleaseDetails = dt;
+                                    objOMS.DPBenificiaryId = strDPBenificiaryId;
+                                    objOMS.ClientId = strClientId.Trim();
+                                    objOMS.DPBankId = "ING";
+                                    objOMS.BrokerId = strBrokerId.Trim();
+                                    objOMS.DPBenificiaryId = strDPBenificiaryId.Trim();
+                                    objOMS.ManagerId = objUser.UserInfo.OMIP;
+                                    objOMS.Description = "RELEASE REQUEST";
+                                    objOMS.ClientKey = strDPBenificiaryId.Trim() + strClientId.Trim();
+                                    objOMS.UserId = hidUserId.Value;
+                                    objOMS.AuthCode = "123";
+                                    objOMS.ClientKey = GetClientKey(strDPBenificiaryId.Trim(), strClientId.Trim());
+                                    objOMS.BatchId = hidBatchId.Value;
+                                    objOMS.InsertDPBankRequest("", hidUserId.Value.Trim(), hidGroupId.Value.Trim(), hidUserCode.Value.Trim(), objOMS);
+
+                                    foreach (DataRow dr in dt.Rows)
+                                    {
+                                        objOMS.ISIN = Convert.ToString(dr["ISIN"]);
+                                        objOMS.TotalBlockedQty = Convert.ToInt32(dr["Quantity"]);
+                                        objOMS.TransactionReferenceNo = Convert.ToString(dr["TransRefNo"]);
+                                        ProcessINGRequest(strDPBankURL, objOMS);
+                                    }
+
+                                    return;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            lblErrMsg.Text = "DP Bank URL not set";
+                        }
+                    }
+
+                }
+                else
+                {
+                    LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", strErrorDescription, "DP");
+                    if (ddlDPBank.SelectedValue == "ING")
+                    {
+                        Response.Redirect("DPRespSummary.aspx?BankId=ING&BatchId=" + hidBatchId.Value, false);
+                    }
+                    else
+                    {
+                        Response.Redirect("Error.aspx", false);
+                    }
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", ex.ToString(), "DP");
+            if (ddlDPBank.SelectedValue == "ING")
+            {
+                Response.Redirect("DPRespSummary.aspx?BankId=ING&BatchId=" + hidBatchId.Value, false);
+            }
+            else
+            {
+                Response.Redirect("Error.aspx", false);
+            }
+        }
+    }
+
+    #endregion
+}
