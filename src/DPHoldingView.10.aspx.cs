@@ -2,29 +2,20 @@ using System;
 using System.Collections.Specialized;
 using System.Data;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Security;
-using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Web;
-using System.Web.UI;
-using System.Web.UI.HtmlControls;
-using System.Web.UI.WebControls;
 using System.Xml;
 
 using FT;
-using FT.cs.DP;
 using FT.DP;
 using FT.GenericBL;
 using FT.TradingBL;
-using FT.UserItems;
 using INGDPService;
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using SCore;
 using System.Xml.Linq;
-using FX = FT.XmlTransformations;
 
 public partial class DPGateway_DPHoldingView : BasePage
 {

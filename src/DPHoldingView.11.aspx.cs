@@ -1,24 +1,14 @@
 using System;
 using System.Data;
-using System.Web;
-using System.Web.Security;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using System.Web.UI.WebControls.WebParts;
-using System.Web.UI.HtmlControls;
 using System.IO;
 using FT;
-using FTWebControl;
 using FT.GenericBL;
-using FT.TradingBL;
-using FT.iNetNet;
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using System.Data.SqlClient;
 using System.Xml;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 
 public partial class DPGateway_DPHoldingView : FT.DP.BasePage

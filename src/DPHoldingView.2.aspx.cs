@@ -2,15 +2,11 @@ using System;
 using System.Collections.Specialized;
 using System.Data;
 using System.IO;
-using System.Web;
-using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Net;
-using System.Data.SqlClient;
 using FT;
 using FT.GenericBL;
-using FT.IPOBL;
 
 public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 {

@@ -1,13 +1,10 @@
 using System;
 using System.Data;
 using System.Web;
-using FT.DP;
 using FT.GenericBL;
-using FT.TradingBL;
 using System.Collections.Specialized;
 using FT.IPOBL;
 using System.Collections.Generic;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 

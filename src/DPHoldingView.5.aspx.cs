@@ -1,10 +1,5 @@
 using System;
-using System.Web;
-using System.Web.UI;
-using System.Web.UI.WebControls;
 using System.Data;
-using System.Linq;
-using System.Web.UI.HtmlControls;
 
 using FT.GenericBL;
 

@@ -1,21 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Web;
-using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Sydetro.CoreBL;
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using System.Web.Services.Protocols;
-using FT.BL;
-using BtnPagination;
-using ScripsearchControl;
 using FT;
-using GenericDBManipulation;
 using GenericDBManipulation.DPGateway;
 using FT.GenericBL;
-using IPO;
 
 public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 {

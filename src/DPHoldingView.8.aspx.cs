@@ -1,52 +1,15 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Web;
-using System.Web.Security;
-using System.Web.UI;
 using System.Web.UI.WebControls;
-using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using FT.DP;
 using GenericDBManipulation;
 using FT;
 using FT.GenericBL;
-using FT.TradingBL;
-using FT.Constants;
 
 public partial class DPGateway_DPHoldingView : BasePage
 {
-    protected HtmlInputHidden hidUserId;
-    protected HtmlInputHidden hidGroupId;
-    protected HtmlInputHidden hidUserCode;
-    protected HtmlInputHidden hidGroupCode;
-    protected HtmlInputHidden hidManagerId;
-    protected HtmlInputHidden hidKey;
-    protected HtmlInputHidden hidProduct;
-    protected HtmlInputHidden hidBankId;
-    protected HtmlInputHidden hidReturnURL;
-    protected HtmlInputHidden hidCNTURL;
-    protected System.Web.UI.WebControls.DropDownList ddlDPBank;
-    protected System.Web.UI.WebControls.DropDownList ddlClientBeneficiaryId;
-    protected FTWebControl.FTWebLabel lblErrMsg;
-    protected System.Web.UI.WebControls.GridView gvHoldingView;
-    protected HtmlInputRadioButton rbHoldRequest;
-    protected HtmlInputRadioButton rbReleaseRequest;
-    protected FTWebControl.FTWebButton btnHoldRequest;
-    protected FTWebControl.FTWebButton btnReleaseRequest;
-    protected FTWebControl.FTWebButton btnHoldAllRequest;
-    protected FTWebControl.FTWebButton btnReleaseAllRequest;
-    protected GridView gvSIBHoldingView;
-    DataFetcher dataFetcher;
-    protected User objUser = null;
-    public string strCNTURL;
-    string strKey = string.Empty;
-    string strProduct = string.Empty;
-    string strGroupID = string.Empty;
-    string strDealerID = string.Empty;
-    string strGroupCode = string.Empty;
-    string strManagerId = string.Empty;
-    string strDealerCode = string.Empty;
 
     /// <summary>
     /// Redirects only when the hidden return URL resolves to this site's host; anything else is

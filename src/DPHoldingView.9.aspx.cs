@@ -1,20 +1,11 @@
 using System;
 using System.Data;
-using System.Web;
-using System.Web.Security;
-using System.Web.UI;
 using System.Web.UI.WebControls;
-using System.Web.UI.WebControls.WebParts;
-using System.Web.UI.HtmlControls;
 using System.Web.SessionState; 
-using GenericBL;
 using FT;
-using FT.DPBL;
 using FT.TradingBL;
-using FT.WebBL;
 using FT.GenericBL;
 using GenericDBManipulation;
-using System.Linq;
 public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionState{
     #region Events
     /// <summary>

@@ -8,9 +8,7 @@ using System.Web.UI.WebControls;
 using FT;
 using FT.DP;
 using FT.GenericBL;
-using FT.TradingBL;
 using FTWebControl;
-using GenericDBManipulation;
 
 public partial class DPGateway_DPHoldingView : BasePage, System.Web.SessionState.IRequiresSessionState
 {

@@ -1,0 +1,7 @@
+namespace FT.Constant
+{
+    public static class Constants
+    {
+        public const string C_S_BANK_ID_UCOHOLDSYNC = "UCOHOLDSYNC";
+    }
+}

@@ -1,0 +1,7 @@
+namespace FT.GenericBL
+{
+    public class GenericResponse
+    {
+        public object ResponseObject { get; set; }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Data;
+using System.Xml;
+
+namespace FT.TradingBL
+{
+    public static class CommonMethods
+    {
+        /// <summary>A trace number for a DP vendor call: the user id and a time stamp to the millisecond.</summary>
+        public static string GenerateTraceNo(string userId)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>The scrip master rows (sSecurityDesc, sISINCode) for a scrip name (flag 0) or an ISIN (flag 1).</summary>
+        public static DataTable GetScripDetails(string scrip, int searchFlag, string omConString)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static XmlAttribute CreateXmlAttribute(XmlDocument doc, string name, string value)
+        {
+            XmlAttribute attribute = doc.CreateAttribute(name);
+            attribute.Value = value;
+            return attribute;
+        }
+    }
+}

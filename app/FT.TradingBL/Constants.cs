@@ -1,0 +1,10 @@
+namespace FT.TradingBL
+{
+    public class Constants
+    {
+        public enum RMSQSRequestTypes
+        {
+            Stockview = 1
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace INGDPService
+{
+    public class AddHold
+    {
+        public string addHoldReq;
+    }
+}

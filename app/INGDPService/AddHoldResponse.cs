@@ -1,0 +1,7 @@
+namespace INGDPService
+{
+    public class AddHoldResponse
+    {
+        public string @return;
+    }
+}

@@ -1,0 +1,7 @@
+namespace INGDPService
+{
+    public class InquireAccountBalance
+    {
+        public string acctBalReq;
+    }
+}

@@ -1,0 +1,7 @@
+namespace INGDPService
+{
+    public class InquireAccountBalanceResponse
+    {
+        public string @return;
+    }
+}

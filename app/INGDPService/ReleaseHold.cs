@@ -1,0 +1,7 @@
+namespace INGDPService
+{
+    public class ReleaseHold
+    {
+        public string releaseHoldReq;
+    }
+}

@@ -1,0 +1,7 @@
+namespace INGDPService
+{
+    public class ReleaseHoldResponse
+    {
+        public string @return;
+    }
+}

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="UserControls_DPNavigator" %>
+<div>Holdings</div>
