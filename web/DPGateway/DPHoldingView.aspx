@@ -58,7 +58,7 @@
     </script>
 </head>
 <body>
-    <div id="wrapperPopup">
+    <div id="wrapperPopup"></div>
     <form id="frmDPHoldingViewA" runat="server">
         <asp:ScriptManager ID="ScriptManager1" runat="server" EnablePartialRendering="false" />
         <input type="hidden" runat="server" id="hidUserId" />
@@ -231,7 +231,6 @@
         </div>
         <div id="CustArea10" runat="server"></div>
     </form>
-    </div>
     <div id="phoenixMessage" style="display:none"><span id="phoenixSuccessMessage"></span></div>
     <script type="text/javascript">
         (function () {
