@@ -478,14 +478,13 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
             {
                 double dblLCP = 0;
                 double dblHCPer = 0;
-                // Unlike the two values above, nCollateralValue is not reset for each row. A scrip
-                // with no match therefore keeps the previous matched scrip's collateral value.
                 double dblCollateralValue = 0;
 
                 foreach (DataRow dr in dtScrips.Rows)
                 {
                     dblLCP = 0;
                     dblHCPer = 0;
+                    dblCollateralValue = 0;
 
                     if (dsHairCut != null && dsHairCut.Tables.Count > 0)
                     {
