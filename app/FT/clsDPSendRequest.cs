@@ -61,9 +61,35 @@ namespace FT
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Stores the request under its batch id (keyed by its transaction reference, or by the batch id when
+        /// it has none yet, as ING's) and each of its scrips (HoldReleaseDetails, else HoldReleaseValue) with
+        /// the scrip's own reference (TransRefNo) where it has one, its segment and its LCP, haircut and
+        /// collateral value where the table carries them.
+        /// </summary>
         public void InsertDPBankRequest(string requestId, string userId, string groupId, string userCode, clsDPSendRequest request, string remark = "")
         {
-            throw new NotImplementedException();
+            Database db = DatabaseFactory.CreateDatabase(GenericConfigManager.DPGATEWAY_CONN_STRING);
+            string refNo = string.IsNullOrEmpty(request.TransactionReferenceNo) ? request.BatchId : request.TransactionReferenceNo;
+            db.ExecuteDataSet("stp_InsertDPBankRequest", request.BatchId, refNo, userId, groupId, userCode, request.DPBankId,
+                request.MessageType, request.Description, request.ClientId, request.DPBenificiaryId, remark);
+            DataTable scrips = request.HoldReleaseDetails ?? request.HoldReleaseValue;
+            if (scrips == null)
+            {
+                return;
+            }
+            foreach (DataRow row in scrips.Rows)
+            {
+                db.ExecuteDataSet("stp_InsertDPRequestScrip", request.BatchId, ScripValue(row, "TransRefNo", refNo), Convert.ToString(row["ISIN"]),
+                    Convert.ToString(row["ScripName"]), Convert.ToInt32(row["Quantity"]), Convert.ToInt32(ScripValue(row, "SegmentId", 0)),
+                    ScripValue(row, "nLCP", 0), ScripValue(row, "nHairCutPer", 0), ScripValue(row, "nCollateralValue", 0));
+            }
+        }
+
+        /// <summary>A scrip row's value of the column, or the default when the table has no such column or it is empty.</summary>
+        private static object ScripValue(DataRow row, string column, object defaultValue)
+        {
+            return row.Table.Columns.Contains(column) && !(row[column] is DBNull) && Convert.ToString(row[column]) != "" ? row[column] : defaultValue;
         }
 
         /// <summary>Records which page (desktop or mobile) and device a client opened the DP gateway from.</summary>
