@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.Threading;
+using System.Xml.Linq;
 using FT.GenericBL;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 
@@ -46,9 +48,16 @@ namespace FT
         public string strDate { get; set; }
         public string strProcessCode { get; set; }
 
+        private static int refSequence;
+
+        /// <summary>
+        /// A reference unique to each request: the user id, the time to the millisecond and a
+        /// running number of this process, e.g. "DEMO0120260101093015123" + "0007".
+        /// </summary>
         public string GetDPTransactionRefNo(string userId)
         {
-            throw new NotImplementedException();
+            int sequence = Interlocked.Increment(ref refSequence) % 10000;
+            return userId + System.DateTime.Now.ToString("yyyyMMddHHmmssfff") + sequence.ToString("D4");
         }
 
         public string GetDPSMID(string userId, string dpBankId)
@@ -56,9 +65,54 @@ namespace FT
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The request as the bank's gateway takes it. Holdings (HDRQ) at the DPIF banks: form code
+        /// "2" (BOM) gives the DPIFTXN XML as it is, since ProcessBOMRequest encodes it itself; the
+        /// bank group codes "5"-"10" (GET) and "12"-"15" (POST) give it URL-encoded, because the page
+        /// puts the value after "sRequestParm=" in the query string or the form body as it is.
+        /// </summary>
         public string FormQueryString(string formCode, string url = "")
         {
-            throw new NotImplementedException();
+            if (MessageType == "HDRQ" && IsDPIFFormCode(formCode))
+            {
+                string xml = HoldingRequestXml().ToString(SaveOptions.DisableFormatting);
+                return formCode == "2" ? xml : Uri.EscapeDataString(xml);
+            }
+            throw new NotSupportedException("No request form " + formCode + " for message type " + MessageType);
+        }
+
+        /// <summary>True for BOM's form code "2" and the DPIF bank group codes "5"-"10" and "12"-"15".</summary>
+        private static bool IsDPIFFormCode(string formCode)
+        {
+            int code;
+            return int.TryParse(formCode, out code) && (code == 2 || (code >= 5 && code <= 10) || (code >= 12 && code <= 15));
+        }
+
+        /// <summary>
+        /// The holdings request of one account: the header (version, type, relation, system,
+        /// exchange, time, reference, user) and the account (DP id, client id, client key, demat
+        /// account, ISIN filter, page).
+        /// </summary>
+        private XElement HoldingRequestXml()
+        {
+            return new XElement("DPIFTXN",
+                new XElement("TXNHDR",
+                    new XElement("MSGVER", MessageVersion ?? ""),
+                    new XElement("MSGTP", MessageType),
+                    new XElement("RELID", RelationID ?? ""),
+                    new XElement("SYSID", SystemID ?? ""),
+                    new XElement("EXCH", Exchange ?? ""),
+                    new XElement("DTTM", DateTime ?? ""),
+                    new XElement("TXNREFNO", TransactionReferenceNo ?? ""),
+                    new XElement("USERID", UserId ?? ""),
+                    new XElement("GROUPID", GroupId ?? "")),
+                new XElement("TXNDTL",
+                    new XElement("DPID", DPBenificiaryId ?? ""),
+                    new XElement("CLNTID", ClientId ?? ""),
+                    new XElement("CLNTKEY", ClientKey ?? ""),
+                    new XElement("DMATACNO", DematAccNo ?? ""),
+                    new XElement("ISIN", ISIN ?? ""),
+                    new XElement("PAGENO", CurrentPageNo)));
         }
 
         public void InsertDPBankRequest(string requestId, string userId, string groupId, string userCode, clsDPSendRequest request, string remark = "")
