@@ -1,6 +1,12 @@
 using System;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Xml.Linq;
+using FT.GenericBL;
+using Microsoft.Practices.EnterpriseLibrary.Data;
 
 namespace FT
 {
@@ -12,9 +18,64 @@ namespace FT
     {
         public string ReqBatchId { get; set; }
 
+        private static readonly string[] DPIFBanks = { "SIB", "CBI", "OBC", "HDFC", "ANDHRA", "UBI", "BOB", "AXISNSDL", "AXISCDSL", "SHCIL", "BOM" };
+
+        /// <summary>
+        /// Processes a bank's reply (response["ResponseParameter"]). For the DPIF banks and BOM the
+        /// reply is a DPIFTXN document whose TXNHDR/MSGTP names what it answers.
+        /// </summary>
         public void ProcessDPResponse(string bankId, NameValueCollection response, clsDPSendRequest request)
         {
-            throw new NotImplementedException();
+            if (DPIFBanks.Contains(bankId))
+            {
+                XElement reply = XElement.Parse(response["ResponseParameter"]);
+                string messageType = (string)reply.Descendants("MSGTP").FirstOrDefault();
+                if (messageType == "HDRP")
+                {
+                    ProcessHoldingView(bankId, reply);
+                    return;
+                }
+                throw new NotSupportedException("No processing for DPIF message " + messageType + " of " + bankId);
+            }
+            throw new NotSupportedException("No reply processing for bank " + bankId);
+        }
+
+        /// <summary>
+        /// HDRP: stores each HLDREC (ISIN, scrip, free, blocked and available quantity) as the
+        /// holdings of the account CLNTKEY for this session's client at the bank (LoadViewHoldings
+        /// cleared the old ones), then returns the browser to the holding view. A reply whose
+        /// RESPCD is not a success code ("0000", SHCIL "00000") stores nothing and shows the bank's
+        /// RESPDESC on the page instead; SIB's replies reach here even then, because the page's
+        /// check passes any SIB reply that has a TXNHDR.
+        /// </summary>
+        private static void ProcessHoldingView(string bankId, XElement reply)
+        {
+            string code = (string)reply.Descendants("RESPCD").FirstOrDefault();
+            if (code != "0000" && code != "00000")
+            {
+                ShowBankError((string)reply.Descendants("RESPDESC").FirstOrDefault());
+                return;
+            }
+            HttpContext context = HttpContext.Current;
+            string userId = Convert.ToString(context.Session["UserID"]);
+            string groupId = Convert.ToString(context.Session["GroupId"]);
+            string clientKey = (string)reply.Descendants("CLNTKEY").FirstOrDefault();
+            Database db = DatabaseFactory.CreateDatabase(GenericConfigManager.DPGATEWAY_CONN_STRING);
+            foreach (XElement row in reply.Descendants("HLDREC"))
+            {
+                db.ExecuteDataSet("stp_InsertHoldingView", userId, groupId, bankId, clientKey, (string)row.Element("ISIN"), (string)row.Element("SCRIPNM"),
+                    (int)row.Element("FREEQTY"), (int)row.Element("BLKQTY"), (int)row.Element("AVLQTY"));
+            }
+            ReturnToHoldingView("HDRP", bankId, null);
+        }
+
+        /// <summary>Shows a bank's error text on the page being processed and hides both holding grids.</summary>
+        private static void ShowBankError(string description)
+        {
+            Page page = (Page)HttpContext.Current.Handler;
+            ((Label)page.FindControl("lblDPErrMsg")).Text = description;
+            page.FindControl("gvHoldingView").Visible = false;
+            page.FindControl("gvSIBHoldingView").Visible = false;
         }
 
         public clsDPResponse ProcessDPPNBCNTResponse(string bankId, NameValueCollection response)
