@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 
 namespace FT.iNetNet
 {
@@ -9,9 +10,15 @@ namespace FT.iNetNet
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The order-entry session of the signed-on client: the OCSessionId the page keeps in its
+        /// session (the product's session key from CheckQueryString, or the user id SetOdinInfo
+        /// puts there), tagged with the product code (0, 23 DIET, 26 CNT), e.g. "DEMO01_23". The
+        /// session already belongs to userId/groupId, so they are not looked up again.
+        /// </summary>
         public static string GetSessionId(string userId, string groupId, int product)
         {
-            throw new NotImplementedException();
+            return Convert.ToString(HttpContext.Current.Session["OCSessionId"]) + "_" + product;
         }
     }
 }
