@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 using Newtonsoft.Json.Linq;
 
@@ -6,9 +5,10 @@ namespace FT.IPOBL
 {
     public static class IPOCommonMethods
     {
+        /// <summary>A table with one row per JSON object of the array and one column per property (types taken from the first row).</summary>
         public static DataTable toDataTable(JArray items)
         {
-            throw new NotImplementedException();
+            return items.ToObject<DataTable>();
         }
     }
 }

@@ -9,7 +9,7 @@ namespace FT.TradingBL
         /// <summary>A trace number for a DP vendor call: the user id and a time stamp to the millisecond.</summary>
         public static string GenerateTraceNo(string userId)
         {
-            throw new NotImplementedException();
+            return userId + DateTime.Now.ToString("yyyyMMddHHmmssfff");
         }
 
         /// <summary>The scrip master rows (sSecurityDesc, sISINCode) for a scrip name (flag 0) or an ISIN (flag 1).</summary>
