@@ -37,7 +37,54 @@ namespace FT
                 }
                 throw new NotSupportedException("No processing for DPIF message " + messageType + " of " + bankId);
             }
+            if (bankId == "FED")
+            {
+                ProcessFedReply(response["ResponseParameter"], response["RequestType"]);
+                return;
+            }
             throw new NotSupportedException("No reply processing for bank " + bankId);
+        }
+
+        /// <summary>
+        /// FED's fixed-width reply to a holdings request (BITB106A) or a hold (BITB203A): type 8, message id 16,
+        /// code 4 ("0000" is success), description 60, DP id 8, client id 16; a hold's reply then names its ISIN
+        /// (12); then a record count (4) and per record ISIN 12, scrip name 40, free 15 and blocked 15 (the
+        /// account's holdings, or the held ISIN's new balance). A hold's result is stored on its scrip (message
+        /// id, ISIN). On success the records replace the stored holdings and the browser goes back to the holding
+        /// view with msg=BITB206A; otherwise the page shows FED's description.
+        /// </summary>
+        private static void ProcessFedReply(string reply, string requestType)
+        {
+            int at = 0;
+            Func<int, string> next = width =>
+            {
+                string field = reply.Substring(at, width).Trim();
+                at += width;
+                return field;
+            };
+            next(8);
+            string smid = next(16), code = next(4), description = next(60), clientKey = next(8) + next(16);
+            Database db = DatabaseFactory.CreateDatabase(GenericConfigManager.DPGATEWAY_CONN_STRING);
+            if (requestType == "BITB203A")
+            {
+                db.ExecuteDataSet("stp_StoreDPScripResult", "", smid, next(12), code == "0000" ? "SUCCESS" : "FAILURE", description);
+            }
+            if (code != "0000")
+            {
+                ShowBankError(description);
+                return;
+            }
+            HttpContext context = HttpContext.Current;
+            string userId = Convert.ToString(context.Session["UserID"]);
+            string groupId = Convert.ToString(context.Session["GroupId"]);
+            int count = Convert.ToInt32(next(4));
+            for (int i = 0; i < count; i++)
+            {
+                string isin = next(12), name = next(40);
+                int free = Convert.ToInt32(next(15)), blocked = Convert.ToInt32(next(15));
+                db.ExecuteDataSet("stp_InsertHoldingView", userId, groupId, "FED", clientKey, isin, name, free, blocked, free + blocked);
+            }
+            ReturnToHoldingView("BITB206A", "FED", null);
         }
 
         /// <summary>
@@ -83,9 +130,38 @@ namespace FT
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// ING's DPIF reply, which the page has already found successful. AERP: each TXNDTL2 (ISIN, scrip, free,
+        /// blocked and available quantity) becomes a holding of the account CLNTKEY and the browser goes back to
+        /// the holding view with msg=AERP. HARP/HRRP: the answer (TXNDTL RESPCD, RESPDESC) for the scrip of the
+        /// reply's TXNREFNO and ISIN is stored under the request's batch (ReqBatchId), and the browser goes back
+        /// with the reply's type and the batch id (Page_Load sends it on to the batch's summary).
+        /// </summary>
         public void ProcessINGResponse(string response)
         {
-            throw new NotImplementedException();
+            XElement reply = XElement.Parse(response);
+            string messageType = (string)reply.Descendants("MSGTP").FirstOrDefault();
+            Database db = DatabaseFactory.CreateDatabase(GenericConfigManager.DPGATEWAY_CONN_STRING);
+            if (messageType == "AERP")
+            {
+                HttpContext context = HttpContext.Current;
+                string clientKey = (string)reply.Descendants("CLNTKEY").FirstOrDefault();
+                foreach (XElement row in reply.Elements("TXNDTL2"))
+                {
+                    db.ExecuteDataSet("stp_InsertHoldingView", Convert.ToString(context.Session["UserID"]), Convert.ToString(context.Session["GroupId"]), "ING",
+                        clientKey, (string)row.Element("ISIN"), (string)row.Element("SCRIPNM"), (int)row.Element("FREEQTY"), (int)row.Element("BLKQTY"), (int)row.Element("AVLQTY"));
+                }
+                ReturnToHoldingView("AERP", "ING", null);
+                return;
+            }
+            if (messageType != "HARP" && messageType != "HRRP")
+            {
+                throw new NotSupportedException("No processing for ING message " + messageType);
+            }
+            XElement detail = reply.Element("TXNDTL");
+            db.ExecuteDataSet("stp_StoreDPScripResult", ReqBatchId, (string)reply.Descendants("TXNREFNO").FirstOrDefault(), (string)detail.Element("ISIN"),
+                (string)detail.Element("RESPCD") == "0000" ? "SUCCESS" : "FAILURE", (string)detail.Element("RESPDESC"));
+            ReturnToHoldingView(messageType, "ING", ReqBatchId);
         }
 
         /// <summary>

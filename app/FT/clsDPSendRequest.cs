@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using FT.GenericBL;
@@ -60,9 +61,72 @@ namespace FT
             return userId + System.DateTime.Now.ToString("yyyyMMddHHmmssfff") + sequence.ToString("D4");
         }
 
+        /// <summary>
+        /// The message id a FED message carries (16 digits, unique to each message of this process): the time to
+        /// the second and a running number, e.g. "260101093015" + "0007". FED keys its replies by it.
+        /// </summary>
         public string GetDPSMID(string userId, string dpBankId)
         {
-            throw new NotImplementedException();
+            int sequence = Interlocked.Increment(ref refSequence) % 10000;
+            return System.DateTime.Now.ToString("yyMMddHHmmss") + sequence.ToString("D4");
+        }
+
+        /// <summary>
+        /// FED's fixed-width message: type 8, message id 16, time 14, broker 10, user 16, DP id 8, client id 16,
+        /// client name 40, then for holdings (BITB106A) the balance type 2, for a hold (BITB203A) the ISIN 12,
+        /// quantity 15 (zero-filled), action id 20, action type 1, date 8 and process code 9. Text is padded with
+        /// spaces on the right and cut to its width.
+        /// </summary>
+        private string FedMessage()
+        {
+            StringBuilder message = new StringBuilder()
+                .Append(Fixed(MessageType, 8)).Append(Fixed(SMID, 16)).Append(Fixed(DateTime, 14)).Append(Fixed(BrokerId, 10))
+                .Append(Fixed(UserId, 16)).Append(Fixed(DPBenificiaryId, 8)).Append(Fixed(ClientId, 16)).Append(Fixed(ClientName, 40));
+            if (MessageType == "BITB106A")
+            {
+                return message.Append(Fixed(BalanceType, 2)).ToString();
+            }
+            return message.Append(Fixed(ISIN, 12)).Append(TotalBlockedQty.ToString("D15")).Append(Fixed(strActionId, 20))
+                .Append(Fixed(strHoldActionType, 1)).Append(Fixed(strDate, 8)).Append(Fixed(strProcessCode, 9)).ToString();
+        }
+
+        /// <summary>The text padded with spaces to the width, or cut to it.</summary>
+        private static string Fixed(string value, int width)
+        {
+            return (value ?? "").PadRight(width).Substring(0, width);
+        }
+
+        /// <summary>
+        /// ING's request (form code "4"): the DPIF header (version, type, relation, system, exchange, time,
+        /// reference, user) and the account (DP id, client id, client key, auth code) with the page to list
+        /// (AERQ) or the one ISIN and quantity to hold or release (HARQ, HRRQ).
+        /// </summary>
+        private XElement INGRequestXml()
+        {
+            XElement detail = new XElement("TXNDTL",
+                new XElement("DPID", DPBenificiaryId ?? ""),
+                new XElement("CLNTID", ClientId ?? ""),
+                new XElement("CLNTKEY", ClientKey ?? ""),
+                new XElement("AUTHCD", AuthCode ?? ""));
+            if (MessageType == "AERQ")
+            {
+                detail.Add(new XElement("PAGENO", CurrentPageNo));
+            }
+            else
+            {
+                detail.Add(new XElement("ISIN", ISIN ?? ""), new XElement("QTY", TotalBlockedQty));
+            }
+            return new XElement("DPIFTXN",
+                new XElement("TXNHDR",
+                    new XElement("MSGVER", MessageVersion ?? ""),
+                    new XElement("MSGTP", MessageType),
+                    new XElement("RELID", RelationID ?? ""),
+                    new XElement("SYSID", SystemID ?? ""),
+                    new XElement("EXCH", Exchange ?? ""),
+                    new XElement("DTTM", DateTime ?? ""),
+                    new XElement("TXNREFNO", TransactionReferenceNo ?? ""),
+                    new XElement("USERID", UserId ?? "")),
+                detail);
         }
 
         /// <summary>
@@ -70,6 +134,8 @@ namespace FT
         /// "2" (BOM) gives the DPIFTXN XML as it is, since ProcessBOMRequest encodes it itself; the
         /// bank group codes "5"-"10" (GET) and "12"-"15" (POST) give it URL-encoded, because the page
         /// puts the value after "sRequestParm=" in the query string or the form body as it is.
+        /// FED (form code "3", BITB106A holdings, BITB203A hold) gets its fixed-width message URL-encoded for
+        /// the same reason; ING (form code "4", AERQ, HARQ, HRRQ) its DPIF XML as it is, as the SOAP text.
         /// </summary>
         public string FormQueryString(string formCode, string url = "")
         {
@@ -77,6 +143,14 @@ namespace FT
             {
                 string xml = HoldingRequestXml().ToString(SaveOptions.DisableFormatting);
                 return formCode == "2" ? xml : Uri.EscapeDataString(xml);
+            }
+            if (formCode == "3" && (MessageType == "BITB106A" || MessageType == "BITB203A"))
+            {
+                return Uri.EscapeDataString(FedMessage());
+            }
+            if (formCode == "4" && (MessageType == "AERQ" || MessageType == "HARQ" || MessageType == "HRRQ"))
+            {
+                return INGRequestXml().ToString(SaveOptions.DisableFormatting);
             }
             throw new NotSupportedException("No request form " + formCode + " for message type " + MessageType);
         }
