@@ -491,7 +491,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                                 txtQuantity = (TextBox)gridViewRow.Cells[8].FindControl("txtQuantity");
                                                 strScripName = gridViewRow.Cells[1].Text.Trim();
                                                 strIsin = gridViewRow.Cells[2].Text.Trim();
-                                                blnChecked = chkRelease.Checked;
+                                                blnChecked = chkHold.Checked;
                                             }
 
                                             if (blnChecked)

@@ -152,11 +152,10 @@ public class FedIngTests
     [Fact]
     public void J4_ING_Hold_BlocksAtTheBank_StoresTheResultUnderTheBatch_AndGoesToTheSummary()
     {
-        // On the desktop grid the page reads ING's hold from the Release boxes, which its own check rejects: hold on the mobile layout.
-        using var b = ViewHoldings("ING", mobile: true);
+        using var b = ViewHoldings("ING");
         var before = BankState("ING", IngKey);
         var isin = before.First(h => h.Value.Free >= 3).Key;
-        MobileHold(b, isin, 3);
+        Request(b, isin, "chkHold", 3, "btnHoldRequest");
         var batch = SummaryBatch(b);
         var after = BankState("ING", IngKey);
         Assert.Equal((before[isin].Free - 3, before[isin].Blocked + 3), (after[isin].Free, after[isin].Blocked));
