@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Xml;
+using Microsoft.Practices.EnterpriseLibrary.Data;
 
 namespace FT.TradingBL
 {
@@ -15,7 +16,7 @@ namespace FT.TradingBL
         /// <summary>The scrip master rows (sSecurityDesc, sISINCode) for a scrip name (flag 0) or an ISIN (flag 1).</summary>
         public static DataTable GetScripDetails(string scrip, int searchFlag, string omConString)
         {
-            throw new NotImplementedException();
+            return DatabaseFactory.CreateDatabase(omConString).ExecuteDataSet("stp_GetScripDetails", scrip, searchFlag).Tables[0];
         }
 
         public static XmlAttribute CreateXmlAttribute(XmlDocument doc, string name, string value)

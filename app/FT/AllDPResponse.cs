@@ -26,6 +26,11 @@ namespace FT
         /// </summary>
         public void ProcessDPResponse(string bankId, NameValueCollection response, clsDPSendRequest request)
         {
+            if (bankId == "PNB")
+            {
+                ProcessPNBHold(response);
+                return;
+            }
             if (DPIFBanks.Contains(bankId))
             {
                 XElement reply = XElement.Parse(response["ResponseParameter"]);
@@ -78,9 +83,26 @@ namespace FT
             page.FindControl("gvSIBHoldingView").Visible = false;
         }
 
+        /// <summary>
+        /// PNB's CNT answer to a hold request (approvalcode "000": the OTP went to the client, else the error
+        /// code): recorded on the request txnrefno and returned as the response code.
+        /// </summary>
         public clsDPResponse ProcessDPPNBCNTResponse(string bankId, NameValueCollection response)
         {
-            throw new NotImplementedException();
+            clsDPResponse result = new clsDPResponse { RespCode = response["approvalcode"] };
+            DatabaseFactory.CreateDatabase(GenericConfigManager.DPGATEWAY_CONN_STRING).ExecuteDataSet("stp_UpdatePNBRequest", response["txnrefno"], result.RespCode);
+            return result;
+        }
+
+        /// <summary>
+        /// PNB confirmed a hold after the OTP: the request txnrefno and its scrip succeed and the account's
+        /// holding of the ISIN takes the free and blocked quantities PNB reports (freeqty, blkqty). The page
+        /// shows the result itself, so the browser stays where it is.
+        /// </summary>
+        private static void ProcessPNBHold(NameValueCollection response)
+        {
+            DatabaseFactory.CreateDatabase(GenericConfigManager.DPGATEWAY_CONN_STRING).ExecuteDataSet("stp_StorePNBHold", response["txnrefno"],
+                response["isin"], Convert.ToInt32(response["freeqty"]), Convert.ToInt32(response["blkqty"]));
         }
 
         public void ProcessINGResponse(string response)

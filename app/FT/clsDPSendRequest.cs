@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
 using FT.GenericBL;
@@ -73,12 +75,63 @@ namespace FT
         /// </summary>
         public string FormQueryString(string formCode, string url = "")
         {
+            if (formCode == "1")
+            {
+                return PNBQueryString();
+            }
+            if (formCode == "11")
+            {
+                return UCOHoldSyncQueryString(url);
+            }
             if (MessageType == "HDRQ" && IsDPIFFormCode(formCode))
             {
                 string xml = HoldingRequestXml().ToString(SaveOptions.DisableFormatting);
                 return formCode == "2" ? xml : Uri.EscapeDataString(xml);
             }
             throw new NotSupportedException("No request form " + formCode + " for message type " + MessageType);
+        }
+
+        /// <summary>
+        /// PNB (form "1"): msg (5 holdings, 1 hold, 2 release), the account (dpid, clientid), the broker, the
+        /// reference and date where set, then each scrip of a hold or release as an isin and a qty.
+        /// </summary>
+        private string PNBQueryString()
+        {
+            List<KeyValuePair<string, string>> parameters = new List<KeyValuePair<string, string>>
+            {
+                Parameter("msg", MessageValue.ToString()), Parameter("dpid", DPBenificiaryId), Parameter("clientid", ClientId),
+                Parameter("brokerid", BrokerId), Parameter("txnrefno", TransactionReferenceNo), Parameter("date", DateTime)
+            };
+            if (HoldReleaseValue != null)
+            {
+                foreach (DataRow row in HoldReleaseValue.Rows)
+                {
+                    parameters.Add(Parameter("isin", Convert.ToString(row["ISIN"])));
+                    parameters.Add(Parameter("qty", Convert.ToString(row["Quantity"])));
+                }
+            }
+            return JoinParameters(parameters);
+        }
+
+        /// <summary>UCO hold sync (form "11"): the account, the client's bank account, the reference and the return URL.</summary>
+        private string UCOHoldSyncQueryString(string returnUrl)
+        {
+            return JoinParameters(new[]
+            {
+                Parameter("dpid", DPBenificiaryId), Parameter("clientid", ClientId), Parameter("brokerid", BrokerId), Parameter("userid", UserId),
+                Parameter("txnrefno", TransactionReferenceNo), Parameter("accountno", BankAccountNo), Parameter("returnurl", returnUrl)
+            });
+        }
+
+        private static KeyValuePair<string, string> Parameter(string key, string value)
+        {
+            return new KeyValuePair<string, string>(key, value);
+        }
+
+        /// <summary>"key=value&amp;…" with each value escaped; parameters without a value are left out.</summary>
+        private static string JoinParameters(IEnumerable<KeyValuePair<string, string>> parameters)
+        {
+            return string.Join("&", parameters.Where(p => p.Value != null).Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
         }
 
         /// <summary>True for BOM's form code "2" and the DPIF bank group codes "5"-"10" and "12"-"15".</summary>
