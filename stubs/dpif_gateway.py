@@ -1,7 +1,8 @@
 # Stand-in for the DPIF XML gateways of the DP banks SIB, CBI, OBC, HDFC, ANDHRA, UBI, BOB, AXISNSDL,
 # AXISCDSL, SHCIL and BOM: /<BANKID>/<action> takes sRequestParm (query string or form body) holding a
 # <DPIFTXN> request and answers in the reply shape the page reads for that bank. Its state, the holdings
-# (free and blocked quantity per account and ISIN) of each bank, comes from data/dpif_holdings.json.
+# (free and blocked quantity per account and ISIN) of each bank, comes from data/dpif_holdings.json;
+# AddHolding (HARQ) blocks free shares, ReleaseHolding (HRRQ) frees blocked ones.
 # GET /<BANKID>/State?ClientKey=... shows an account's holdings as JSON (for tests).
 import json
 import os
@@ -17,7 +18,7 @@ with open(os.path.join(os.path.dirname(os.path.abspath(__file__)), "data", "dpif
     BANKS = json.load(f)  # bank -> {"error": [code, text], "accounts": {client key -> {isin -> {name, free, blocked}}}}
 LOCK = threading.Lock()
 
-# Reply shapes (CheckHoldingViewResponse): HDFC keeps RESPCD/RESPDESC in TXNDTL1, the others in TXNDTL;
+# Reply shapes (CheckHoldingViewResponse): HDFC keeps HDRP's RESPCD/RESPDESC in TXNDTL1, the others in TXNDTL;
 # SIB counts its records in TXNHDR, SHCIL in TXNDTL and succeeds with "00000"; OBC and HDFC answer plain
 # XML, the others wrap it in an escaped <string> element.
 DETAIL = {"HDFC": "TXNDTL1"}
@@ -40,7 +41,7 @@ def reply(bank, request, msg_type, records, error=None):
     add(header, "MSGTP", msg_type)
     add(header, "TXNREFNO", request.findtext("TXNHDR/TXNREFNO", ""))
     add(header, "DTTM", datetime.now().strftime("%Y%m%d%H:%M:%S"))
-    detail = add(root, DETAIL.get(bank, "TXNDTL"))
+    detail = add(root, DETAIL.get(bank, "TXNDTL") if msg_type == "HDRP" else "TXNDTL")
     code, text = error or ("00000" if bank == "SHCIL" else "0000", "SUCCESS")
     add(detail, "RESPCD", code)
     add(detail, "RESPDESC", text)
@@ -67,7 +68,43 @@ def holding_details(bank, request):
     return reply(bank, request, "HDRP", records)
 
 
-ACTIONS = {"HoldingDetails": holding_details}
+SCRIP_ERRORS = {"ISIN": ("HR04", "ISIN is not held in the demat account"),
+                "HARQ": ("HR05", "Quantity to hold exceeds the free balance"),
+                "HRRQ": ("HR06", "Quantity to release exceeds the blocked balance")}
+
+
+def hold_release(bank, request):
+    """HARQ -> HARP blocks free shares, HRRQ -> HRRP frees blocked ones, scrip by scrip (HARQDTL/HRRQDTL).
+    Each scrip's result goes into the one HARPDTL/HRRPDTL as SRNO, ISIN, QTY, RESPCD and RESPDESC
+    ("Success" or "Failure"), a failure followed by REASON, the bank's text; an unknown account gets the
+    bank's error for the whole request."""
+    msg_type = request.findtext("TXNHDR/MSGTP")
+    hold = msg_type == "HARQ"
+    answer = "HARP" if hold else "HRRP"
+    results = ET.Element(answer + "DTL")
+    account = BANKS[bank]["accounts"].get(request.findtext("TXNDTL/CLNTKEY", ""))
+    if msg_type not in ("HARQ", "HRRQ") or account is None:
+        return reply(bank, request, answer, [results], BANKS[bank]["error"])
+    for scrip in request.iter(msg_type + "DTL"):
+        isin, qty = scrip.findtext("ISIN", ""), int(scrip.findtext("QTY", "0"))
+        h = account.get(isin)
+        error = SCRIP_ERRORS["ISIN"] if h is None else None
+        if h is not None and not 0 < qty <= h["free" if hold else "blocked"]:
+            error = SCRIP_ERRORS[msg_type]
+        if error is None:
+            moved = qty if hold else -qty
+            h["free"] -= moved
+            h["blocked"] += moved
+        for tag, value in (("SRNO", scrip.findtext("SRNO", "")), ("ISIN", isin), ("QTY", qty),
+                           ("RESPCD", error[0] if error else "00000" if bank == "SHCIL" else "0000"),
+                           ("RESPDESC", "Failure" if error else "Success")):
+            add(results, tag, value)
+        if error:
+            add(results, "REASON", error[1])
+    return reply(bank, request, answer, [results])
+
+
+ACTIONS = {"HoldingDetails": holding_details, "AddHolding": hold_release, "ReleaseHolding": hold_release}
 
 
 class Handler(BaseHTTPRequestHandler):
