@@ -58,6 +58,6 @@ INSERT INTO tblFeedLTP VALUES
   ('INE585B01010', 1, 10999, 'MARUTI', 12150.00), ('INE075A01022', 1, 3787, 'WIPRO', 478.30);
 
 INSERT INTO tblPGProducts VALUES
-  ('NSECM', 'NSE Cash', '1', '10.0.0.5', '', 16, 1, TRUE, 1),
-  ('BSECM', 'BSE Cash', '1', '10.0.0.5', '', 64, 1, TRUE, 2),
-  ('NSEFO', 'NSE Derivatives', '1', '10.0.0.5', '', 2, 1, TRUE, 3);
+  ('1', 'NSE Cash', '1', '10.0.0.5', '', 16, 1, TRUE, 1),
+  ('2', 'BSE Cash', '1', '10.0.0.5', '', 64, 1, TRUE, 2),
+  ('3', 'NSE Derivatives', '1', '10.0.0.5', '', 2, 1, TRUE, 3);
