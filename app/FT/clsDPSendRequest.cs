@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
 using FT.GenericBL;
@@ -73,6 +74,12 @@ namespace FT
         /// </summary>
         public string FormQueryString(string formCode, string url = "")
         {
+            // Hold (HARQ) and release (HRRQ) at the DPIF banks and BOM: encoded as the holdings request is.
+            if ((MessageType == "HARQ" || MessageType == "HRRQ") && IsDPIFFormCode(formCode))
+            {
+                string xml = HoldReleaseRequestXml().ToString(SaveOptions.DisableFormatting);
+                return formCode == "2" ? xml : Uri.EscapeDataString(xml);
+            }
             if (MessageType == "HDRQ" && IsDPIFFormCode(formCode))
             {
                 string xml = HoldingRequestXml().ToString(SaveOptions.DisableFormatting);
@@ -113,6 +120,22 @@ namespace FT
                     new XElement("DMATACNO", DematAccNo ?? ""),
                     new XElement("ISIN", ISIN ?? ""),
                     new XElement("PAGENO", CurrentPageNo)));
+        }
+
+        /// <summary>
+        /// A hold or release request: the holdings request's header and account, plus the number of
+        /// scrips (RECCNT), their total quantity (TOTQTY) and one HARQDTL/HRRQDTL per row of
+        /// HoldReleaseDetails (serial number, ISIN, quantity, scrip name).
+        /// </summary>
+        private XElement HoldReleaseRequestXml()
+        {
+            XElement xml = HoldingRequestXml();
+            xml.Element("TXNHDR").Add(new XElement("RECCNT", RecordCount));
+            xml.Element("TXNDTL").Add(new XElement("TOTQTY", TotalBlockedQty),
+                HoldReleaseDetails.Rows.Cast<DataRow>().Select(row => new XElement(MessageType + "DTL",
+                    new XElement("SRNO", row["SRNO"]), new XElement("ISIN", row["ISIN"]),
+                    new XElement("QTY", row["Quantity"]), new XElement("SCRIPNM", row["ScripName"]))));
+            return xml;
         }
 
         /// <summary>
