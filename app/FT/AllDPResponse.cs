@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Data;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
@@ -35,6 +37,11 @@ namespace FT
                     ProcessHoldingView(bankId, reply);
                     return;
                 }
+                if (messageType == "HARP" || messageType == "HRRP")
+                {
+                    ProcessHoldRelease(bankId, reply, messageType == "HARP");
+                    return;
+                }
                 throw new NotSupportedException("No processing for DPIF message " + messageType + " of " + bankId);
             }
             throw new NotSupportedException("No reply processing for bank " + bankId);
@@ -67,6 +74,65 @@ namespace FT
                     (int)row.Element("FREEQTY"), (int)row.Element("BLKQTY"), (int)row.Element("AVLQTY"));
             }
             ReturnToHoldingView("HDRP", bankId, null);
+        }
+
+        /// <summary>The order-management message code of an allocation (deallocations use DP_DEALLOCATION_MSGCODE).</summary>
+        private const int AllocationRequestType = 1;
+
+        /// <summary>
+        /// HARP (hold) or HRRP (release): marks the request of the reply's TXNREFNO answered and each of its
+        /// scrips (SRNO, ISIN, QTY, RESPCD, RESPDESC and a failure's REASON in HARPDTL/HRRPDTL) SUCCESS or
+        /// FAILURE; a scrip's success moves its quantity between free and blocked in the stored holdings and
+        /// tells the order-management server: an allocation for shares held, a deallocation for shares freed
+        /// at AXIS (the page deallocates the other banks' releases before sending them). Then returns to the
+        /// holding view. A reply whose RESPCD is not a success code shows the bank's RESPDESC instead.
+        /// </summary>
+        private static void ProcessHoldRelease(string bankId, XElement reply, bool hold)
+        {
+            string code = (string)reply.Descendants("RESPCD").FirstOrDefault();
+            string description = (string)reply.Descendants("RESPDESC").FirstOrDefault();
+            Database db = DatabaseFactory.CreateDatabase(GenericConfigManager.DPGATEWAY_CONN_STRING);
+            DataRow request = db.ExecuteDataSet("stp_UpdateDPBankRequestStatus", (string)reply.Descendants("TXNREFNO").First(),
+                IsSuccessCode(code) ? "SUCCESS" : "FAILURE", description).Tables[0].Rows[0];
+            if (!IsSuccessCode(code))
+            {
+                ShowBankError(description);
+                return;
+            }
+            string batchId = Convert.ToString(request["sBatchId"]);
+            string userId = Convert.ToString(request["sUserId"]);
+            string groupId = Convert.ToString(request["sGroupId"]);
+            var scrips = new List<Dictionary<string, string>>();
+            foreach (XElement element in reply.Descendants(hold ? "HARPDTL" : "HRRPDTL").First().Elements())
+            {
+                if (element.Name == "SRNO")
+                {
+                    scrips.Add(new Dictionary<string, string>());
+                }
+                scrips[scrips.Count - 1][element.Name.LocalName] = element.Value;
+            }
+            User user = SessionManager.GetLoggedinUser;
+            foreach (Dictionary<string, string> scrip in scrips)
+            {
+                bool success = IsSuccessCode(scrip["RESPCD"]);
+                int heldQty = hold ? Convert.ToInt32(scrip["QTY"]) : -Convert.ToInt32(scrip["QTY"]);
+                db.ExecuteDataSet("stp_UpdateDPRequestScripResult", batchId, scrip["ISIN"], success ? "SUCCESS" : "FAILURE",
+                    scrip.ContainsKey("REASON") ? scrip["REASON"] : scrip["RESPDESC"], userId, groupId, bankId, heldQty);
+                if (success && (hold || bankId.StartsWith("AXIS")))
+                {
+                    new clsDPOMSRequest().DPAllocDeallocRequest(user.UserInfo.OMIP, user.UserInfo.OMConString, GenericConfigManager.DPGATEWAY_CONN_STRING,
+                        userId, groupId, "NSE", bankId, scrip["ISIN"], Convert.ToString(request["sDPBeneficiaryId"]), heldQty, 0,
+                        Convert.ToString(request["sUserCode"]), 0, 0, hold ? AllocationRequestType : Convert.ToInt32(ConfigManager.DP_DEALLOCATION_MSGCODE),
+                        "", new clsDPSendRequest().GetDPTransactionRefNo(userId), user.ManagerVersion);
+                }
+            }
+            ReturnToHoldingView(hold ? "HARP" : "HRRP", bankId, batchId);
+        }
+
+        /// <summary>A DPIF response code of success: "0000", or SHCIL's "00000".</summary>
+        private static bool IsSuccessCode(string code)
+        {
+            return code == "0000" || code == "00000";
         }
 
         /// <summary>Shows a bank's error text on the page being processed and hides both holding grids.</summary>
