@@ -1,0 +1,292 @@
+using System.Text.Json;
+using System.Web;
+using AngleSharp.Dom;
+using AngleSharp.Html.Dom;
+using MySqlConnector;
+using Xunit;
+
+namespace DPHoldingView.Tests;
+
+/// <summary>
+/// J4 (hold), J5 (release), J7 (the bank's result after the page comes back) and J6 (return URL) at the DPIF banks
+/// and BOM, through the running site, the DPIF gateway stand-in (/BANK/State) and the order-management stand-in (/State).
+/// </summary>
+public class HoldReleaseTests
+{
+    static readonly int Offset = Site.Root.Port - 8080;
+    static readonly HttpClient Http = new HttpClient();
+    static readonly Dictionary<string, string> Keys = new() { ["SIB"] = "IN30010110000001", ["BOB"] = "IN30010710000007", ["BOM"] = "IN30011110000011", ["AXISNSDL"] = "IN30010810000008" };
+
+    static (int Free, int Blocked) BankState(string bank, string isin)
+    {
+        var h = JsonDocument.Parse(Http.GetStringAsync($"http://127.0.0.1:{8091 + Offset}/{bank}/State?ClientKey={Keys[bank]}").Result).RootElement.GetProperty(isin);
+        return (h.GetProperty("free").GetInt32(), h.GetProperty("blocked").GetInt32());
+    }
+
+    static JsonElement Oms() => JsonDocument.Parse(Http.GetStringAsync($"http://127.0.0.1:{8096 + Offset}/State?UserId=DEMO01").Result).RootElement;
+
+    /// <summary>The order-management server's allocation of the ISIN (an untouched one has the seed's "INE*" 1000).</summary>
+    static int Allocation(string isin) => Oms().GetProperty("allocations").TryGetProperty(isin, out var q) ? q.GetInt32() : 1000;
+
+    static List<string> Column(string sql)
+    {
+        using var conn = new MySqlConnection(Settings.ConnectionString);
+        conn.Open();
+        using var reader = new MySqlCommand(sql, conn).ExecuteReader();
+        var values = new List<string>();
+        while (reader.Read()) values.Add(Convert.ToString(reader.GetValue(0)));
+        return values;
+    }
+
+    static void Sql(string sql)
+    {
+        using var conn = new MySqlConnection(Settings.ConnectionString);
+        conn.Open();
+        new MySqlCommand(sql, conn).ExecuteNonQuery();
+    }
+
+    static string Msg(string code) => Column($"SELECT sMsgValue FROM tblMessages WHERE sMsgCode='{code}'").Single();
+
+    static string Alert(string text) => "alert('" + text + "')";
+
+    /// <summary>Opens the page, picks the bank and views the first account's holdings.</summary>
+    static Browser View(string bank)
+    {
+        var b = new Browser().Get(Site.PageWithIdentity());
+        if (b.Value("ddlDPBank") != bank)
+            b.Postback(eventTarget: b.Name("ddlDPBank"), fields: new Dictionary<string, string> { [b.Name("ddlDPBank")] = bank });
+        b.Postback("btnViewHoldings");
+        Assert.Contains("msg=HDRP", b.Url.Query);
+        return b;
+    }
+
+    static List<IHtmlTableRowElement> Rows(Browser b) =>
+        ((IHtmlTableElement)b.Find("gvHoldingView")).Rows.Where(r => r.Cells.Length > 8 && r.Cells[0].LocalName == "td").ToList();
+
+    static IHtmlTableRowElement Row(Browser b, string isin) => Rows(b).Single(r => r.Cells[2].TextContent.Trim() == isin);
+
+    /// <summary>The grid's free (cell 5) and blocked (cell 4) quantity of the ISIN.</summary>
+    static (int Free, int Blocked) Grid(Browser b, string isin)
+    {
+        var r = Row(b, isin);
+        return (int.Parse(r.Cells[5].TextContent), int.Parse(r.Cells[4].TextContent));
+    }
+
+    /// <summary>Ticks the box (none when null) of each ISIN's row, types its quantity (null: none) and clicks the button.</summary>
+    static Browser Submit(Browser b, string button, string box, params (string Isin, string Qty)[] scrips)
+    {
+        var fields = new Dictionary<string, string>();
+        foreach (var (isin, qty) in scrips)
+        {
+            var row = Row(b, isin);
+            if (box != null) fields[row.QuerySelector($"[id$='{box}']").GetAttribute("name")] = "on";
+            if (qty != null) fields[row.QuerySelector("[id$='txtQuantity']").GetAttribute("name")] = qty;
+        }
+        return b.Postback(button, fields: fields);
+    }
+
+    /// <summary>The status and text of each scrip of the batch the page came back with.</summary>
+    static List<string> BatchScrips(Browser b) =>
+        Column($"SELECT CONCAT(sISIN, ' ', sStatus, ' ', IFNULL(sRespDesc, '')) FROM tblDPRequestScrips WHERE sBatchId='{HttpUtility.ParseQueryString(b.Url.Query)["BatchId"]}'");
+
+    [Theory]
+    // A GET bank, a POST bank (with the bank's result message) and BOM.
+    [InlineData("SIB", "INE397D01024")]
+    [InlineData("BOB", "INE154A01025")]
+    [InlineData("BOM", "INE733E01010")]
+    public void J4_J5_HoldTen_ThenReleaseFour_MovesSharesAndTellsTheManager(string bank, string isin)
+    {
+        using var b = View(bank);
+        var (free, blocked) = Grid(b, isin);
+        var allocated = Allocation(isin);
+
+        Submit(b, "btnHoldRequest", "chkHold", (isin, "10"));
+        Assert.Contains("msg=HARP", b.Url.Query);
+        Assert.Equal((free - 10, blocked + 10), Grid(b, isin));
+        Assert.Equal((free - 10, blocked + 10), BankState(bank, isin));
+        Assert.Equal(new[] { isin + " SUCCESS Success" }, BatchScrips(b));
+        Assert.Equal(allocated + 10, Allocation(isin));
+        Assert.Equal(bank == "BOB", b.Html.Contains(Alert(Msg("PG32"))));
+
+        Submit(b, "btnReleaseRequest", "chkRelease", (isin, "4"));
+        Assert.Contains("msg=HRRP", b.Url.Query);
+        Assert.Equal((free - 6, blocked + 6), Grid(b, isin));
+        Assert.Equal((free - 6, blocked + 6), BankState(bank, isin));
+        Assert.Equal(new[] { isin + " SUCCESS Success" }, BatchScrips(b));
+        Assert.Equal(allocated + 6, Allocation(isin));
+        Assert.Equal(bank == "BOB", b.Html.Contains(Alert(Msg("PG33"))));
+    }
+
+    [Fact]
+    public void J4_J5_BOB_HoldAll_BlocksEveryFreeShare_ReleaseAll_FreesEveryBlockedOne()
+    {
+        using var b = View("BOB");
+        var before = Rows(b).ToDictionary(r => r.Cells[2].TextContent.Trim(), r => int.Parse(r.Cells[3].TextContent));
+        var withFree = before.Keys.Where(isin => Grid(b, isin).Free > 0).Select(isin => (isin, (string)null)).ToArray();
+        Assert.NotEmpty(withFree);
+
+        Submit(b, "btnHoldAllRequest", "chkHold", withFree);
+        Assert.Contains("msg=HARP", b.Url.Query);
+        Assert.Contains(Alert(Msg("PG32")), b.Html);
+        foreach (var (isin, total) in before)
+        {
+            Assert.Equal((0, total), Grid(b, isin));
+            Assert.Equal((0, total), BankState("BOB", isin));
+        }
+
+        Submit(b, "btnReleaseAllRequest", "chkRelease", before.Keys.Select(isin => (isin, (string)null)).ToArray());
+        Assert.Contains("msg=HRRP", b.Url.Query);
+        Assert.Contains(Alert(Msg("PG33")), b.Html);
+        foreach (var (isin, total) in before)
+            Assert.Equal((total, 0), BankState("BOB", isin));
+    }
+
+    [Fact]
+    public void J7_BOB_RefusesAQuantityNoLongerFree_ShowsPG34_AndKeepsTheShares()
+    {
+        const string isin = "INE062A01020";
+        using var stale = View("BOB");
+        using var other = View("BOB");
+        var free = Grid(stale, isin).Free;
+        Assert.True(free > 0);
+        Submit(other, "btnHoldRequest", "chkHold", (isin, free.ToString()));
+        var afterOther = BankState("BOB", isin);
+        var allocated = Allocation(isin);
+
+        // The stale page still offers the free shares; the bank refuses the scrip.
+        Submit(stale, "btnHoldRequest", "chkHold", (isin, free.ToString()));
+        Assert.Contains("msg=HARP", stale.Url.Query);
+        Assert.Contains(Alert(Msg("PG34")), stale.Html);
+        Assert.Equal(new[] { isin + " FAILURE Quantity to hold exceeds the free balance" }, BatchScrips(stale));
+        Assert.Equal(afterOther, BankState("BOB", isin));
+        Assert.Equal(afterOther, Grid(stale, isin));
+        Assert.Equal(allocated, Allocation(isin));
+
+        Submit(other, "btnReleaseRequest", "chkRelease", (isin, free.ToString()));
+        Assert.Equal(free, BankState("BOB", isin).Free);
+    }
+
+    [Theory]
+    // A scrip ticked with a bad quantity after one ticked with a good one (the page reports a bad first
+    // ticked scrip as nothing selected), nothing ticked, or the other action's box ticked.
+    [InlineData("btnHoldRequest", null, "5", "Please select Hold for Hold Request")]
+    [InlineData("btnHoldRequest", "chkRelease", "5", "Please select Hold for Hold Request")]
+    [InlineData("btnHoldRequest", "chkHold", "", "Please enter Quantity")]
+    [InlineData("btnHoldRequest", "chkHold", "ab", "Please enter valid Quantity")]
+    [InlineData("btnHoldRequest", "chkHold", "0", "Please enter Quantity greater than 0")]
+    [InlineData("btnHoldRequest", "chkHold", "100000", "Quantity to Hold should not be greater than Available DP Balance Quantity")]
+    [InlineData("btnReleaseRequest", null, "5", "Please select Release for Release Request")]
+    [InlineData("btnReleaseRequest", "chkHold", "5", "Please select Release for Release Request")]
+    [InlineData("btnReleaseRequest", "chkRelease", "", "Please enter Quantity")]
+    [InlineData("btnReleaseRequest", "chkRelease", "1.5", "Please enter valid Quantity")]
+    [InlineData("btnReleaseRequest", "chkRelease", "-3", "Please enter Quantity greater than 0")]
+    [InlineData("btnReleaseRequest", "chkRelease", "100000", "Quantity to Release should not be greater than Blocked Quantity")]
+    public void J4_J5_InvalidSelection_ShowsTheMessage_AndSendsNothing(string button, string box, string qty, string message)
+    {
+        const string good = "INE238A01034", bad = "INE002A01018"; // rows 1 and 10 at SIB, both with free and blocked shares
+        using var b = View("SIB");
+        var state = (BankState("SIB", good), BankState("SIB", bad));
+        var scrips = box == (button == "btnHoldRequest" ? "chkHold" : "chkRelease") ? new[] { (good, "1"), (bad, qty) } : new[] { (bad, qty) };
+        Submit(b, button, box, scrips);
+        Assert.Equal(message, b.Text("lblDPErrMsg"));
+        Assert.Contains("msg=HDRP", b.Url.Query);
+        Assert.Equal(state, (BankState("SIB", good), BankState("SIB", bad)));
+    }
+
+    [Fact]
+    public void J5_ReleaseTheManagerRefuses_ShowsNotEnoughQuantity_AndSendsNothing()
+    {
+        const string isin = "INE237A01028"; // 15 blocked at SIB, 5 allocated at the order-management server
+        using var b = View("SIB");
+        var state = BankState("SIB", isin);
+        var allocated = Allocation(isin);
+        Assert.True(allocated < 10 && state.Blocked >= 10);
+        var mark = SiteLog.Mark();
+        Submit(b, "btnReleaseRequest", "chkRelease", (isin, "10"));
+        Assert.Contains("Message : Not enough Quantity available for Release", b.Html);
+        Assert.NotNull(mark.WaitForLine("Release Response from Manager - Y|-227"));
+        Assert.Equal(state, BankState("SIB", isin));
+        Assert.Equal(allocated, Allocation(isin));
+    }
+
+    [Theory]
+    // The description of stp_PGBOBGetErrorCodeDetails('-2'): message mode 1 in the label, others as an alert.
+    [InlineData(1)]
+    [InlineData(0)]
+    public void J4_ManagerDown_BOBHold_ShowsTheManagersErrorDescription(int mode)
+    {
+        const string isin = "INE154A01025";
+        var description = Column("SELECT sErrorDesc FROM tblPGErrorCodes WHERE sErrorCode='-2'").Single();
+        using var b = View("BOB");
+        var state = BankState("BOB", isin);
+        Sql($"UPDATE tblManagerStatus SET sStatus='1' WHERE sManagerId='1'; UPDATE tblPGErrorCodes SET nMessageMode={mode} WHERE sErrorCode='-2'");
+        try
+        {
+            Submit(b, "btnHoldRequest", "chkHold", (isin, "1"));
+            if (mode == 1) Assert.Equal(description, b.Text("lblErrMsg"));
+            else Assert.Contains(Alert(description), b.Html);
+            Assert.Equal(state, BankState("BOB", isin));
+        }
+        finally
+        {
+            Sql("UPDATE tblManagerStatus SET sStatus='0' WHERE sManagerId='1'; UPDATE tblPGErrorCodes SET nMessageMode=1 WHERE sErrorCode='-2'");
+        }
+    }
+
+    [Fact]
+    public void J5_AXIS_ReleaseBeyondTheFunds_RefusedForCollateral_ThenAReleaseWithinThemIsSent()
+    {
+        const string isin = "INE238A01034"; // LCP 1050 less a 25 % haircut: 787.50 a share
+        using var b = View("AXISNSDL");
+        var (free, blocked) = BankState("AXISNSDL", isin);
+        Submit(b, "btnHoldRequest", "chkHold", (isin, "10"));
+        Assert.Contains(Alert(Msg("PG32")), b.Html);
+        Assert.Equal((free - 10, blocked + 10), BankState("AXISNSDL", isin));
+        var allocated = Allocation(isin);
+
+        // Funds cut to a hundredth (the lowest of product 1's periodicities, 1800, less the 500 reserve) cannot
+        // cover the 7875 of collateral that 10 shares carry.
+        Sql("UPDATE tblRMSFunds SET nAvailableBalance = nAvailableBalance / 100 WHERE sUserId='DEMO01'");
+        try
+        {
+            Submit(b, "btnReleaseRequest", "chkRelease", (isin, "10"));
+            Assert.Contains("Message : Not enough Collateral available for Release", b.Html);
+            Assert.Equal((free - 10, blocked + 10), BankState("AXISNSDL", isin));
+        }
+        finally
+        {
+            Sql("UPDATE tblRMSFunds SET nAvailableBalance = nAvailableBalance * 100 WHERE sUserId='DEMO01'");
+        }
+
+        var released = Oms().GetProperty("releasedCollateral").TryGetProperty("1", out var r) ? r.GetDouble() : 0;
+        Submit(b, "btnReleaseRequest", "chkRelease", (isin, "4"));
+        Assert.Contains(Alert(Msg("PG33")), b.Html);
+        Assert.Equal((free - 6, blocked + 6), BankState("AXISNSDL", isin));
+        Assert.Equal(released + 3150, Oms().GetProperty("releasedCollateral").GetProperty("1").GetDouble());
+        Assert.Equal(allocated - 4, Allocation(isin));
+    }
+
+    [Theory]
+    [InlineData("Error.aspx", "/DPGateway/Error.aspx")]
+    [InlineData("/DPGateway/Error.aspx?x=1", "/DPGateway/Error.aspx")]
+    [InlineData("http://127.0.0.1:{gateway}/SIB/State?ClientKey=IN30010110000001", "/SIB/State")] // same host, other port
+    [InlineData("http://elsewhere.example/", null)]
+    [InlineData("//elsewhere.example/x", null)]
+    [InlineData("javascript:alert(1)", null)]
+    public void J6_ReleaseSubmit_FollowsOnlyAReturnUrlOnThisHost(string url, string expectedPath)
+    {
+        url = url.Replace("{gateway}", (8091 + Offset).ToString());
+        using var b = new Browser().Get(Site.PageWithIdentity());
+        var mark = SiteLog.Mark();
+        b.Postback("btnReleaseSubmit", fields: new Dictionary<string, string> { [b.Name("hidReturnURL")] = url });
+        if (expectedPath != null)
+        {
+            Assert.Equal(expectedPath, b.Url.AbsolutePath);
+        }
+        else
+        {
+            Assert.EndsWith("/" + Site.Page, b.Url.AbsolutePath);
+            Assert.NotNull(mark.WaitForLine("btnReleaseSubmit_Click", "Return URL is not on this site"));
+        }
+    }
+}
