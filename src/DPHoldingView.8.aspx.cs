@@ -239,7 +239,7 @@ public partial class DPGateway_DPHoldingView : BasePage
 
                 // Reached with an empty message only when no row had Hold ticked. This also covers
                 // an empty grid.
-                if (!bIsHoldChecked)
+                if (!bIsHoldChecked && strMessage == string.Empty)
                 {
                     strMessage = "Please select Hold for Hold Request";
                 }
@@ -383,7 +383,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                     }
                 }
 
-                if (!bIsReleaseChecked)
+                if (!bIsReleaseChecked && strMessage == string.Empty)
                 {
                     strMessage = "Please select Release for Release Request";
                 }

@@ -167,8 +167,7 @@ public class HoldReleaseTests
     }
 
     [Theory]
-    // A scrip ticked with a bad quantity after one ticked with a good one (the page reports a bad first
-    // ticked scrip as nothing selected), nothing ticked, or the other action's box ticked.
+    // A scrip ticked with a bad quantity, nothing ticked, or the other action's box ticked.
     [InlineData("btnHoldRequest", null, "5", "Please select Hold for Hold Request")]
     [InlineData("btnHoldRequest", "chkRelease", "5", "Please select Hold for Hold Request")]
     [InlineData("btnHoldRequest", "chkHold", "", "Please enter Quantity")]
@@ -183,14 +182,13 @@ public class HoldReleaseTests
     [InlineData("btnReleaseRequest", "chkRelease", "100000", "Quantity to Release should not be greater than Blocked Quantity")]
     public void J4_J5_InvalidSelection_ShowsTheMessage_AndSendsNothing(string button, string box, string qty, string message)
     {
-        const string good = "INE238A01034", bad = "INE002A01018"; // rows 1 and 10 at SIB, both with free and blocked shares
+        const string isin = "INE002A01018"; // at SIB, with free and blocked shares
         using var b = View("SIB");
-        var state = (BankState("SIB", good), BankState("SIB", bad));
-        var scrips = box == (button == "btnHoldRequest" ? "chkHold" : "chkRelease") ? new[] { (good, "1"), (bad, qty) } : new[] { (bad, qty) };
-        Submit(b, button, box, scrips);
+        var state = BankState("SIB", isin);
+        Submit(b, button, box, (isin, qty));
         Assert.Equal(message, b.Text("lblDPErrMsg"));
         Assert.Contains("msg=HDRP", b.Url.Query);
-        Assert.Equal(state, (BankState("SIB", good), BankState("SIB", bad)));
+        Assert.Equal(state, BankState("SIB", isin));
     }
 
     [Fact]
