@@ -17,6 +17,11 @@ public static class Site
     /// <summary>The desktop page opened with the demo identity, plus any extra query text ("&amp;a=b").</summary>
     public static string PageWithIdentity(string extra = "") => Page + "?" + Identity + extra;
     static string WithSlash(string u) => u.EndsWith('/') ? u : u + "/";
+
+    /// <summary>The order-management server's allocation of the ISIN to the demo client (an untouched "INE*" ISIN has the seed's 1000).</summary>
+    public static int OmsAllocation(string isin) =>
+        System.Text.Json.JsonDocument.Parse(new HttpClient().GetStringAsync($"http://127.0.0.1:{8096 + Root.Port - 8080}/State?UserId=DEMO01").Result)
+            .RootElement.GetProperty("allocations").TryGetProperty(isin, out var q) ? q.GetInt32() : 1000;
 }
 
 /// <summary>

@@ -2,8 +2,8 @@ using System.Net;
 using System.Text.Json;
 using AngleSharp.Dom;
 using AngleSharp.Html.Dom;
-using MySqlConnector;
 using Xunit;
+using static DPHoldingView.Tests.Db;
 
 namespace DPHoldingView.Tests;
 
@@ -27,28 +27,7 @@ public class FedIngTests
             p => (p.Value.GetProperty("name").GetString(), p.Value.GetProperty("free").GetInt32(), p.Value.GetProperty("blocked").GetInt32()));
     }
 
-    static int OmsAllocation(string isin)
-    {
-        var json = Http.GetStringAsync($"http://127.0.0.1:{8096 + Offset}/State?UserId=DEMO01").Result;
-        return JsonDocument.Parse(json).RootElement.GetProperty("allocations").TryGetProperty(isin, out var q) ? q.GetInt32() : 1000;
-    }
 
-    static List<object[]> Query(string sql)
-    {
-        using var conn = new MySqlConnection(Settings.ConnectionString);
-        conn.Open();
-        using var reader = new MySqlCommand(sql, conn).ExecuteReader();
-        var rows = new List<object[]>();
-        while (reader.Read())
-        {
-            var row = new object[reader.FieldCount];
-            reader.GetValues(row);
-            rows.Add(row);
-        }
-        return rows;
-    }
-
-    static void Sql(string sql) => Query(sql);
 
     /// <summary>Opens the page (desktop, or the mobile layout of IWIN), picks the bank and clicks View Holdings for the account (default: the first).</summary>
     static Browser ViewHoldings(string bank, string account = null, Browser b = null, bool mobile = false)
@@ -168,12 +147,12 @@ public class FedIngTests
         using var b = ViewHoldings("ING");
         var before = BankState("ING", IngKey);
         var isin = before.First(h => h.Value.Blocked >= 2).Key;
-        var allocated = OmsAllocation(isin);
+        var allocated = Site.OmsAllocation(isin);
         Request(b, isin, "chkRelease", 2, "btnReleaseRequest");
         var batch = SummaryBatch(b);
         var after = BankState("ING", IngKey);
         Assert.Equal((before[isin].Free + 2, before[isin].Blocked - 2), (after[isin].Free, after[isin].Blocked));
-        Assert.Equal(allocated - 2, OmsAllocation(isin));
+        Assert.Equal(allocated - 2, Site.OmsAllocation(isin));
         Assert.Equal(new[] { ("HRRQ", isin, 2, "SUCCESS") }, Batch(batch));
     }
 

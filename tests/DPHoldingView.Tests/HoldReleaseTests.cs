@@ -2,8 +2,8 @@ using System.Text.Json;
 using System.Web;
 using AngleSharp.Dom;
 using AngleSharp.Html.Dom;
-using MySqlConnector;
 using Xunit;
+using static DPHoldingView.Tests.Db;
 
 namespace DPHoldingView.Tests;
 
@@ -25,25 +25,8 @@ public class HoldReleaseTests
 
     static JsonElement Oms() => JsonDocument.Parse(Http.GetStringAsync($"http://127.0.0.1:{8096 + Offset}/State?UserId=DEMO01").Result).RootElement;
 
-    /// <summary>The order-management server's allocation of the ISIN (an untouched one has the seed's "INE*" 1000).</summary>
-    static int Allocation(string isin) => Oms().GetProperty("allocations").TryGetProperty(isin, out var q) ? q.GetInt32() : 1000;
+    static List<string> Column(string sql) => Query(sql).Select(r => Convert.ToString(r[0])).ToList();
 
-    static List<string> Column(string sql)
-    {
-        using var conn = new MySqlConnection(Settings.ConnectionString);
-        conn.Open();
-        using var reader = new MySqlCommand(sql, conn).ExecuteReader();
-        var values = new List<string>();
-        while (reader.Read()) values.Add(Convert.ToString(reader.GetValue(0)));
-        return values;
-    }
-
-    static void Sql(string sql)
-    {
-        using var conn = new MySqlConnection(Settings.ConnectionString);
-        conn.Open();
-        new MySqlCommand(sql, conn).ExecuteNonQuery();
-    }
 
     static string Msg(string code) => Column($"SELECT sMsgValue FROM tblMessages WHERE sMsgCode='{code}'").Single();
 
@@ -98,14 +81,14 @@ public class HoldReleaseTests
     {
         using var b = View(bank);
         var (free, blocked) = Grid(b, isin);
-        var allocated = Allocation(isin);
+        var allocated = Site.OmsAllocation(isin);
 
         Submit(b, "btnHoldRequest", "chkHold", (isin, "10"));
         Assert.Contains("msg=HARP", b.Url.Query);
         Assert.Equal((free - 10, blocked + 10), Grid(b, isin));
         Assert.Equal((free - 10, blocked + 10), BankState(bank, isin));
         Assert.Equal(new[] { isin + " SUCCESS Success" }, BatchScrips(b));
-        Assert.Equal(allocated + 10, Allocation(isin));
+        Assert.Equal(allocated + 10, Site.OmsAllocation(isin));
         Assert.Equal(bank == "BOB", b.Html.Contains(Alert(Msg("PG32"))));
 
         Submit(b, "btnReleaseRequest", "chkRelease", (isin, "4"));
@@ -113,7 +96,7 @@ public class HoldReleaseTests
         Assert.Equal((free - 6, blocked + 6), Grid(b, isin));
         Assert.Equal((free - 6, blocked + 6), BankState(bank, isin));
         Assert.Equal(new[] { isin + " SUCCESS Success" }, BatchScrips(b));
-        Assert.Equal(allocated + 6, Allocation(isin));
+        Assert.Equal(allocated + 6, Site.OmsAllocation(isin));
         Assert.Equal(bank == "BOB", b.Html.Contains(Alert(Msg("PG33"))));
     }
 
@@ -151,7 +134,7 @@ public class HoldReleaseTests
         Assert.True(free > 0);
         Submit(other, "btnHoldRequest", "chkHold", (isin, free.ToString()));
         var afterOther = BankState("BOB", isin);
-        var allocated = Allocation(isin);
+        var allocated = Site.OmsAllocation(isin);
 
         // The stale page still offers the free shares; the bank refuses the scrip.
         Submit(stale, "btnHoldRequest", "chkHold", (isin, free.ToString()));
@@ -160,7 +143,7 @@ public class HoldReleaseTests
         Assert.Equal(new[] { isin + " FAILURE Quantity to hold exceeds the free balance" }, BatchScrips(stale));
         Assert.Equal(afterOther, BankState("BOB", isin));
         Assert.Equal(afterOther, Grid(stale, isin));
-        Assert.Equal(allocated, Allocation(isin));
+        Assert.Equal(allocated, Site.OmsAllocation(isin));
 
         Submit(other, "btnReleaseRequest", "chkRelease", (isin, free.ToString()));
         Assert.Equal(free, BankState("BOB", isin).Free);
@@ -197,14 +180,14 @@ public class HoldReleaseTests
         const string isin = "INE237A01028"; // 15 blocked at SIB, 5 allocated at the order-management server
         using var b = View("SIB");
         var state = BankState("SIB", isin);
-        var allocated = Allocation(isin);
+        var allocated = Site.OmsAllocation(isin);
         Assert.True(allocated < 10 && state.Blocked >= 10);
         var mark = SiteLog.Mark();
         Submit(b, "btnReleaseRequest", "chkRelease", (isin, "10"));
         Assert.Contains("Message : Not enough Quantity available for Release", b.Html);
         Assert.NotNull(mark.WaitForLine("Release Response from Manager - Y|-227"));
         Assert.Equal(state, BankState("SIB", isin));
-        Assert.Equal(allocated, Allocation(isin));
+        Assert.Equal(allocated, Site.OmsAllocation(isin));
     }
 
     [Theory]
@@ -240,7 +223,7 @@ public class HoldReleaseTests
         Submit(b, "btnHoldRequest", "chkHold", (isin, "10"));
         Assert.Contains(Alert(Msg("PG32")), b.Html);
         Assert.Equal((free - 10, blocked + 10), BankState("AXISNSDL", isin));
-        var allocated = Allocation(isin);
+        var allocated = Site.OmsAllocation(isin);
 
         // Funds cut to a hundredth (the lowest of product 1's periodicities, 1800, less the 500 reserve) cannot
         // cover the 7875 of collateral that 10 shares carry.
@@ -261,7 +244,7 @@ public class HoldReleaseTests
         Assert.Contains(Alert(Msg("PG33")), b.Html);
         Assert.Equal((free - 6, blocked + 6), BankState("AXISNSDL", isin));
         Assert.Equal(released + 3150, Oms().GetProperty("releasedCollateral").GetProperty("1").GetDouble());
-        Assert.Equal(allocated - 4, Allocation(isin));
+        Assert.Equal(allocated - 4, Site.OmsAllocation(isin));
     }
 
     [Theory]

@@ -2,8 +2,8 @@ using System.Net;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using AngleSharp.Html.Dom;
-using MySqlConnector;
 using Xunit;
+using static DPHoldingView.Tests.Db;
 
 namespace DPHoldingView.Tests;
 
@@ -27,26 +27,7 @@ public class PnbTests
     /// <summary>The OTP of the last SMS the stand-in sent to the account's holder.</summary>
     static string Otp() => Regex.Match(Http.GetStringAsync($"{Bank}/SMS?account={Account}").Result, @"OTP (\d{6})").Groups[1].Value;
 
-    static int OmsAllocation(string isin) =>
-        JsonDocument.Parse(Http.GetStringAsync($"http://127.0.0.1:{8096 + Offset}/State?UserId=DEMO01").Result)
-            .RootElement.GetProperty("allocations").TryGetProperty(isin, out var q) ? q.GetInt32() : 1000;
 
-    static List<object[]> Query(string sql)
-    {
-        using var conn = new MySqlConnection(Settings.ConnectionString);
-        conn.Open();
-        using var reader = new MySqlCommand(sql, conn).ExecuteReader();
-        var rows = new List<object[]>();
-        while (reader.Read())
-        {
-            var row = new object[reader.FieldCount];
-            reader.GetValues(row);
-            rows.Add(row);
-        }
-        return rows;
-    }
-
-    static void Sql(string sql) => Query(sql);
 
     /// <summary>Opens the page with the bank chosen (AutoPostBack).</summary>
     static Browser WithBank(string bank)
@@ -207,11 +188,11 @@ public class PnbTests
     public void J5_J6_ReleaseFromTheGrid_DeallocatesAtTheOms_ThenContinuesToPnbsReleasePage()
     {
         var before = BankState()[Infosys];
-        var allocated = OmsAllocation(Infosys);
+        var allocated = Site.OmsAllocation(Infosys);
         using var b = PnbGrid();
         b.Postback("btnReleaseRequest", fields: Tick(b, Infosys, "chkRelease", 6));
         Assert.Contains("Message : Release Success", b.Html);
-        Assert.Equal(allocated - 6, OmsAllocation(Infosys));
+        Assert.Equal(allocated - 6, Site.OmsAllocation(Infosys));
         Assert.StartsWith($"{Bank}/Release?msg=2&dpid=IN300114&", b.Value("hidReturnURL"));
         Assert.Equal(before, BankState()[Infosys]);
 
@@ -228,7 +209,7 @@ public class PnbTests
         using var b = PnbGrid();
         Sql($"UPDATE tblHoldingView SET nBlockedQty = 100000 WHERE sUserId='DEMO01' AND sDPBankId='PNB' AND sISINNo='{Infosys}'");
         b.Get(Site.PageWithIdentity("&msg=HDRP&BankId=PNB&ProductId=NET.NET%20HT"));
-        b.Postback("btnReleaseRequest", fields: Tick(b, Infosys, "chkRelease", OmsAllocation(Infosys) + 1));
+        b.Postback("btnReleaseRequest", fields: Tick(b, Infosys, "chkRelease", Site.OmsAllocation(Infosys) + 1));
         Assert.Contains("Message : Not enough Quantity available for Release", b.Html);
         Assert.Equal("", b.Value("hidReturnURL"));
     }

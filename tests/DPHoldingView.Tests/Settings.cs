@@ -105,3 +105,24 @@ public sealed class SiteLog
         }
     }
 }
+
+/// <summary>Plain SQL against the site's database, for tests that set up or read stored rows.</summary>
+public static class Db
+{
+    public static List<object[]> Query(string sql)
+    {
+        using var conn = new MySqlConnection(Settings.ConnectionString);
+        conn.Open();
+        using var reader = new MySqlCommand(sql, conn).ExecuteReader();
+        var rows = new List<object[]>();
+        while (reader.Read())
+        {
+            var row = new object[reader.FieldCount];
+            reader.GetValues(row);
+            rows.Add(row);
+        }
+        return rows;
+    }
+
+    public static void Sql(string sql) => Query(sql);
+}

@@ -3,8 +3,8 @@ using System.Net;
 using System.Text.Json;
 using AngleSharp.Dom;
 using AngleSharp.Html.Dom;
-using MySqlConnector;
 using Xunit;
+using static DPHoldingView.Tests.Db;
 
 namespace DPHoldingView.Tests;
 
@@ -35,27 +35,7 @@ public class ViewHoldingsTests
 
     static int Int(JsonElement row, string column) => int.Parse(row.GetProperty(column).GetString());
 
-    static void Sql(string sql)
-    {
-        using var conn = new MySqlConnection(Settings.ConnectionString);
-        conn.Open();
-        new MySqlCommand(sql, conn).ExecuteNonQuery();
-    }
 
-    static List<object[]> Query(string sql)
-    {
-        using var conn = new MySqlConnection(Settings.ConnectionString);
-        conn.Open();
-        using var reader = new MySqlCommand(sql, conn).ExecuteReader();
-        var rows = new List<object[]>();
-        while (reader.Read())
-        {
-            var row = new object[reader.FieldCount];
-            reader.GetValues(row);
-            rows.Add(row);
-        }
-        return rows;
-    }
 
     /// <summary>Opens the page, picks the bank (AutoPostBack) and clicks View Holdings for the account (default: the first).</summary>
     static Browser ViewHoldings(string bank, string account = null, Browser b = null)
