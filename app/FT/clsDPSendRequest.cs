@@ -118,17 +118,21 @@ namespace FT
             {
                 detail.Add(new XElement("ISIN", ISIN ?? ""), new XElement("QTY", TotalBlockedQty));
             }
-            return new XElement("DPIFTXN",
-                new XElement("TXNHDR",
-                    new XElement("MSGVER", MessageVersion ?? ""),
-                    new XElement("MSGTP", MessageType),
-                    new XElement("RELID", RelationID ?? ""),
-                    new XElement("SYSID", SystemID ?? ""),
-                    new XElement("EXCH", Exchange ?? ""),
-                    new XElement("DTTM", DateTime ?? ""),
-                    new XElement("TXNREFNO", TransactionReferenceNo ?? ""),
-                    new XElement("USERID", UserId ?? "")),
-                detail);
+            return new XElement("DPIFTXN", TransactionHeader(), detail);
+        }
+
+        /// <summary>The DPIF header: version, type, relation, system, exchange, time, reference and user.</summary>
+        private XElement TransactionHeader()
+        {
+            return new XElement("TXNHDR",
+                new XElement("MSGVER", MessageVersion ?? ""),
+                new XElement("MSGTP", MessageType),
+                new XElement("RELID", RelationID ?? ""),
+                new XElement("SYSID", SystemID ?? ""),
+                new XElement("EXCH", Exchange ?? ""),
+                new XElement("DTTM", DateTime ?? ""),
+                new XElement("TXNREFNO", TransactionReferenceNo ?? ""),
+                new XElement("USERID", UserId ?? ""));
         }
 
         /// <summary>
@@ -228,17 +232,9 @@ namespace FT
         /// </summary>
         private XElement HoldingRequestXml()
         {
-            return new XElement("DPIFTXN",
-                new XElement("TXNHDR",
-                    new XElement("MSGVER", MessageVersion ?? ""),
-                    new XElement("MSGTP", MessageType),
-                    new XElement("RELID", RelationID ?? ""),
-                    new XElement("SYSID", SystemID ?? ""),
-                    new XElement("EXCH", Exchange ?? ""),
-                    new XElement("DTTM", DateTime ?? ""),
-                    new XElement("TXNREFNO", TransactionReferenceNo ?? ""),
-                    new XElement("USERID", UserId ?? ""),
-                    new XElement("GROUPID", GroupId ?? "")),
+            XElement header = TransactionHeader();
+            header.Add(new XElement("GROUPID", GroupId ?? ""));
+            return new XElement("DPIFTXN", header,
                 new XElement("TXNDTL",
                     new XElement("DPID", DPBenificiaryId ?? ""),
                     new XElement("CLNTID", ClientId ?? ""),
