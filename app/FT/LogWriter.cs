@@ -26,9 +26,10 @@ namespace FT
                     File.AppendAllText(Path.Combine(folder, "DP_" + DateTime.Now.ToString("yyyyMMdd") + ".log"), line);
                 }
             }
-            catch (IOException)
+            catch (IOException ex)
             {
-                // A log that cannot be written must not stop the page.
+                // A log that cannot be written must not stop the page; the host's trace gets the reason.
+                System.Diagnostics.Trace.TraceError("LogWriter: " + ex.Message);
             }
         }
     }
