@@ -109,23 +109,31 @@ namespace FT
         /// </summary>
         private static void ProcessHoldingView(string bankId, XElement reply)
         {
-            string code = (string)reply.Descendants("RESPCD").FirstOrDefault();
-            if (code != "0000" && code != "00000")
+            if (!IsSuccessCode((string)reply.Descendants("RESPCD").FirstOrDefault()))
             {
                 ShowBankError((string)reply.Descendants("RESPDESC").FirstOrDefault());
                 return;
             }
+            StoreHoldings(bankId, reply, reply.Descendants("HLDREC"));
+            ReturnToHoldingView("HDRP", bankId, null);
+        }
+
+        /// <summary>
+        /// Stores each holding row (ISIN, SCRIPNM, FREEQTY, BLKQTY, AVLQTY) of a DPIF reply as a holding of
+        /// the reply's account CLNTKEY for this session's client at the bank.
+        /// </summary>
+        private static void StoreHoldings(string bankId, XElement reply, IEnumerable<XElement> rows)
+        {
             HttpContext context = HttpContext.Current;
             string userId = Convert.ToString(context.Session["UserID"]);
             string groupId = Convert.ToString(context.Session["GroupId"]);
             string clientKey = (string)reply.Descendants("CLNTKEY").FirstOrDefault();
             Database db = DatabaseFactory.CreateDatabase(GenericConfigManager.DPGATEWAY_CONN_STRING);
-            foreach (XElement row in reply.Descendants("HLDREC"))
+            foreach (XElement row in rows)
             {
                 db.ExecuteDataSet("stp_InsertHoldingView", userId, groupId, bankId, clientKey, (string)row.Element("ISIN"), (string)row.Element("SCRIPNM"),
                     (int)row.Element("FREEQTY"), (int)row.Element("BLKQTY"), (int)row.Element("AVLQTY"));
             }
-            ReturnToHoldingView("HDRP", bankId, null);
         }
 
         /// <summary>The order-management message code of an allocation (deallocations use DP_DEALLOCATION_MSGCODE).</summary>
@@ -229,16 +237,9 @@ namespace FT
         {
             XElement reply = XElement.Parse(response);
             string messageType = (string)reply.Descendants("MSGTP").FirstOrDefault();
-            Database db = DatabaseFactory.CreateDatabase(GenericConfigManager.DPGATEWAY_CONN_STRING);
             if (messageType == "AERP")
             {
-                HttpContext context = HttpContext.Current;
-                string clientKey = (string)reply.Descendants("CLNTKEY").FirstOrDefault();
-                foreach (XElement row in reply.Elements("TXNDTL2"))
-                {
-                    db.ExecuteDataSet("stp_InsertHoldingView", Convert.ToString(context.Session["UserID"]), Convert.ToString(context.Session["GroupId"]), "ING",
-                        clientKey, (string)row.Element("ISIN"), (string)row.Element("SCRIPNM"), (int)row.Element("FREEQTY"), (int)row.Element("BLKQTY"), (int)row.Element("AVLQTY"));
-                }
+                StoreHoldings("ING", reply, reply.Elements("TXNDTL2"));
                 ReturnToHoldingView("AERP", "ING", null);
                 return;
             }
@@ -247,7 +248,7 @@ namespace FT
                 throw new NotSupportedException("No processing for ING message " + messageType);
             }
             XElement detail = reply.Element("TXNDTL");
-            db.ExecuteDataSet("stp_StoreDPScripResult", ReqBatchId, (string)reply.Descendants("TXNREFNO").FirstOrDefault(), (string)detail.Element("ISIN"),
+            DatabaseFactory.CreateDatabase(GenericConfigManager.DPGATEWAY_CONN_STRING).ExecuteDataSet("stp_StoreDPScripResult", ReqBatchId, (string)reply.Descendants("TXNREFNO").FirstOrDefault(), (string)detail.Element("ISIN"),
                 (string)detail.Element("RESPCD") == "0000" ? "SUCCESS" : "FAILURE", (string)detail.Element("RESPDESC"));
             ReturnToHoldingView(messageType, "ING", ReqBatchId);
         }
