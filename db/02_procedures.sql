@@ -37,7 +37,7 @@ BEGIN
     FROM tblDPBanks WHERE sDPBankId = pBankId;
 END //
 
--- The DP-to-bank mapping of the web admin; only the bond flag and the DP filter are honoured.
+-- The DP-to-bank mapping of the web admin; only the DP filter and the active flag are honoured.
 CREATE PROCEDURE stp_WAGetDPList(IN pDPId VARCHAR(20), IN pDPName VARCHAR(100), IN pBankId VARCHAR(20), IN pActive INT,
   IN pCity VARCHAR(50), IN pState VARCHAR(50), IN pBondActive INT, IN pType VARCHAR(20), IN pExclude VARCHAR(20))
 BEGIN

@@ -15,7 +15,7 @@ INSERT INTO tblDPBanks VALUES
   ('FED', 'Federal Bank', 12, 1, 'http://127.0.0.1:8092/FED', 'http://127.0.0.1:8092/FED', 'http://127.0.0.1:8092/FED', '', '', 'BRK012', 'REL012', 'false', ''),
   ('ING', 'ING Vysya Bank', 13, 1, 'http://127.0.0.1:8093/ING', 'http://127.0.0.1:8093/ING', 'http://127.0.0.1:8093/ING', '', '', 'BRK013', 'REL013', 'false', ''),
   ('PNB', 'Punjab National Bank', 14, 1, 'http://127.0.0.1:8094/PNB/View', 'http://127.0.0.1:8094/PNB/Hold', 'http://127.0.0.1:8094/PNB/Release', 'http://127.0.0.1:8094/PNB/CNT', '', 'BRK014', 'REL014', 'false', ''),
-  ('UCOHOLDSYNC', 'UCO Bank Hold Sync', 15, 1, 'http://127.0.0.1:8094/UCO/HoldSync', '', '', '', 'http://127.0.0.1:8080/DPGateway/DPHoldingView.aspx', 'BRK015', 'REL015', 'false', ''),
+  ('UCOHOLDSYNC', 'UCO Bank Hold Sync', 15, 1, 'http://127.0.0.1:8099/UCO/HoldSync', '', '', '', 'http://127.0.0.1:8080/DPGateway/DPHoldingView.aspx', 'BRK015', 'REL015', 'false', ''),
   ('VDP', 'Vendor Linked DP', 16, 1, '', '', '', '', '', 'BRK016', 'REL016', 'true', 'DPV01');
 
 INSERT INTO tblDPMapping VALUES

@@ -19,6 +19,12 @@ BEGIN
   UPDATE tblDPRequestScrips SET sStatus = pStatus, sRespDesc = pRespDesc
    WHERE sTransactionRefNo = pRefNo AND sISIN = pISIN AND (pBatchId = '' OR sBatchId = pBatchId);
 END //
+
+-- DPRespSummary.aspx: each scrip of a batch with the bank's answer.
+CREATE PROCEDURE stp_GetDPRespSummary(IN pBatchId VARCHAR(60))
+BEGIN
+  SELECT sScripName, sISIN, nQuantity, sStatus, IFNULL(sRespDesc, '') AS sRespDesc FROM tblDPRequestScrips WHERE sBatchId = pBatchId;
+END //
 DELIMITER ;
 
 -- ING's login (the password is 'Ing@Vysya#2024', encrypted).

@@ -14,7 +14,7 @@ namespace FT
 {
     /// <summary>
     /// Processes a bank's reply: stores what it says in the DP gateway database and sends the
-    /// browser back to DPHoldingView.aspx with the query string Page_Load reads.
+    /// browser back to the holding view that made the request with the query string Page_Load reads.
     /// </summary>
     public class AllDPResponse
     {
@@ -254,8 +254,9 @@ namespace FT
         }
 
         /// <summary>
-        /// Sends the browser back to the holding view with the reply's message type, for the client
-        /// of this session (the identity BasePage put there).
+        /// Sends the browser back to the holding view that made the request (DPHoldingView.aspx or
+        /// DPHoldingViewAM.aspx) with the reply's message type, for the client of this session (the
+        /// identity BasePage put there).
         /// </summary>
         private static void ReturnToHoldingView(string msg, string bankId, string batchId)
         {
@@ -270,7 +271,7 @@ namespace FT
             {
                 query["BatchId"] = batchId;
             }
-            context.Response.Redirect("DPHoldingView.aspx?" + query, false);
+            context.Response.Redirect(VirtualPathUtility.GetFileName(context.Request.FilePath) + "?" + query, false);
         }
     }
 }

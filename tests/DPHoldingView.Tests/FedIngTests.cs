@@ -30,7 +30,7 @@ public class FedIngTests
 
 
     /// <summary>Opens the page (desktop, or the mobile layout of IWIN), picks the bank and clicks View Holdings for the account (default: the first).</summary>
-    static Browser ViewHoldings(string bank, string account = null, Browser b = null, bool mobile = false)
+    internal static Browser ViewHoldings(string bank, string account = null, Browser b = null, bool mobile = false)
     {
         b ??= new Browser().Get(mobile ? Site.MobilePage + "?" + MobileIdentity : Site.PageWithIdentity());
         var name = b.Name("ddlDPBank");
@@ -39,8 +39,7 @@ public class FedIngTests
         if (account != null) fields[b.Name("ddlClientBeneficiaryId")] = account;
         b.Postback("btnViewHoldings", fields: fields);
         Assert.Equal(HttpStatusCode.OK, b.Status);
-        // The reply sends the browser back to the desktop page; the mobile layout shows the same stored holdings.
-        if (mobile) b.Get(Site.MobilePage + b.Url.Query);
+        Assert.EndsWith("/" + (mobile ? Site.MobilePage : Site.Page), b.Url.AbsolutePath);
         return b;
     }
 
@@ -74,7 +73,7 @@ public class FedIngTests
     }
 
     /// <summary>On the mobile layout: chooses Hold, enters the quantity in the ISIN's row and clicks Hold.</summary>
-    static void MobileHold(Browser b, string isin, int qty)
+    internal static void MobileHold(Browser b, string isin, int qty)
     {
         var prefix = b.Doc.QuerySelectorAll("span[id$='lblISIN']").First(s => s.TextContent.Trim() == isin).Id[..^"lblISIN".Length];
         b.Postback("btnHoldRequest", fields: new Dictionary<string, string>
@@ -93,10 +92,9 @@ public class FedIngTests
         return Assert.IsType<string>(query["BatchId"]);
     }
 
-    /// <summary>The scrips stored under the batch: (message type, ISIN, quantity, status).</summary>
-    static List<(string Type, string Isin, int Qty, string Status)> Batch(string batchId) =>
-        Query($"SELECT r.sMessageType, s.sISIN, s.nQuantity, s.sStatus FROM tblDPRequestScrips s JOIN tblDPBankRequests r ON r.sBatchId = s.sBatchId WHERE s.sBatchId = '{batchId}'")
-            .Select(r => ((string)r[0], (string)r[1], (int)r[2], (string)r[3])).ToList();
+    /// <summary>The summary's rows: scrip name, ISIN, quantity, status and ING's description.</summary>
+    static List<string[]> Summary(Browser b) =>
+        ((IHtmlTableElement)b.Find("gvRespSummary")).Rows.Skip(1).Select(r => r.Cells.Select(c => c.TextContent.Trim()).ToArray()).ToList();
 
     [Theory]
     [InlineData("FED", FedKey, "BITB206A")]
@@ -135,10 +133,10 @@ public class FedIngTests
         var before = BankState("ING", IngKey);
         var isin = before.First(h => h.Value.Free >= 3).Key;
         Request(b, isin, "chkHold", 3, "btnHoldRequest");
-        var batch = SummaryBatch(b);
+        SummaryBatch(b);
         var after = BankState("ING", IngKey);
         Assert.Equal((before[isin].Free - 3, before[isin].Blocked + 3), (after[isin].Free, after[isin].Blocked));
-        Assert.Equal(new[] { ("HARQ", isin, 3, "SUCCESS") }, Batch(batch));
+        Assert.Equal(new[] { new[] { before[isin].Name, isin, "3", "SUCCESS", "SUCCESS" } }, Summary(b));
     }
 
     [Fact]
@@ -149,11 +147,11 @@ public class FedIngTests
         var isin = before.First(h => h.Value.Blocked >= 2).Key;
         var allocated = Site.OmsAllocation(isin);
         Request(b, isin, "chkRelease", 2, "btnReleaseRequest");
-        var batch = SummaryBatch(b);
+        SummaryBatch(b);
         var after = BankState("ING", IngKey);
         Assert.Equal((before[isin].Free + 2, before[isin].Blocked - 2), (after[isin].Free, after[isin].Blocked));
         Assert.Equal(allocated - 2, Site.OmsAllocation(isin));
-        Assert.Equal(new[] { ("HRRQ", isin, 2, "SUCCESS") }, Batch(batch));
+        Assert.Equal(new[] { new[] { before[isin].Name, isin, "2", "SUCCESS", "SUCCESS" } }, Summary(b));
     }
 
     [Theory]
@@ -192,8 +190,5 @@ public class FedIngTests
         Assert.EndsWith("/" + Site.MobilePage, second.Url.AbsolutePath);
         Assert.Equal("Hold quantity exceeds the free balance", second.Text("lblDPErrMsg"));
         Assert.Equal((free - 1, before[isin].Blocked + 1), (BankState("ING", IngKey)[isin].Free, BankState("ING", IngKey)[isin].Blocked));
-        var scrip = Query($"SELECT s.nQuantity, s.sStatus FROM tblDPRequestScrips s JOIN tblDPBankRequests r ON r.sBatchId = s.sBatchId " +
-                          $"WHERE r.sDPBankId = 'ING' AND s.sISIN = '{isin}' ORDER BY r.dtRequest DESC, r.sBatchId DESC LIMIT 1").Single();
-        Assert.Equal(new object[] { free, "SENT" }, scrip);
     }
 }

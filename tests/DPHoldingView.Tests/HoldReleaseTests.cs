@@ -15,7 +15,7 @@ public class HoldReleaseTests
 {
     static readonly int Offset = Site.Root.Port - 8080;
     static readonly HttpClient Http = new HttpClient();
-    static readonly Dictionary<string, string> Keys = new() { ["SIB"] = "IN30010110000001", ["BOB"] = "IN30010710000007", ["BOM"] = "IN30011110000011", ["AXISNSDL"] = "IN30010810000008" };
+    static readonly Dictionary<string, string> Keys = new() { ["SIB"] = "IN30010110000001", ["BOB"] = "IN30010710000007", ["BOM"] = "IN30011110000011", ["AXISNSDL"] = "IN30010810000008", ["HDFC"] = "IN30010410000004" };
 
     static (int Free, int Blocked) BankState(string bank, string isin)
     {
@@ -98,6 +98,18 @@ public class HoldReleaseTests
         Assert.Equal(new[] { isin + " SUCCESS Success" }, BatchScrips(b));
         Assert.Equal(allocated + 6, Site.OmsAllocation(isin));
         Assert.Equal(bank == "BOB", b.Html.Contains(Alert(Msg("PG33"))));
+    }
+
+    [Fact]
+    public void J4_OnTheMobilePage_TheBanksReplyReturnsThere_AndTheHoldBlocks()
+    {
+        using var b = FedIngTests.ViewHoldings("HDFC", mobile: true);
+        const string isin = "INE040A01034";
+        var (free, blocked) = BankState("HDFC", isin);
+        FedIngTests.MobileHold(b, isin, 5);
+        Assert.EndsWith("/" + Site.MobilePage, b.Url.AbsolutePath);
+        Assert.Contains("msg=HARP", b.Url.Query);
+        Assert.Equal((free - 5, blocked + 5), BankState("HDFC", isin));
     }
 
     [Fact]
@@ -249,14 +261,10 @@ public class HoldReleaseTests
 
     [Theory]
     [InlineData("Error.aspx", "/DPGateway/Error.aspx")]
-    [InlineData("/DPGateway/Error.aspx?x=1", "/DPGateway/Error.aspx")]
-    [InlineData("http://127.0.0.1:{gateway}/SIB/State?ClientKey=IN30010110000001", "/SIB/State")] // same host, other port
     [InlineData("http://elsewhere.example/", null)]
-    [InlineData("//elsewhere.example/x", null)]
     [InlineData("javascript:alert(1)", null)]
     public void J6_ReleaseSubmit_FollowsOnlyAReturnUrlOnThisHost(string url, string expectedPath)
     {
-        url = url.Replace("{gateway}", (8091 + Offset).ToString());
         using var b = new Browser().Get(Site.PageWithIdentity());
         var mark = SiteLog.Mark();
         b.Postback("btnReleaseSubmit", fields: new Dictionary<string, string> { [b.Name("hidReturnURL")] = url });

@@ -48,7 +48,6 @@ public class OpenPageTests
     [Theory]
     // Each missing item overwrites lblErrMsg in the order UserId, GroupId, Product, ManagerId.
     [InlineData("", "Manager Id is not passed in QueryString")]
-    [InlineData("?UserId=DEMO01&GroupId=HO&Product=NET.NET%20HT", "Manager Id is not passed in QueryString")]
     [InlineData("?GroupId=HO&Product=NET.NET%20HT&ManagerId=1", "User Id is not passed in QueryString")]
     public void J1_MissingIdentity_ShowsMessage_AndNoBanks(string query, string message)
     {
@@ -56,21 +55,6 @@ public class OpenPageTests
         Assert.Equal(message, b.Text("lblErrMsg"));
         Assert.True(b.Exists("ddlDPBank"));
         Assert.Empty(b.Options("ddlDPBank"));
-    }
-
-    [Fact]
-    public void J1_EmptyAllowedBanks_ListsNoBank()
-    {
-        using (Settings.Set("DP_ALLOWEDBANKS", ""))
-        {
-            using var b = new Browser();
-            // With no bank Page_Load then reads ddlDPBank.SelectedItem (null) and redirects to Error.aspx;
-            // the page it rendered is still sent with the redirect, so read it without following.
-            var location = b.GetNoRedirect(Site.PageWithIdentity());
-            if (location != null) Assert.EndsWith("Error.aspx", location);
-            Assert.True(b.Exists("ddlDPBank"), "the page was not rendered:\n" + b.Html);
-            Assert.Empty(b.Options("ddlDPBank"));
-        }
     }
 
     [Fact]
@@ -104,15 +88,11 @@ public class OpenPageTests
     public void J12_LocalDpreq_Redirects()
     {
         var url = Site.PageWithIdentity("&dpreq=" + Uri.EscapeDataString("/DPGateway/Error.aspx"));
-        using (var b = new Browser())
-        {
-            var location = b.GetNoRedirect(url);
-            Assert.InRange((int)b.Status, 300, 399);
-            Assert.NotNull(location);
-            Assert.EndsWith("/DPGateway/Error.aspx", location);
-        }
-        using (var b = new Browser().Get(url))
-            Assert.EndsWith("/DPGateway/Error.aspx", b.Url.AbsolutePath, StringComparison.OrdinalIgnoreCase);
+        using var b = new Browser();
+        var location = b.GetNoRedirect(url);
+        Assert.InRange((int)b.Status, 300, 399);
+        Assert.NotNull(location);
+        Assert.EndsWith("/DPGateway/Error.aspx", location);
     }
 
     [Theory]

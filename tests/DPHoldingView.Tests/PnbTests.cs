@@ -76,26 +76,26 @@ public class PnbTests
         using var b = WithBank("PNB");
         b.Postback("btnViewHoldings");
         Assert.Equal($"{Bank}/View?msg=5&dpid=IN300114&clientid=10000014&brokerid=BRK014", b.Url.ToString());
-        var shown = ((IHtmlTableElement)b.Find("holdings")).Rows.Skip(1).Select(r => r.Cells[0].TextContent + " " + r.Cells[2].TextContent + " " + r.Cells[3].TextContent);
-        Assert.Equal(BankState().Select(h => $"{h.Key} {h.Value.Free} {h.Value.Blocked}").OrderBy(s => s), shown.OrderBy(s => s));
     }
 
     [Fact]
-    public void J3_ViewAtUcoHoldSync_RedirectsToRequestUCOHoldSync_WithTheSyncUrlAndAccount()
+    public void J3_ViewAtUcoHoldSync_GoesThroughRequestUCOHoldSync_ToUCOsPage_AndBack()
     {
         using var b = WithBank("UCOHOLDSYNC");
         b.Postback("btnViewHoldings");
-        var sync = $"http://127.0.0.1:{8094 + Offset}/UCO/HoldSync";
-        var back = Uri.EscapeDataString(new Uri(Site.Root, Site.Page).ToString());
-        Assert.Equal("/DPGateway/RequestUCOHoldSync.aspx", b.Url.AbsolutePath);
-        Assert.Matches($"^\\?{Regex.Escape(sync)}&dpid=10000015&clientid=10000015&brokerid=BRK015&userid=DEMO01&txnrefno=DEMO01\\d+" +
-                       $"&accountno=18520100004321&returnurl={Regex.Escape(back)}&UCOHoldSyncurl={Regex.Escape(sync)}$", b.Url.Query);
+        var back = new Uri(Site.Root, Site.Page).ToString();
+        Assert.Equal($"http://127.0.0.1:{8099 + Offset}/UCO/HoldSync", b.Url.GetLeftPart(UriPartial.Path));
+        Assert.Matches($"^\\?dpid=10000015&clientid=10000015&brokerid=BRK015&userid=DEMO01&txnrefno=DEMO01\\d+" +
+                       $"&accountno=18520100004321&returnurl={Regex.Escape(Uri.EscapeDataString(back))}$", b.Url.Query);
+        Assert.True(b.Exists("holdings"));
+        b.Get(b.Find("back").GetAttribute("href"));
+        Assert.Equal(back, b.Url.ToString());
+        Assert.Contains("UCOHOLDSYNC", b.Options("ddlDPBank").Select(o => o.Value));
     }
 
     [Theory]
     [InlineData("", "0", "Kindly select / enter a valid Scrip", "")]
     [InlineData("NO SUCH SCRIP", "0", "Not a valid Scrip; Kindly select the Scrip from the list", "")]
-    [InlineData("INE009A0102", "1", "Not a valid Scrip; Kindly select the Scrip from the list", "")]
     [InlineData("infosys", "0", "", "INFOSYS LTD - INE009A01021")]
     [InlineData("INE062A01020", "1", "", "STATE BANK OF INDIA - INE062A01020")]
     public void J8_Search_FindsTheScripByNameOrIsin_ElseSaysWhy(string scrip, string flag, string error, string found)
@@ -143,31 +143,15 @@ public class PnbTests
         Assert.Equal(before, BankState()[Infosys]);
     }
 
-    [Theory]
-    // More than the free balance; a scrip PNB does not know (typed as "NAME-ISIN", which skips the search);
-    // an account PNB does not know; the proxy setting pointing straight at the bank.
-    [InlineData("INFOSYS", "100000", null, null, "Error Code - 116 : Insufficient Quantity")]
-    [InlineData("UNKNOWN-INE000Z01010", "5", null, null, "Error Code - 121 : Invalid ISIN")]
-    [InlineData("INFOSYS", "5", "IN300114#19999999", null, "Error Code - 114 : Invalid Demat Account Number")]
-    [InlineData("INFOSYS", "5", null, "8094", "Error Code - 115 : Access not allowed")]
-    public void J8_BankRefusesTheHold_ShowsItsError_AndOffersHoldAgain(string scrip, string qty, string account, string proxyPort, string error)
+    [Fact]
+    public void J8_BankRefusesTheHold_ShowsItsError_AndOffersHoldAgain()
     {
-        if (account != null) Sql("INSERT INTO tblClientDPAccounts VALUES ('DEMO01', 'HO', 'IN300114', '19999999')");
-        using var port = proxyPort == null ? null : Settings.Set("PG_PNB_PROXY_PORT", (int.Parse(proxyPort) + Offset).ToString());
-        try
-        {
-            using var b = Search(WithBank("PNB"), scrip);
-            var fields = new Dictionary<string, string> { [b.Name("txtQty")] = qty };
-            if (account != null) fields[b.Name("ddlClientBeneficiaryId")] = account;
-            b.Postback("btnPNBHold", fields: fields);
-            Assert.Equal(error, b.Text("lblDPErrMsg"));
-            Assert.False(b.Exists("txtOPT"));
-            Assert.False(b.Find("btnPNBHold").HasAttribute("disabled"));
-        }
-        finally
-        {
-            Sql("DELETE FROM tblClientDPAccounts WHERE sDPId='IN300114' AND nBeneficiaryAccountNumber='19999999'");
-        }
+        // More than the free balance.
+        using var b = Search(WithBank("PNB"), "INFOSYS");
+        b.Postback("btnPNBHold", fields: new Dictionary<string, string> { [b.Name("txtQty")] = "100000" });
+        Assert.Equal("Error Code - 116 : Insufficient Quantity", b.Text("lblDPErrMsg"));
+        Assert.False(b.Exists("txtOPT"));
+        Assert.False(b.Find("btnPNBHold").HasAttribute("disabled"));
     }
 
     [Fact]

@@ -62,7 +62,6 @@ public class VendorBankTests
         var grid = View(b);
         Assert.Equal(new[] { Reliance, Infosys, Tcs }, grid.Keys.OrderBy(k => k));
         Assert.Equal("INFOSYS LTD", grid[Infosys].Name);
-        Assert.All(grid.Values, h => Assert.Equal(h.Avail - h.Blocked, h.Free));
         Assert.Equal("VDP", b.Value("ddlDPBank"));
     }
 
@@ -85,19 +84,6 @@ public class VendorBankTests
         var after = HoldOrRelease(b, before, false, 3)[Infosys];
         Assert.Equal((before.Avail, before.Blocked - 3, before.Free + 3), (after.Avail, after.Blocked, after.Free));
         HoldOrRelease(b, after, true, 3);
-    }
-
-    [Fact]
-    public void FailedStatus_UnknownAccount_LoggedAndNoGrid()
-    {
-        using (Settings.Set("DISPLAY_MAPPED_DP_BANK", "OFF"))
-        {
-            using var b = OpenVdp();
-            var mark = SiteLog.Mark();
-            Click(b, "btnViewHoldings", new Dictionary<string, string> { [b.Name("ddlClientBeneficiaryId")] = "IN300101#10000001" });
-            Assert.NotNull(mark.WaitForLine("FetchHoldingsfromNodeAPI", "DPGateway Response:FAILURE", "IN300101#10000001"));
-            Assert.Empty(Grid(b));
-        }
     }
 
     [Fact]

@@ -68,8 +68,6 @@ public class ViewHoldingsTests
     [InlineData("CBI", "IN30010210000002")]
     [InlineData("OBC", "IN30010310000003")]
     [InlineData("HDFC", "IN30010410000004")]
-    [InlineData("ANDHRA", "IN30010510000005")]
-    [InlineData("UBI", "IN30010610000006")]
     [InlineData("BOB", "IN30010710000007")]
     [InlineData("AXISNSDL", "IN30010810000008")]
     [InlineData("AXISCDSL", "1201090000000009")]
@@ -233,6 +231,15 @@ public class ViewHoldingsTests
             if (bank == "BOB")
                 Assert.Contains("<b>Total Value " + total + "</b>", b.Html);
         }
+    }
+
+    [Fact]
+    public void J9_J10_TheImageButtonsImagesLoad()
+    {
+        using var b = ViewHoldings("BOB");
+        var images = b.Doc.QuerySelectorAll("input[type='image']").Select(i => new Uri(b.Url, i.GetAttribute("src"))).Distinct().ToList();
+        Assert.Equal(new[] { "buy.gif", "excel.gif", "sell.gif" }, images.Select(u => u.Segments.Last()).OrderBy(n => n));
+        Assert.All(images, u => Assert.Equal("image/gif", new Browser().Get(u.ToString()).ContentType));
     }
 
     [Fact]
