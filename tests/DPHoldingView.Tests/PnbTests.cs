@@ -147,8 +147,7 @@ public class PnbTests
     public void J8_BankRefusesTheHold_ShowsItsError_AndOffersHoldAgain()
     {
         // More than the free balance.
-        using var b = Search(WithBank("PNB"), "INFOSYS");
-        b.Postback("btnPNBHold", fields: new Dictionary<string, string> { [b.Name("txtQty")] = "100000" });
+        using var b = AskHold(Search(WithBank("PNB"), "INFOSYS"), "100000");
         Assert.Equal("Error Code - 116 : Insufficient Quantity", b.Text("lblDPErrMsg"));
         Assert.False(b.Exists("txtOPT"));
         Assert.False(b.Find("btnPNBHold").HasAttribute("disabled"));
