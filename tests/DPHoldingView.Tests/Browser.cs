@@ -109,6 +109,7 @@ public sealed class Browser : IDisposable
         var action = form.GetAttribute("action");
         var request = new HttpRequestMessage(HttpMethod.Post, string.IsNullOrEmpty(action) ? Url : new Uri(Url, WebUtility.HtmlDecode(action)))
         { Content = new FormUrlEncodedContent(data) };
+        request.Headers.Referrer = Url; // as a browser does: the page posted from, kept across redirects
         Send(follow, request);
         return this;
     }

@@ -186,6 +186,9 @@ public class FedIngTests
         var (isin, free) = before.Where(h => h.Value.Free >= 2).Select(h => (h.Key, h.Value.Free)).First();
         MobileHold(first, isin, 1);
         SummaryBatch(first);
+        // The summary leads back to the mobile page the hold came from.
+        first.Get(new Uri(first.Url, first.Doc.QuerySelector("a").GetAttribute("href")).ToString());
+        Assert.EndsWith("/" + Site.MobilePage, first.Url.AbsolutePath);
         MobileHold(second, isin, free);
         Assert.EndsWith("/" + Site.MobilePage, second.Url.AbsolutePath);
         Assert.Equal("Hold quantity exceeds the free balance", second.Text("lblDPErrMsg"));

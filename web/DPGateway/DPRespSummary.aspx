@@ -28,6 +28,7 @@
         </Columns>
     </asp:GridView>
     </form>
-    <p><a href="DPHoldingView.aspx">Back to DP Holding View</a></p>
+    <%-- Back to the holding page (desktop or mobile) the browser was sent here from. --%>
+    <p><a href="<%: Request.UrlReferrer != null ? Request.UrlReferrer.AbsolutePath : "DPHoldingView.aspx" %>">Back to DP Holding View</a></p>
 </body>
 </html>
