@@ -113,7 +113,7 @@ public partial class DPGateway_DPHoldingView : BasePage
         }
         catch (Exception ex)
         {
-            xmlDoc.InnerXml = string.Empty;
+            xmlDoc.RemoveAll();
             LogWriter.WriteLog("DPHoldingView.aspx", "GetLTPFromScripISIN", ex.ToString(), "DP");
         }
         return dsLTPValFromISIN;
@@ -199,10 +199,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                 WebProxy myWebProxy = new WebProxy(PGConfigManager.PG_PROXY_IP.Trim(), Convert.ToInt32(FT.GenericBL.PGConfigManager.PG_PROXY_PORT));
                 NetworkCredential myNetworkCredential = new NetworkCredential(PGConfigManager.PG_PROXY_USERNAME, PGConfigManager.PG_PROXY_PWD);
                 LogWriter.WriteLog("DPHoldingView.cs", "ProcessINGRequest", "Proxy IP:" + PGConfigManager.PG_PROXY_IP + "Proxy UserName:" + PGConfigManager.PG_PROXY_USERNAME);
-                System.Uri uri = new Uri(strTargetURL);
-                var myCredentialCache = new CredentialCache();
-                myCredentialCache.Add(uri, "Basic", myNetworkCredential);
-                myWebProxy.Credentials = myCredentialCache;
+                myWebProxy.Credentials = myNetworkCredential;
 
                 ingdpServices.Proxy = myWebProxy;
             }
@@ -213,7 +210,7 @@ public partial class DPGateway_DPHoldingView : BasePage
 
         // ServerCertificateValidationCallback is a process-wide static, so this handler affects
         // every HTTPS call in the application domain, not just this request.
-        System.Net.ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(customXertificateValidation);
+        System.Net.ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(customXertificateValidation);
 
         string finalString = string.Empty;
 
@@ -285,7 +282,7 @@ public partial class DPGateway_DPHoldingView : BasePage
     /// Accepts the server certificate only when the chain and name checks reported no policy
     /// errors.
     /// </summary>
-    private bool customXertificateValidation(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
+    private static bool customXertificateValidation(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
     {
         return error == SslPolicyErrors.None;
     }
@@ -535,7 +532,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                 // For POST, the query string is dropped from the URL because the same sRequestParm
                 // pair goes in the body.
                 strFinalRequest = strTargetUrl;
-                ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(customXertificateValidation);
+                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(customXertificateValidation);
                 // These ServicePointManager settings are static, so the TLS version, connection
                 // limit and Expect100Continue then apply to every later request in the process.
                 ServicePointManager.Expect100Continue = true;
@@ -596,6 +593,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                 catch (Exception ex)
                 {
                     LogWriter.WriteLog("DPHoldingView Step5", "ProcessBankRequest", "Exception" + ex.ToString(), "DP");
+                    throw;
                 }
             }
             reader.Close();
@@ -714,17 +712,6 @@ public partial class DPGateway_DPHoldingView : BasePage
                         break;
                     else
                         finalString = finalString + Encoding.ASCII.GetString(buffer);
-
-                    //BOB - VH Response does not contain number of sequences so reading responses(RESPDESC) in loop
-                    XElement xElement = XElement.Parse(finalString);
-                    var txnElement = xElement.Element("TXNDTL");
-                    foreach (var element in txnElement.Elements())
-                    {
-                        if (element.Name == "RESPDESC")
-                        {
-                            strBOBResponseMsgs.Add(element.Value);
-                        }
-                    }
                 }
 
                 reader.Close();
@@ -735,6 +722,19 @@ public partial class DPGateway_DPHoldingView : BasePage
                 string strFormattedResponse = finalString.Replace("&lt;", "<").Replace("&gt;", ">");
                 int nIndex = strFormattedResponse.IndexOf("<DPIFTXN>");
                 strFormattedResponse = strFormattedResponse.Substring(nIndex);
+                if (strFormattedResponse.Contains("</string>"))
+                    strFormattedResponse = strFormattedResponse.Substring(0, strFormattedResponse.IndexOf("</string>"));
+
+                //BOB - VH Response does not contain number of sequences so reading responses(RESPDESC) in loop
+                XElement xElement = XElement.Parse(strFormattedResponse);
+                var txnElement = xElement.Element("TXNDTL");
+                foreach (var element in txnElement.Elements())
+                {
+                    if (element.Name == "RESPDESC")
+                    {
+                        strBOBResponseMsgs.Add(element.Value);
+                    }
+                }
 
                 LogWriter.WriteLog("DPHoldingView.aspx", "btnViewHoldings_Click", "Response after formatting : \\n" + strFormattedResponse, "DP");
 

@@ -507,7 +507,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
         }
         catch (Exception ex)
         {
-            xmlDoc.InnerXml = string.Empty;
+            xmlDoc.RemoveAll();
             LogWriter.WriteLog("DPHoldingView.aspx", "GetLCPAndHairCutPerFromScripISINForAXIS", ex.ToString(), "DP");
         }
 

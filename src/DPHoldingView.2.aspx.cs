@@ -464,10 +464,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 
             NetworkCredential myNetworkCredential = new NetworkCredential(PGConfigManager.PG_PNB_PROXY_USERNAME, PGConfigManager.PG_PNB_PROXY_PWD);
             myWebProxy = new WebProxy(PGConfigManager.PG_PNB_PROXY_IP, Convert.ToInt32(PGConfigManager.PG_PNB_PROXY_PORT));
-            Uri targetUri = new Uri(strTargetURL);
-            CredentialCache myCredentialCache = new CredentialCache();
-            myCredentialCache.Add(targetUri, "Basic", myNetworkCredential);
-            myWebProxy.Credentials = myCredentialCache;
+            myWebProxy.Credentials = myNetworkCredential;
 
             // assign proxy to webResponse object
             if (myWebProxy != null)
@@ -530,10 +527,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 
         NetworkCredential myNetworkCredential = new NetworkCredential(PGConfigManager.PG_PNB_PROXY_USERNAME, PGConfigManager.PG_PNB_PROXY_PWD);
         myWebProxy = new WebProxy(PGConfigManager.PG_PNB_PROXY_IP, Convert.ToInt32(PGConfigManager.PG_PNB_PROXY_PORT));
-        Uri targetUri = new Uri(strTargetURL);
-        CredentialCache myCredentialCache = new CredentialCache();
-        myCredentialCache.Add(targetUri, "Basic", myNetworkCredential);
-        myWebProxy.Credentials = myCredentialCache;
+        myWebProxy.Credentials = myNetworkCredential;
 
         // assign proxy to webResponse object
         if (myWebProxy != null)

@@ -101,7 +101,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                                         Microsoft.Practices.EnterpriseLibrary.Data.Database database = Microsoft.Practices.EnterpriseLibrary.Data.DatabaseFactory.CreateDatabase(GenericBL.GenericConfigManager.WEBADMIN_CONN_STRING, enableQuerySchemaCaching: true);
                                         DataSet dsBankDetails = database.ExecuteDataSet("stp_GetUserBankDetailsForPG", new object[] { hidUserId.Value, Constant.Constants.C_S_BANK_ID_UCOHOLDSYNC, hidGroupId.Value });
 
-                                        if (dsBankDetails != null && dsBankDetails.Tables.Count > 0)
+                                        if (dsBankDetails != null && dsBankDetails.Tables.Count > 0 && dsBankDetails.Tables[0].Rows.Count > 0)
                                         {
                                             objDPSendRequest_191.BankAccountNo = Convert.ToString(dsBankDetails.Tables[0].Rows[0]["sAccountNo"]);
                                         }
@@ -211,7 +211,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                                             {
                                                 strUserName = strUserName.Substring(0, 40);
                                             }
-                                            strUserName.PadRight(40, ' ');
+                                            strUserName = strUserName.PadRight(40, ' ');
 
                                             objDPSendRequest.ClientName = strUserName;
 

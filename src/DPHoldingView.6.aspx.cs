@@ -48,7 +48,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 
                     if (chkHoldResult)
                     {
-                        var hold = new { ISIN = strScripName, Scripcode = strScripCode, quantity = txtQuantity.Text.Trim() };
+                        var hold = new { ISIN = strScripCode, Scripcode = strScripName, quantity = txtQuantity.Text.Trim() };
                         lstSelectedScrips.Add(hold);
                     }
                 }
@@ -569,6 +569,10 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
             if (ddlDPBank.SelectedValue == "ING")
             {
                 Response.Redirect("DPRespSummary.aspx?BankId=ING&BatchId=" + hidBatchId.Value, false);
+            }
+            else
+            {
+                Response.Redirect("Error.aspx", false);
             }
         }
 

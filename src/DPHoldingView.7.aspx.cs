@@ -53,7 +53,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 
                     if (blnChecked)
                     {
-                        var requestQty = new HoldingScrip<string, string, string>(strScriptName, strISINCode, txtQuantity.Text.Trim());
+                        var requestQty = new HoldingScrip<string, string, string>(strISINCode, strScriptName, txtQuantity.Text.Trim());
                         requestQtyTupleList.Add(requestQty);
                     }
                 }
@@ -182,7 +182,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                             string strOMSResMsg = objOmsReq.CheckResponse(strTransactionRef, strDPConString);
                                             string[] strResponse1 = strOMSResMsg.Split('|');
 
-                                            LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Release Response from Manager - " + strResponse1[0] + "|" + strResponse1[1], "DP");
+                                            LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Release Response from Manager - " + strOMSResMsg, "DP");
 
                                             if (strResponse1[0].Trim() == "N")
                                             {
@@ -220,7 +220,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                     {
                                         if (strResultMsg1.Trim() != "")
                                         {
-                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg1", "<script language='javascript'>alert('" + strResultMsg1 + "');</script>");
+                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg1", "<script language='javascript'>alert('" + System.Web.HttpUtility.JavaScriptStringEncode(strResultMsg1.Replace("\\n", "\n")) + "');</script>");
                                         }
 
                                         LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Display Message - " + strResultMsg1, "DP");
@@ -248,7 +248,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                     LogWriter.WriteLog("DPHoldingView.aspx", "RELEASE REQUEST", strDPBankURL, "DP");
                                     hidReturnURL.Value = strDPBankURL;
 
-                                    this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg2", "<script language='javascript'>alert('" + strResultMsg1 + "');</script>");
+                                    this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg2", "<script language='javascript'>alert('" + System.Web.HttpUtility.JavaScriptStringEncode(strResultMsg1.Replace("\\n", "\n")) + "');</script>");
                                     return;
                                 }
                                 else if (strDPBankId == "BOM" || strDPBankId == "SIB" || strDPBankId == "CBI" || strDPBankId == "OBC" || strDPBankId == "HDFC" ||
@@ -390,7 +390,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                                     string strOMSResMsg = objOmsReq.CheckResponse(strTransactionRef, strDPConString);
                                                     string[] strResponse1 = strOMSResMsg.Split('|');
 
-                                                    LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Release Response from Manager - " + strResponse1[0] + "|" + strResponse1[1], "DP");
+                                                    LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Release Response from Manager - " + strOMSResMsg, "DP");
 
                                                     if (strResponse1[0].Trim() == "N")
                                                     {
@@ -436,7 +436,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                         {
                                             if (strResultMsg.Trim() != string.Empty)
                                             {
-                                                this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg3", "<script language='javascript'>alert('" + strResultMsg + "');</script>");
+                                                this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg3", "<script language='javascript'>alert('" + System.Web.HttpUtility.JavaScriptStringEncode(strResultMsg.Replace("\\n", "\n")) + "');</script>");
                                             }
                                             return;
                                         }
@@ -444,7 +444,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                         {
                                             if (strResultMsg.Trim() != string.Empty)
                                             {
-                                                this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg4", "<script language='javascript'>alert('" + strResultMsg + "Rest of the Scrips will be processed');</script>");
+                                                this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg4", "<script language='javascript'>alert('" + System.Web.HttpUtility.JavaScriptStringEncode(strResultMsg.Replace("\\n", "\n")) + "Rest of the Scrips will be processed');</script>");
                                             }
                                         }
 
@@ -592,7 +592,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                             string strOMSResMsg = objOmsReq.CheckResponse(strTransactionRef, strDPConString);
                                             string[] strResponse1 = strOMSResMsg.Split('|');
 
-                                            LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Release Response from Manager - " + strResponse1[0] + "|" + strResponse1[1], "DP");
+                                            LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Release Response from Manager - " + strOMSResMsg, "DP");
 
                                             string strResultMsg1 = string.Empty;
                                             if (strResponse1[0].Trim() == "N")
@@ -639,7 +639,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                     {
                                         if (strResultMsg.Trim() != string.Empty)
                                         {
-                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg3", "<script language='javascript'>alert('" + strResultMsg + "');</script>");
+                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg3", "<script language='javascript'>alert('" + System.Web.HttpUtility.JavaScriptStringEncode(strResultMsg.Replace("\\n", "\n")) + "');</script>");
                                         }
                                         return;
                                     }
@@ -647,7 +647,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                     {
                                         if (strResultMsg.Trim() != string.Empty)
                                         {
-                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg4", "<script language='javascript'>alert('" + strResultMsg + "Rest of the Scrips will be processed');</script>");
+                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg4", "<script language='javascript'>alert('" + System.Web.HttpUtility.JavaScriptStringEncode(strResultMsg.Replace("\\n", "\n")) + "Rest of the Scrips will be processed');</script>");
                                         }
                                     }
 

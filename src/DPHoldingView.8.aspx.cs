@@ -405,7 +405,7 @@ public partial class DPGateway_DPHoldingView : BasePage
     }
 
     /// <summary>
-    /// Accepts only values that round-trip through float without a decimal point. "12" gives "12"
+    /// Accepts only values that round-trip through double without a decimal point. "12" gives "12"
     /// and returns true. "1.5" gives "1.5" and returns false. Text that does not parse throws and
     /// returns false.
     /// </summary>
@@ -413,10 +413,10 @@ public partial class DPGateway_DPHoldingView : BasePage
     {
         try
         {
-            // Float formatting can also produce a dot for large whole numbers. For example,
-            // "123456789" formats as "1.234568E+08", which returns false. A negative such as "-5"
-            // has no dot and returns true; the later "greater than 0" check rejects it.
-            if (Convert.ToSingle(sData).ToString().IndexOf(".") > 0)
+            // Double formatting keeps whole numbers of up to 15 digits free of a dot, so
+            // "123456789" stays "123456789" and returns true. A negative such as "-5" has no dot
+            // and returns true; the later "greater than 0" check rejects it.
+            if (Convert.ToDouble(sData).ToString().IndexOf(".") > 0)
             {
                 return false;
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Web.UI.WebControls;
 using System.Web.SessionState; 
 using FT;
@@ -102,7 +103,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                                 DataTable dtDPStockView = new DataTable();
                                 if (Session["DPStockValue"] != null)
                                 {
-                                    dtDPStockView = (DataTable)Session["DPStockValue"];
+                                    dtDPStockView = ((DataTable)Session["DPStockValue"]).Copy();
                                 }
                                 else {
                                     LogWriter.WriteLog("DPHoldingView.aspx", "GetHoldingView", "dtDPStockView is Null", "DP");
@@ -168,7 +169,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                                                     else
                                                     {
                                                         Total_BuyAverage = 0;
-                                                        Total_MktValue = 0;
+                                                        Total_MktValue = (Total_Qty * LTP);
                                                         GainPrice = 0;
                                                     }
 
@@ -254,7 +255,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                                         else
                                         {
                                             Total_BuyAverage = 0;
-                                            Total_MktValue = 0;
+                                            Total_MktValue = (Total_Qty * LTP);
                                             GainPrice = 0;
                                         }
 
@@ -338,7 +339,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                                         else
                                         {
                                             Total_BuyAverage = 0;
-                                            Total_MktValue = 0;
+                                            Total_MktValue = (Total_Qty * LTP);
                                             GainPrice = 0;
                                         }
 
@@ -428,26 +429,29 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                         }
                         if (PGConfigManager.DP_RALLETIX_SIBHOLD == "ON" && hidBankId.Value.Trim() == "SIB") {
                             gvSIBHoldingView.DataBind();                           
-                            gvSIBHoldingView.FooterRow.Cells[0].Text = "ALL";
-                            gvSIBHoldingView.FooterRow.Cells[1].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sTotalFree)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[2].Text = "";
-                            gvSIBHoldingView.FooterRow.Cells[3].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sBuyAvgPrice)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[4].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sTotalValue)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[5].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sGainLoss)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[6].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sPLPerc)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[7].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sMarketValue)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[8].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sDPAvail)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[9].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sDPBlock)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[10].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sDPFree)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[11].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sAvailPool)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[12].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sBlockedPOOL)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[13].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sFreePOOL)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[14].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sRecvAvail)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[15].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sRecvBlock)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[16].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sRecvFree)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[17].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sTodayAvail)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[18].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sTodayBlock)", string.Empty));
-                            gvSIBHoldingView.FooterRow.Cells[19].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sTodayFree)", string.Empty));
+                            if (gvSIBHoldingView.FooterRow != null)
+                            {
+                                gvSIBHoldingView.FooterRow.Cells[0].Text = "ALL";
+                                gvSIBHoldingView.FooterRow.Cells[1].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sTotalFree)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[2].Text = "";
+                                gvSIBHoldingView.FooterRow.Cells[3].Text = "";
+                                gvSIBHoldingView.FooterRow.Cells[4].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sTotalValue)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[5].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sGainLoss)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[6].Text = "";
+                                gvSIBHoldingView.FooterRow.Cells[7].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sMarketValue)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[8].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sDPAvail)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[9].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sDPBlock)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[10].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sDPFree)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[11].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sAvailPool)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[12].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sBlockedPOOL)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[13].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sFreePOOL)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[14].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sRecvAvail)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[15].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sRecvBlock)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[16].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sRecvFree)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[17].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sTodayAvail)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[18].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sTodayBlock)", string.Empty));
+                                gvSIBHoldingView.FooterRow.Cells[19].Text = Convert.ToString(dtSIBHoldingView.Compute("Sum(sTodayFree)", string.Empty));
+                            }
 
                         }
                         else
@@ -559,7 +563,8 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                     LogWriter.WriteLog("DPHoldingView.aspx", "GetDPStockValue", "Step11 - dtDPStockViewData", "DP");
                     if (dtDPStockViewData != null && dtDPStockViewData.Rows.Count > 0) {
                         LogWriter.WriteLog("DPHoldingView.aspx", "GetDPStockValue", "Step12 - dtDPStockViewData - Row count - " + dtDPStockViewData.Rows.Count, "DP");
-                        dtStockView = (from r in dtDPStockViewData.AsEnumerable() where r.Field<string>("1") == "COMBINED" select r).CopyToDataTable(); // consider only combined segment
+                        var combinedRows = from r in dtDPStockViewData.AsEnumerable() where r.Field<string>("1") == "COMBINED" select r; // consider only combined segment
+                        dtStockView = combinedRows.Any() ? combinedRows.CopyToDataTable() : dtDPStockViewData.Clone();
                         if (PGConfigManager.DP_RALLETIX_SIBHOLD == "ON" && hidBankId.Value.Trim() == "SIB")
                         {
                             if (Session["DPStockValue"] != null)

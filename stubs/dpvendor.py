@@ -1,8 +1,8 @@
 #!/usr/bin/env python3
 # Stand-in for the DP vendor service (PGDP_NODE_SERVICE_URL) that serves the vendor-linked DP banks:
 # POST /dpHoldingView, /dpHold, /dpRelease with a JSON body (UserId, GroupId, BankId, TenantId, DPId,
-# BeneficiaryAccountNumber, TraceNo, and HoldRequest / ReleaseRequest = [{ISIN: scrip name,
-# Scripcode: ISIN, quantity}]). Answers {status, message, data}: data holds the account's holdings
+# BeneficiaryAccountNumber, TraceNo, and HoldRequest / ReleaseRequest = [{ISIN, Scripcode: scrip
+# name, quantity}]). Answers {status, message, data}: data holds the account's holdings
 # after the request. Holdings per account ("DPId#account") come from data/dpvendor.json.
 import json, os, threading
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
@@ -30,9 +30,9 @@ def change(account, scrips, hold):
         return "No scrip in the request"
     moves = []
     for s in scrips:
-        h = next((h for h in account if h["sISINNo"] == str(s.get("Scripcode", ""))), None)
+        h = next((h for h in account if h["sISINNo"] == str(s.get("ISIN", ""))), None)
         if h is None:
-            return "Scrip %s not held in this account" % s.get("Scripcode")
+            return "Scrip %s not held in this account" % s.get("ISIN")
         try:
             qty = int(str(s.get("quantity", "")).strip())
         except ValueError:

@@ -16,7 +16,7 @@ public class FedIngTests
     static readonly int Offset = Site.Root.Port - 8080;
     static readonly HttpClient Http = new HttpClient();
     const string FedKey = "IN30011210000012", IngKey = "IN30011310000013";
-    const string MobileIdentity = "UserId=DEMO01&GroupId=HO&Product=IWIN&ManagerId=1";
+    internal const string MobileIdentity = "UserId=DEMO01&GroupId=HO&Product=IWIN&ManagerId=1";
 
     /// <summary>An account's holdings at the FED or ING stand-in: ISIN -> (scrip, free, blocked).</summary>
     static Dictionary<string, (string Name, int Free, int Blocked)> BankState(string bank, string clientKey)

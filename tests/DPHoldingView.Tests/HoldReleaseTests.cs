@@ -202,6 +202,17 @@ public class HoldReleaseTests
         Assert.Equal(allocated, Site.OmsAllocation(isin));
     }
 
+    [Fact]
+    public void J5_ReleaseTheManagersAnswerCannotBeRead_ShowsConfirmationNotReceived_AndSendsNothing()
+    {
+        const string isin = "INE002A01018"; // at SIB, with free and blocked shares
+        using var b = View("SIB");
+        var state = BankState("SIB", isin);
+        WithoutProcedure("stp_GetDPOMSResponse", () => Submit(b, "btnReleaseRequest", "chkRelease", (isin, "1")));
+        Assert.Contains("Message : Confirmation not received from OMS", b.Html);
+        Assert.Equal(state, BankState("SIB", isin));
+    }
+
     [Theory]
     // The description of stp_PGBOBGetErrorCodeDetails('-2'): message mode 1 in the label, others as an alert.
     [InlineData(1)]
@@ -257,6 +268,17 @@ public class HoldReleaseTests
         Assert.Equal((free - 6, blocked + 6), BankState("AXISNSDL", isin));
         Assert.Equal(released + 3150, Oms().GetProperty("releasedCollateral").GetProperty("1").GetDouble());
         Assert.Equal(allocated - 4, Site.OmsAllocation(isin));
+    }
+
+    [Fact]
+    public void J4_AXIS_HaircutsCannotBeRead_TheHoldIsStillSent()
+    {
+        const string isin = "INE238A01034";
+        using var b = View("AXISNSDL");
+        var (free, blocked) = BankState("AXISNSDL", isin);
+        WithoutProcedure("stp_ODINGetLCPHairCutPerUsingISIN", () => Submit(b, "btnHoldRequest", "chkHold", (isin, "2")));
+        Assert.Contains(Alert(Msg("PG32")), b.Html);
+        Assert.Equal((free - 2, blocked + 2), BankState("AXISNSDL", isin));
     }
 
     [Theory]

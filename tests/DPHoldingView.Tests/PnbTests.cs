@@ -91,6 +91,19 @@ public class PnbTests
         b.Get(b.Find("back").GetAttribute("href"));
         Assert.Equal(back, b.Url.ToString());
         Assert.Contains("UCOHOLDSYNC", b.Options("ddlDPBank").Select(o => o.Value));
+
+        // With no bank account on record for UCO, the request carries account 0.
+        Sql("DELETE FROM tblUserBankDetails WHERE sUserId='DEMO01' AND sBankId='UCOHOLDSYNC'");
+        try
+        {
+            using var none = WithBank("UCOHOLDSYNC");
+            none.Postback("btnViewHoldings");
+            Assert.Contains("&accountno=0&", none.Url.Query);
+        }
+        finally
+        {
+            Sql("INSERT INTO tblUserBankDetails VALUES ('DEMO01', 'HO', 'UCOHOLDSYNC', '18520100004321')");
+        }
     }
 
     [Theory]
@@ -183,6 +196,21 @@ public class PnbTests
         Assert.StartsWith($"{Bank}/Release?", b.Url.ToString());
         Assert.Contains("Released", b.Text("results"));
         Assert.Equal((before.Free + 6, before.Blocked - 6), BankState()[Infosys]);
+    }
+
+    [Fact]
+    public void J5_OnTheMobilePage_ReleaseOfAScripNamedWithAnApostrophe_AlertsTheNameAsText()
+    {
+        using var b = PnbGrid();
+        Sql($"UPDATE tblHoldingView SET sScripName='DR. REDDY''S LAB' WHERE sUserId='DEMO01' AND sDPBankId='PNB' AND sISINNo='{Infosys}'");
+        b.Get(Site.MobilePage + "?" + FedIngTests.MobileIdentity + "&msg=HDRP&BankId=PNB&ProductId=IWIN");
+        var prefix = b.Doc.QuerySelectorAll("span[id$='lblISIN']").First(s => s.TextContent.Trim() == Infosys).Id[..^"lblISIN".Length];
+        b.Postback("btnReleaseRequest", fields: new Dictionary<string, string>
+        {
+            [b.Name("rbReleaseRequest")] = b.Value("rbReleaseRequest"),
+            [b.Name(prefix + "txtQuantity")] = "1",
+        });
+        Assert.Contains(@"alert('Scrip Name : DR. REDDY\u0027S LAB", b.Html);
     }
 
     [Fact]

@@ -125,4 +125,15 @@ public static class Db
     }
 
     public static void Sql(string sql) => Query(sql);
+
+    /// <summary>Runs the action while the stored procedure is missing, so that every call of it fails, then puts it back as db/ creates it.</summary>
+    public static void WithoutProcedure(string name, Action action)
+    {
+        var create = Directory.GetFiles(Path.Combine(SiteLog.RepoRoot(), "db"), "*.sql")
+            .Select(f => System.Text.RegularExpressions.Regex.Match(File.ReadAllText(f), $@"CREATE PROCEDURE {name}\(.*?END(?= //)", System.Text.RegularExpressions.RegexOptions.Singleline))
+            .Single(m => m.Success).Value;
+        Sql($"DROP PROCEDURE {name}");
+        try { action(); }
+        finally { Sql(create); }
+    }
 }

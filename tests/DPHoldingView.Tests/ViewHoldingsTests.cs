@@ -162,6 +162,21 @@ public class ViewHoldingsTests
     }
 
     [Fact]
+    public void BOB_FeedPricesCannotBeRead_BlockedSellQuantitiesStillShow()
+    {
+        Browser b = null;
+        WithoutProcedure("stp_GetLTPUsingISIN", () => b = ViewHoldings("BOB"));
+        using (b)
+        {
+            var stock = StockView();
+            var rows = Rows(b, "gvHoldingView");
+            Assert.Contains(rows, r => r[14] != "0");
+            foreach (var r in rows)
+                Assert.Equal(stock.TryGetValue(r[2], out var s) ? Int(s, "5004").ToString() : "0", r[14]);
+        }
+    }
+
+    [Fact]
     public void SIB_Reconciled_CombinesDPAndStockView_WithFooterTotals()
     {
         using (Settings.Set("DP_RALLETIX_SIBHOLD", "ON"))
@@ -188,6 +203,46 @@ public class ViewHoldingsTests
             // No buy average at the risk server and none from the DP: the values built on it read NA.
             var infosys = rows.Single(r => r[0] == dp["INE009A01021"].Name);
             Assert.Equal(new[] { "NA", "NA", "NA", "NA" }, infosys[3..7]);
+        }
+    }
+
+    /// <summary>Runs the action with the demo client's risk server at an address where nothing answers.</summary>
+    static void RiskServerDown(Action action)
+    {
+        var path = Convert.ToString(Query("SELECT sRMSMsmqpath FROM tblUsers WHERE sUserId='DEMO01'").Single()[0]);
+        Sql("UPDATE tblUsers SET sRMSMsmqpath='http://127.0.0.1:9/' WHERE sUserId='DEMO01'");
+        try { action(); }
+        finally { Sql($"UPDATE tblUsers SET sRMSMsmqpath='{path}' WHERE sUserId='DEMO01'"); }
+    }
+
+    [Fact]
+    public void SIB_Reconciled_ViewedAgainWhileTheRiskServerIsDown_ReconcilesWithTheLastStockView()
+    {
+        using (Settings.Set("DP_RALLETIX_SIBHOLD", "ON"))
+        {
+            // A product of SSO_PRODUCT_LIST: opening the page again reads the client's servers afresh.
+            var open = Site.Page + "?UserId=DEMO01&GroupId=HO&Product=DIET&ManagerId=1";
+            using var b = ViewHoldings("SIB", b: new Browser().Get(open));
+            var first = Rows(b, "gvSIBHoldingView");
+            RiskServerDown(() => ViewHoldings("SIB", b: b.Get(open)));
+            Assert.Contains("msg=HDRP", b.Url.Query);
+            Assert.Equal(first, Rows(b, "gvSIBHoldingView"));
+        }
+    }
+
+    [Fact]
+    public void SIB_Reconciled_NoHoldingsAndNoStockView_ShowsAnEmptyPage()
+    {
+        using (Settings.Set("DP_RALLETIX_SIBHOLD", "ON"))
+        {
+            Sql("DELETE FROM tblHoldingView WHERE sUserId='DEMO01' AND sDPBankId='SIB'");
+            Browser b = null;
+            RiskServerDown(() => b = new Browser().Get(Site.PageWithIdentity("&msg=HDRP&BankId=SIB&ProductId=NET.NET%20HT")));
+            using (b)
+            {
+                Assert.EndsWith("/" + Site.Page, b.Url.AbsolutePath);
+                Assert.Empty(Rows(b, "gvSIBHoldingView"));
+            }
         }
     }
 
