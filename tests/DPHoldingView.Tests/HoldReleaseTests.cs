@@ -271,6 +271,28 @@ public class HoldReleaseTests
     }
 
     [Fact]
+    public void J4_AXIS_AScripWithoutAMarginAfterOneWithIt_CarriesNoCollateral()
+    {
+        // AXIS BANK LTD (LCP 1050 less a 25 % haircut) comes before INFOSYS LTD in the grid; Infosys's margin is taken away.
+        const string axis = "INE238A01034", infosys = "INE009A01021";
+        var margin = Query($"SELECT nLCP, nHairCutPer FROM tblScripMargin WHERE sISINCode='{infosys}'").Single()
+            .Select(v => Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture));
+        Sql($"DELETE FROM tblScripMargin WHERE sISINCode='{infosys}'");
+        try
+        {
+            using var b = View("AXISNSDL");
+            Submit(b, "btnHoldRequest", "chkHold", (axis, "1"), (infosys, "1"));
+            Assert.Contains("msg=HARP", b.Url.Query);
+            Assert.Equal(new[] { infosys + " 0.00", axis + " 787.50" },
+                Column($"SELECT CONCAT(sISIN, ' ', nCollateralValue) FROM tblDPRequestScrips WHERE sBatchId='{HttpUtility.ParseQueryString(b.Url.Query)["BatchId"]}' ORDER BY sISIN"));
+        }
+        finally
+        {
+            Sql($"INSERT INTO tblScripMargin VALUES ('{infosys}', {string.Join(", ", margin)})");
+        }
+    }
+
+    [Fact]
     public void J4_AXIS_HaircutsCannotBeRead_TheHoldIsStillSent()
     {
         const string isin = "INE238A01034";
