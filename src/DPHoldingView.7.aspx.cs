@@ -220,7 +220,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                     {
                                         if (strResultMsg1.Trim() != "")
                                         {
-                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg1", "<script language='javascript'>alert('" + System.Web.HttpUtility.JavaScriptStringEncode(strResultMsg1.Replace("\\n", "\n")) + "');</script>");
+                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg1", "<script language='javascript'>alert('" + ScriptText(strResultMsg1) + "');</script>");
                                         }
 
                                         LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Display Message - " + strResultMsg1, "DP");
@@ -248,7 +248,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                     LogWriter.WriteLog("DPHoldingView.aspx", "RELEASE REQUEST", strDPBankURL, "DP");
                                     hidReturnURL.Value = strDPBankURL;
 
-                                    this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg2", "<script language='javascript'>alert('" + System.Web.HttpUtility.JavaScriptStringEncode(strResultMsg1.Replace("\\n", "\n")) + "');</script>");
+                                    this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg2", "<script language='javascript'>alert('" + ScriptText(strResultMsg1) + "');</script>");
                                     return;
                                 }
                                 else if (strDPBankId == "BOM" || strDPBankId == "SIB" || strDPBankId == "CBI" || strDPBankId == "OBC" || strDPBankId == "HDFC" ||
@@ -436,7 +436,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                         {
                                             if (strResultMsg.Trim() != string.Empty)
                                             {
-                                                this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg3", "<script language='javascript'>alert('" + System.Web.HttpUtility.JavaScriptStringEncode(strResultMsg.Replace("\\n", "\n")) + "');</script>");
+                                                this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg3", "<script language='javascript'>alert('" + ScriptText(strResultMsg) + "');</script>");
                                             }
                                             return;
                                         }
@@ -444,7 +444,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                         {
                                             if (strResultMsg.Trim() != string.Empty)
                                             {
-                                                this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg4", "<script language='javascript'>alert('" + System.Web.HttpUtility.JavaScriptStringEncode(strResultMsg.Replace("\\n", "\n")) + "Rest of the Scrips will be processed');</script>");
+                                                this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg4", "<script language='javascript'>alert('" + ScriptText(strResultMsg) + "Rest of the Scrips will be processed');</script>");
                                             }
                                         }
 
@@ -639,7 +639,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                     {
                                         if (strResultMsg.Trim() != string.Empty)
                                         {
-                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg3", "<script language='javascript'>alert('" + System.Web.HttpUtility.JavaScriptStringEncode(strResultMsg.Replace("\\n", "\n")) + "');</script>");
+                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg3", "<script language='javascript'>alert('" + ScriptText(strResultMsg) + "');</script>");
                                         }
                                         return;
                                     }
@@ -647,7 +647,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                     {
                                         if (strResultMsg.Trim() != string.Empty)
                                         {
-                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg4", "<script language='javascript'>alert('" + System.Web.HttpUtility.JavaScriptStringEncode(strResultMsg.Replace("\\n", "\n")) + "Rest of the Scrips will be processed');</script>");
+                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg4", "<script language='javascript'>alert('" + ScriptText(strResultMsg) + "Rest of the Scrips will be processed');</script>");
                                         }
                                     }
 
@@ -718,6 +718,12 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                 Response.Redirect("Error.aspx", false);
             }
         }
+    }
+
+    /// <summary>The message as the text of a script string literal; its "\n" marks stay line breaks.</summary>
+    private static string ScriptText(string strMessage)
+    {
+        return System.Web.HttpUtility.JavaScriptStringEncode(strMessage.Replace("\\n", "\n"));
     }
 
     #endregion

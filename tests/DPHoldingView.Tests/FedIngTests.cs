@@ -72,13 +72,13 @@ public class FedIngTests
         });
     }
 
-    /// <summary>On the mobile layout: chooses Hold, enters the quantity in the ISIN's row and clicks Hold.</summary>
-    internal static void MobileHold(Browser b, string isin, int qty)
+    /// <summary>On the mobile layout: chooses the action (Hold or Release), enters the quantity in the ISIN's row and clicks its button.</summary>
+    internal static void MobileRequest(Browser b, string isin, int qty, string action = "Hold")
     {
         var prefix = b.Doc.QuerySelectorAll("span[id$='lblISIN']").First(s => s.TextContent.Trim() == isin).Id[..^"lblISIN".Length];
-        b.Postback("btnHoldRequest", fields: new Dictionary<string, string>
+        b.Postback($"btn{action}Request", fields: new Dictionary<string, string>
         {
-            [b.Name("rbHoldRequest")] = b.Value("rbHoldRequest"),
+            [b.Name($"rb{action}Request")] = b.Value($"rb{action}Request"),
             [b.Name(prefix + "txtQuantity")] = qty.ToString(),
         });
     }
@@ -184,12 +184,12 @@ public class FedIngTests
         using var second = ViewHoldings("ING", mobile: true);
         var before = BankState("ING", IngKey);
         var (isin, free) = before.Where(h => h.Value.Free >= 2).Select(h => (h.Key, h.Value.Free)).First();
-        MobileHold(first, isin, 1);
+        MobileRequest(first, isin, 1);
         SummaryBatch(first);
         // The summary leads back to the mobile page the hold came from.
         first.Get(new Uri(first.Url, first.Doc.QuerySelector("a").GetAttribute("href")).ToString());
         Assert.EndsWith("/" + Site.MobilePage, first.Url.AbsolutePath);
-        MobileHold(second, isin, free);
+        MobileRequest(second, isin, free);
         Assert.EndsWith("/" + Site.MobilePage, second.Url.AbsolutePath);
         Assert.Equal("Hold quantity exceeds the free balance", second.Text("lblDPErrMsg"));
         Assert.Equal((free - 1, before[isin].Blocked + 1), (BankState("ING", IngKey)[isin].Free, BankState("ING", IngKey)[isin].Blocked));

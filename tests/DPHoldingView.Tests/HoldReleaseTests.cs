@@ -106,7 +106,7 @@ public class HoldReleaseTests
         using var b = FedIngTests.ViewHoldings("HDFC", mobile: true);
         const string isin = "INE040A01034";
         var (free, blocked) = BankState("HDFC", isin);
-        FedIngTests.MobileHold(b, isin, 5);
+        FedIngTests.MobileRequest(b, isin, 5);
         Assert.EndsWith("/" + Site.MobilePage, b.Url.AbsolutePath);
         Assert.Contains("msg=HARP", b.Url.Query);
         Assert.Equal((free - 5, blocked + 5), BankState("HDFC", isin));

@@ -204,12 +204,7 @@ public class PnbTests
         using var b = PnbGrid();
         Sql($"UPDATE tblHoldingView SET sScripName='DR. REDDY''S LAB' WHERE sUserId='DEMO01' AND sDPBankId='PNB' AND sISINNo='{Infosys}'");
         b.Get(Site.MobilePage + "?" + FedIngTests.MobileIdentity + "&msg=HDRP&BankId=PNB&ProductId=IWIN");
-        var prefix = b.Doc.QuerySelectorAll("span[id$='lblISIN']").First(s => s.TextContent.Trim() == Infosys).Id[..^"lblISIN".Length];
-        b.Postback("btnReleaseRequest", fields: new Dictionary<string, string>
-        {
-            [b.Name("rbReleaseRequest")] = b.Value("rbReleaseRequest"),
-            [b.Name(prefix + "txtQuantity")] = "1",
-        });
+        FedIngTests.MobileRequest(b, Infosys, 1, "Release");
         Assert.Contains(@"alert('Scrip Name : DR. REDDY\u0027S LAB", b.Html);
     }
 
