@@ -1,4 +1,4 @@
--- Part 2: holdings of the DPIF banks and BOM (J3), the prices and products the grid shows (J9-J11).
+-- Viewing holdings: holdings of the DPIF banks and BOM, the prices and products the grid shows.
 USE dpgateway;
 
 -- The price feed: last traded price and token of an ISIN per market segment (1 NSE, 3 BSE, 5 MCX).

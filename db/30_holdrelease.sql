@@ -1,4 +1,4 @@
--- Part 3 (hold and release): the requests' scrips with segment and collateral, the order-management
+-- Hold and release: the requests' scrips with segment and collateral, the order-management
 -- server's answers, the manager status, scrip margins (LCP, haircut), funds per periodicity.
 USE dpgateway;
 

@@ -1,4 +1,4 @@
--- Part 3 (hold and release): what the banks' hold (HARP) and release (HRRP) replies change.
+-- Hold and release: what the banks' hold (HARP) and release (HRRP) replies change.
 USE dpgateway;
 
 DELIMITER //

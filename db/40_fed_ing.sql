@@ -1,4 +1,4 @@
--- Part 4: FED (fixed-width messages) and ING (SOAP service): the bank's web-service login and the result of
+-- FED (fixed-width messages) and ING (SOAP service): the bank's web-service login and the result of
 -- each scrip of a hold or release as the bank answered it.
 USE dpgateway;
 

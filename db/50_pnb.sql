@@ -1,4 +1,4 @@
--- Part 5 (PNB and UCOHOLDSYNC): the scrip master of the single-scrip hold, the clients' bank accounts
+-- PNB and UCOHOLDSYNC: the scrip master of the single-scrip hold, the clients' bank accounts
 -- (UCO hold sync), and what PNB's CNT service answers to a hold request and to its OTP.
 USE dpgateway;
 

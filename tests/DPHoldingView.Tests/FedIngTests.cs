@@ -8,7 +8,7 @@ using static DPHoldingView.Tests.Db;
 namespace DPHoldingView.Tests;
 
 /// <summary>
-/// J3 and J4 at FED (fixed-width messages) and J3, J4 and J5 at ING (SOAP service), through the running site,
+/// View and hold at FED (fixed-width messages) and view, hold and release at ING (SOAP service), through the running site,
 /// the FED and ING stand-ins (their state read at /FED/State and /ING/State) and the order-management server.
 /// </summary>
 public class FedIngTests
@@ -99,7 +99,7 @@ public class FedIngTests
     [Theory]
     [InlineData("FED", FedKey, "BITB206A")]
     [InlineData("ING", IngKey, "AERP")]
-    public void J3_ViewHoldings_ShowsTheBanksHoldingsOfTheAccount(string bank, string clientKey, string msg)
+    public void ViewHoldings_ShowsTheBanksHoldingsOfTheAccount(string bank, string clientKey, string msg)
     {
         using var b = ViewHoldings(bank);
         Assert.Contains("msg=" + msg, b.Url.Query);
@@ -110,7 +110,7 @@ public class FedIngTests
     }
 
     [Fact]
-    public void J4_FED_Hold_BlocksTheQuantity_AndShowsTheUpdatedHoldings()
+    public void FED_Hold_BlocksTheQuantity_AndShowsTheUpdatedHoldings()
     {
         using var b = ViewHoldings("FED");
         var before = BankState("FED", FedKey);
@@ -127,7 +127,7 @@ public class FedIngTests
     }
 
     [Fact]
-    public void J4_ING_Hold_BlocksAtTheBank_StoresTheResultUnderTheBatch_AndGoesToTheSummary()
+    public void ING_Hold_BlocksAtTheBank_StoresTheResultUnderTheBatch_AndGoesToTheSummary()
     {
         using var b = ViewHoldings("ING");
         var before = BankState("ING", IngKey);
@@ -140,7 +140,7 @@ public class FedIngTests
     }
 
     [Fact]
-    public void J5_ING_Release_DeallocatesAtTheManager_FreesAtTheBank_AndStoresTheResultUnderTheBatch()
+    public void ING_Release_DeallocatesAtTheManager_FreesAtTheBank_AndStoresTheResultUnderTheBatch()
     {
         using var b = ViewHoldings("ING");
         var before = BankState("ING", IngKey);
@@ -160,7 +160,7 @@ public class FedIngTests
     [InlineData("ING", "IN300113", "19999999", "Beneficiary account is not registered with ING Vysya DP")]
     [InlineData("ING", "IN300113", "29999999", "No balances found for the account")]
     [InlineData("FED", "IN300112", "19999999", "Beneficiary account not found with Federal Bank DP")]
-    public void J3_AccountTheBankCannotList_ShowsTheBanksText_AndHidesTheGrid(string bank, string dpId, string account, string text)
+    public void AccountTheBankCannotList_ShowsTheBanksText_AndHidesTheGrid(string bank, string dpId, string account, string text)
     {
         Sql($"INSERT INTO tblClientDPAccounts VALUES ('DEMO01', 'HO', '{dpId}', '{account}')");
         try
@@ -177,7 +177,7 @@ public class FedIngTests
     }
 
     [Fact]
-    public void J4_ING_HoldBeyondTheBanksFreeBalance_ShowsINGsText_AndLeavesTheScripUnanswered()
+    public void ING_HoldBeyondTheBanksFreeBalance_ShowsINGsText_AndLeavesTheScripUnanswered()
     {
         // Two sessions see the same free balance; the first hold leaves less than the second asks for.
         using var first = ViewHoldings("ING", mobile: true);

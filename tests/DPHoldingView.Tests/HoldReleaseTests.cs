@@ -8,7 +8,7 @@ using static DPHoldingView.Tests.Db;
 namespace DPHoldingView.Tests;
 
 /// <summary>
-/// J4 (hold), J5 (release), J7 (the bank's result after the page comes back) and J6 (return URL) at the DPIF banks
+/// Hold, release, the bank's result after the page comes back and the return URL at the DPIF banks
 /// and BOM, through the running site, the DPIF gateway stand-in (/BANK/State) and the order-management stand-in (/State).
 /// </summary>
 public class HoldReleaseTests
@@ -77,7 +77,7 @@ public class HoldReleaseTests
     [InlineData("SIB", "INE397D01024")]
     [InlineData("BOB", "INE154A01025")]
     [InlineData("BOM", "INE733E01010")]
-    public void J4_J5_HoldTen_ThenReleaseFour_MovesSharesAndTellsTheManager(string bank, string isin)
+    public void HoldTen_ThenReleaseFour_MovesSharesAndTellsTheManager(string bank, string isin)
     {
         using var b = View(bank);
         var (free, blocked) = Grid(b, isin);
@@ -101,7 +101,7 @@ public class HoldReleaseTests
     }
 
     [Fact]
-    public void J4_OnTheMobilePage_TheBanksReplyReturnsThere_AndTheHoldBlocks()
+    public void OnTheMobilePage_TheBanksReplyReturnsThere_AndTheHoldBlocks()
     {
         using var b = FedIngTests.ViewHoldings("HDFC", mobile: true);
         const string isin = "INE040A01034";
@@ -113,7 +113,7 @@ public class HoldReleaseTests
     }
 
     [Fact]
-    public void J4_J5_BOB_HoldAll_BlocksEveryFreeShare_ReleaseAll_FreesEveryBlockedOne()
+    public void BOB_HoldAll_BlocksEveryFreeShare_ReleaseAll_FreesEveryBlockedOne()
     {
         using var b = View("BOB");
         var before = Rows(b).ToDictionary(r => r.Cells[2].TextContent.Trim(), r => int.Parse(r.Cells[3].TextContent));
@@ -137,7 +137,7 @@ public class HoldReleaseTests
     }
 
     [Fact]
-    public void J7_BOB_RefusesAQuantityNoLongerFree_ShowsPG34_AndKeepsTheShares()
+    public void BOB_RefusesAQuantityNoLongerFree_ShowsPG34_AndKeepsTheShares()
     {
         const string isin = "INE062A01020";
         using var stale = View("BOB");
@@ -175,7 +175,7 @@ public class HoldReleaseTests
     [InlineData("btnReleaseRequest", "chkRelease", "1.5", "Please enter valid Quantity")]
     [InlineData("btnReleaseRequest", "chkRelease", "-3", "Please enter Quantity greater than 0")]
     [InlineData("btnReleaseRequest", "chkRelease", "100000", "Quantity to Release should not be greater than Blocked Quantity")]
-    public void J4_J5_InvalidSelection_ShowsTheMessage_AndSendsNothing(string button, string box, string qty, string message)
+    public void InvalidSelection_ShowsTheMessage_AndSendsNothing(string button, string box, string qty, string message)
     {
         const string isin = "INE002A01018"; // at SIB, with free and blocked shares
         using var b = View("SIB");
@@ -187,7 +187,7 @@ public class HoldReleaseTests
     }
 
     [Fact]
-    public void J5_ReleaseTheManagerRefuses_ShowsNotEnoughQuantity_AndSendsNothing()
+    public void ReleaseTheManagerRefuses_ShowsNotEnoughQuantity_AndSendsNothing()
     {
         const string isin = "INE237A01028"; // 15 blocked at SIB, 5 allocated at the order-management server
         using var b = View("SIB");
@@ -203,7 +203,7 @@ public class HoldReleaseTests
     }
 
     [Fact]
-    public void J5_ReleaseTheManagersAnswerCannotBeRead_ShowsConfirmationNotReceived_AndSendsNothing()
+    public void ReleaseTheManagersAnswerCannotBeRead_ShowsConfirmationNotReceived_AndSendsNothing()
     {
         const string isin = "INE002A01018"; // at SIB, with free and blocked shares
         using var b = View("SIB");
@@ -217,7 +217,7 @@ public class HoldReleaseTests
     // The description of stp_PGBOBGetErrorCodeDetails('-2'): message mode 1 in the label, others as an alert.
     [InlineData(1)]
     [InlineData(0)]
-    public void J4_ManagerDown_BOBHold_ShowsTheManagersErrorDescription(int mode)
+    public void ManagerDown_BOBHold_ShowsTheManagersErrorDescription(int mode)
     {
         const string isin = "INE154A01025";
         var description = Column("SELECT sErrorDesc FROM tblPGErrorCodes WHERE sErrorCode='-2'").Single();
@@ -238,7 +238,7 @@ public class HoldReleaseTests
     }
 
     [Fact]
-    public void J5_AXIS_ReleaseBeyondTheFunds_RefusedForCollateral_ThenAReleaseWithinThemIsSent()
+    public void AXIS_ReleaseBeyondTheFunds_RefusedForCollateral_ThenAReleaseWithinThemIsSent()
     {
         const string isin = "INE238A01034"; // LCP 1050 less a 25 % haircut: 787.50 a share
         using var b = View("AXISNSDL");
@@ -271,7 +271,7 @@ public class HoldReleaseTests
     }
 
     [Fact]
-    public void J4_AXIS_AScripWithoutAMarginAfterOneWithIt_CarriesNoCollateral()
+    public void AXIS_AScripWithoutAMarginAfterOneWithIt_CarriesNoCollateral()
     {
         // AXIS BANK LTD (LCP 1050 less a 25 % haircut) comes before INFOSYS LTD in the grid; Infosys's margin is taken away.
         const string axis = "INE238A01034", infosys = "INE009A01021";
@@ -293,7 +293,7 @@ public class HoldReleaseTests
     }
 
     [Fact]
-    public void J4_AXIS_HaircutsCannotBeRead_TheHoldIsStillSent()
+    public void AXIS_HaircutsCannotBeRead_TheHoldIsStillSent()
     {
         const string isin = "INE238A01034";
         using var b = View("AXISNSDL");
@@ -307,7 +307,7 @@ public class HoldReleaseTests
     [InlineData("Error.aspx", "/DPGateway/Error.aspx")]
     [InlineData("http://elsewhere.example/", null)]
     [InlineData("javascript:alert(1)", null)]
-    public void J6_ReleaseSubmit_FollowsOnlyAReturnUrlOnThisHost(string url, string expectedPath)
+    public void ReleaseSubmit_FollowsOnlyAReturnUrlOnThisHost(string url, string expectedPath)
     {
         using var b = new Browser().Get(Site.PageWithIdentity());
         var mark = SiteLog.Mark();

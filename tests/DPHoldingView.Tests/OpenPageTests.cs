@@ -3,7 +3,7 @@ using Xunit;
 
 namespace DPHoldingView.Tests;
 
-/// <summary>J1 (open the page), J2 (change the DP bank), J12 (dpreq hand-off) and the mobile page, through the running site.</summary>
+/// <summary>Opening the page, changing the DP bank, the dpreq hand-off and the mobile page, through the running site.</summary>
 public class OpenPageTests
 {
     static readonly string[] SeededBanks =
@@ -32,7 +32,7 @@ public class OpenPageTests
     }
 
     [Fact]
-    public void J1_DemoIdentity_ListsBanks_SIBAccounts_AndDisclaimer()
+    public void DemoIdentity_ListsBanks_SIBAccounts_AndDisclaimer()
     {
         using var b = Open();
         var banks = Values(b, "ddlDPBank");
@@ -49,7 +49,7 @@ public class OpenPageTests
     // Each missing item overwrites lblErrMsg in the order UserId, GroupId, Product, ManagerId.
     [InlineData("", "Manager Id is not passed in QueryString")]
     [InlineData("?GroupId=HO&Product=NET.NET%20HT&ManagerId=1", "User Id is not passed in QueryString")]
-    public void J1_MissingIdentity_ShowsMessage_AndNoBanks(string query, string message)
+    public void MissingIdentity_ShowsMessage_AndNoBanks(string query, string message)
     {
         using var b = Open(Site.Page + query);
         Assert.Equal(message, b.Text("lblErrMsg"));
@@ -58,7 +58,7 @@ public class OpenPageTests
     }
 
     [Fact]
-    public void J2_ChooseHDFC_NarrowsAccountsToHDFC()
+    public void ChooseHDFC_NarrowsAccountsToHDFC()
     {
         using var b = Open();
         ChooseBank(b, "HDFC");
@@ -68,7 +68,7 @@ public class OpenPageTests
     }
 
     [Fact]
-    public void J2_MappedBankOff_KeepsAllAccounts()
+    public void MappedBankOff_KeepsAllAccounts()
     {
         using (Settings.Set("DISPLAY_MAPPED_DP_BANK", "OFF"))
         {
@@ -85,7 +85,7 @@ public class OpenPageTests
     }
 
     [Fact]
-    public void J12_LocalDpreq_Redirects()
+    public void LocalDpreq_Redirects()
     {
         var url = Site.PageWithIdentity("&dpreq=" + Uri.EscapeDataString("/DPGateway/Error.aspx"));
         using var b = new Browser();
@@ -98,7 +98,7 @@ public class OpenPageTests
     [Theory]
     [InlineData("http://elsewhere.example/")]
     [InlineData("//elsewhere.example/x")]
-    public void J12_ForeignDpreq_NotFollowed_AndLogged(string target)
+    public void ForeignDpreq_NotFollowed_AndLogged(string target)
     {
         var mark = SiteLog.Mark();
         using var b = new Browser();

@@ -8,8 +8,8 @@ using static DPHoldingView.Tests.Db;
 namespace DPHoldingView.Tests;
 
 /// <summary>
-/// PNB: view (J3), hold and release from the grid (J4, J5, J6) through the bank pages of the PNB stand-in, the
-/// single-scrip hold with its OTP (J8) through the CNT service and its proxy; UCOHOLDSYNC's view (J3).
+/// PNB: view, hold and release from the grid (and the return URL) through the bank pages of the PNB stand-in, the
+/// single-scrip hold with its OTP through the CNT service and its proxy; UCOHOLDSYNC's view.
 /// </summary>
 public class PnbTests
 {
@@ -71,7 +71,7 @@ public class PnbTests
     }
 
     [Fact]
-    public void J3_ViewAtPnb_LandsOnTheBanksPageOfTheAccount()
+    public void ViewAtPnb_LandsOnTheBanksPageOfTheAccount()
     {
         using var b = WithBank("PNB");
         b.Postback("btnViewHoldings");
@@ -79,7 +79,7 @@ public class PnbTests
     }
 
     [Fact]
-    public void J3_ViewAtUcoHoldSync_GoesThroughRequestUCOHoldSync_ToUCOsPage_AndBack()
+    public void ViewAtUcoHoldSync_GoesThroughRequestUCOHoldSync_ToUCOsPage_AndBack()
     {
         using var b = WithBank("UCOHOLDSYNC");
         b.Postback("btnViewHoldings");
@@ -111,7 +111,7 @@ public class PnbTests
     [InlineData("NO SUCH SCRIP", "0", "Not a valid Scrip; Kindly select the Scrip from the list", "")]
     [InlineData("infosys", "0", "", "INFOSYS LTD - INE009A01021")]
     [InlineData("INE062A01020", "1", "", "STATE BANK OF INDIA - INE062A01020")]
-    public void J8_Search_FindsTheScripByNameOrIsin_ElseSaysWhy(string scrip, string flag, string error, string found)
+    public void Search_FindsTheScripByNameOrIsin_ElseSaysWhy(string scrip, string flag, string error, string found)
     {
         using var b = Search(WithBank("PNB"), scrip, flag);
         Assert.Equal(error, b.Text("lblDPErrMsg"));
@@ -121,7 +121,7 @@ public class PnbTests
     }
 
     [Fact]
-    public void J8_HoldWithTheOtp_BlocksAtTheBank_AndStoresTheHold()
+    public void HoldWithTheOtp_BlocksAtTheBank_AndStoresTheHold()
     {
         var before = BankState()[Infosys];
         using var b = AskHold(Search(WithBank("PNB"), "INFOSYS"), "7");
@@ -144,7 +144,7 @@ public class PnbTests
     }
 
     [Fact]
-    public void J8_EmptyOrWrongOtp_IsRefused_AndNothingIsBlocked()
+    public void EmptyOrWrongOtp_IsRefused_AndNothingIsBlocked()
     {
         var before = BankState()[Infosys];
         using var b = AskHold(Search(WithBank("PNB"), "INFOSYS"), "3");
@@ -157,7 +157,7 @@ public class PnbTests
     }
 
     [Fact]
-    public void J8_BankRefusesTheHold_ShowsItsError_AndOffersHoldAgain()
+    public void BankRefusesTheHold_ShowsItsError_AndOffersHoldAgain()
     {
         // More than the free balance.
         using var b = AskHold(Search(WithBank("PNB"), "INFOSYS"), "100000");
@@ -167,7 +167,7 @@ public class PnbTests
     }
 
     [Fact]
-    public void J4_HoldFromTheGrid_SendsTheBrowserToPnbsHoldPage_WhichBlocks()
+    public void HoldFromTheGrid_SendsTheBrowserToPnbsHoldPage_WhichBlocks()
     {
         var before = BankState()[Infosys];
         using var b = PnbGrid();
@@ -181,7 +181,7 @@ public class PnbTests
     }
 
     [Fact]
-    public void J5_J6_ReleaseFromTheGrid_DeallocatesAtTheOms_ThenContinuesToPnbsReleasePage()
+    public void ReleaseFromTheGrid_DeallocatesAtTheOms_ThenContinuesToPnbsReleasePage()
     {
         var before = BankState()[Infosys];
         var allocated = Site.OmsAllocation(Infosys);
@@ -199,7 +199,7 @@ public class PnbTests
     }
 
     [Fact]
-    public void J5_OnTheMobilePage_ReleaseOfAScripNamedWithAnApostrophe_AlertsTheNameAsText()
+    public void OnTheMobilePage_ReleaseOfAScripNamedWithAnApostrophe_AlertsTheNameAsText()
     {
         using var b = PnbGrid();
         Sql($"UPDATE tblHoldingView SET sScripName='DR. REDDY''S LAB' WHERE sUserId='DEMO01' AND sDPBankId='PNB' AND sISINNo='{Infosys}'");
@@ -209,7 +209,7 @@ public class PnbTests
     }
 
     [Fact]
-    public void J5_ReleaseBeyondTheOmsAllocation_OnlyAlerts_AndGoesNowhere()
+    public void ReleaseBeyondTheOmsAllocation_OnlyAlerts_AndGoesNowhere()
     {
         // The grid says more is blocked than the client has allocated at the order-management server.
         using var b = PnbGrid();

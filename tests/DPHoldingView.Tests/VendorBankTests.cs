@@ -4,7 +4,7 @@ using Xunit;
 namespace DPHoldingView.Tests;
 
 /// <summary>
-/// J3, J4, J5 for the vendor-linked demo bank VDP (vendor DPV01, account IN300116#10000016) through the DP
+/// View, hold and release for the vendor-linked demo bank VDP (vendor DPV01, account IN300116#10000016) through the DP
 /// vendor stand-in, and the encrypted DPHoldingView.aspx link the page sends the browser back through.
 /// </summary>
 public class VendorBankTests
@@ -55,7 +55,7 @@ public class VendorBankTests
     }
 
     [Fact]
-    public void J3_View_ShowsTheVendorsHoldings()
+    public void View_ShowsTheVendorsHoldings()
     {
         using var b = OpenVdp();
         Assert.Equal("true", b.Value("hidIsDPVendorMapped"));
@@ -66,7 +66,7 @@ public class VendorBankTests
     }
 
     [Fact]
-    public void J4_Hold_BlocksFreeShares()
+    public void Hold_BlocksFreeShares()
     {
         using var b = OpenVdp();
         var before = View(b)[Tcs];
@@ -76,7 +76,7 @@ public class VendorBankTests
     }
 
     [Fact]
-    public void J5_Release_FreesBlockedShares()
+    public void Release_FreesBlockedShares()
     {
         using var b = OpenVdp();
         var before = View(b)[Infosys];

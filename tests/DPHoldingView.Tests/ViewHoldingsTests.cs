@@ -9,7 +9,7 @@ using static DPHoldingView.Tests.Db;
 namespace DPHoldingView.Tests;
 
 /// <summary>
-/// J3 (view holdings) at the DPIF banks and BOM, and the grid jobs J9 (Excel), J10 (buy/sell), J11 (paging),
+/// Viewing holdings at the DPIF banks and BOM, and the grid's Excel export, buy/sell links and paging,
 /// through the running site, the DPIF gateway stand-in (its state read at /BANK/State) and the risk server.
 /// </summary>
 public class ViewHoldingsTests
@@ -73,7 +73,7 @@ public class ViewHoldingsTests
     [InlineData("AXISCDSL", "1201090000000009")]
     [InlineData("SHCIL", "IN30011010000010")]
     [InlineData("BOM", "IN30011110000011")]
-    public void J3_ViewHoldings_ShowsTheBanksHoldingsOfTheAccount(string bank, string clientKey)
+    public void ViewHoldings_ShowsTheBanksHoldingsOfTheAccount(string bank, string clientKey)
     {
         using var pageSize = Settings.Set("DP_HOLDINGVIEW_PAGESIZE", "50");
         using var b = ViewHoldings(bank);
@@ -106,7 +106,7 @@ public class ViewHoldingsTests
     [InlineData("BOB", "IN300107#10000007", "Bank of Baroda: account not found")]
     [InlineData("CBI", "IN300102#10000002", "Demat account not found at Central Bank of India")]
     [InlineData("SHCIL", "IN300110#10000010", "No Records available")]
-    public void J3_AccountUnknownToTheBank_ShowsTheBanksText_AndHidesTheGrids(string bank, string known, string text)
+    public void AccountUnknownToTheBank_ShowsTheBanksText_AndHidesTheGrids(string bank, string known, string text)
     {
         var dpId = known.Split('#')[0];
         // SIB's unknown account is seeded; the others are added for the test.
@@ -249,7 +249,7 @@ public class ViewHoldingsTests
     [Theory]
     [InlineData("OFF", "gvHoldingView")]
     [InlineData("ON", "gvSIBHoldingView")]
-    public void J11_PageTwo_ShowsTheRowsAfterThePageSize(string reconciled, string grid)
+    public void PageTwo_ShowsTheRowsAfterThePageSize(string reconciled, string grid)
     {
         using (Settings.Set("DP_RALLETIX_SIBHOLD", reconciled))
         {
@@ -271,7 +271,7 @@ public class ViewHoldingsTests
     [InlineData("SIB", "OFF", "imgbtnExcel", "IN30010110000001")]
     [InlineData("BOB", "OFF", "imgbtnExcel", "IN30010710000007")]
     [InlineData("SIB", "ON", "btnSIBExcel", "IN30010110000001")]
-    public void J9_Excel_DownloadsAnXlsWithEveryRow(string bank, string reconciled, string button, string clientKey)
+    public void Excel_DownloadsAnXlsWithEveryRow(string bank, string reconciled, string button, string clientKey)
     {
         using (Settings.Set("DP_RALLETIX_SIBHOLD", reconciled))
         {
@@ -289,7 +289,7 @@ public class ViewHoldingsTests
     }
 
     [Fact]
-    public void J9_J10_TheImageButtonsImagesLoad()
+    public void TheImageButtonsImagesLoad()
     {
         using var b = ViewHoldings("BOB");
         var images = b.Doc.QuerySelectorAll("input[type='image']").Select(i => new Uri(b.Url, i.GetAttribute("src"))).Distinct().ToList();
@@ -298,7 +298,7 @@ public class ViewHoldingsTests
     }
 
     [Fact]
-    public void J10_BuyLink_AndSellButton_CarryTheRowsOrder()
+    public void BuyLink_AndSellButton_CarryTheRowsOrder()
     {
         using var b = ViewHoldings("BOB");
         var table = (IHtmlTableElement)b.Find("gvHoldingView");
