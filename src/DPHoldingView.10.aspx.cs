@@ -55,7 +55,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                     rowCount++;
                 }
                 //Add Each Exchange Allowed - NSE/BSE/MCX
-                XmlElement xmlele1;
+                XmlElement xmlExchAllowed;
                 // An ExchAllowed element is added only for segments whose LoginAllowed value is
                 // exactly "ON". With no logged-in user, the XML holds only the ISIN sequences.
                 if (SessionManager.GetLoggedinUser != null)
@@ -64,30 +64,30 @@ public partial class DPGateway_DPHoldingView : BasePage
                     {
                         if (SessionManager.GetLoggedinUser.LoginAllowed[((int)CMConstants.MKTSEGMENTID.CAPITAL_NSE).ToString()] == "ON")
                         {
-                            xmlele1 = xmlDoc.CreateElement("ExchAllowed");
-                            xmlele1.Attributes.Append(CommonMethods.CreateXmlAttribute(xmlDoc, "MktSegId", ((int)CMConstants.MKTSEGMENTID.CAPITAL_NSE).ToString()));
+                            xmlExchAllowed = xmlDoc.CreateElement("ExchAllowed");
+                            xmlExchAllowed.Attributes.Append(CommonMethods.CreateXmlAttribute(xmlDoc, "MktSegId", ((int)CMConstants.MKTSEGMENTID.CAPITAL_NSE).ToString()));
 
-                            xmlNodeParent.AppendChild(xmlele1);
+                            xmlNodeParent.AppendChild(xmlExchAllowed);
                         }
                     }
                     if (SessionManager.GetLoggedinUser.LoginAllowed.ContainsKey(((int)CMConstants.MKTSEGMENTID.CAPITAL_BSE).ToString()))
                     {
                         if (SessionManager.GetLoggedinUser.LoginAllowed[((int)CMConstants.MKTSEGMENTID.CAPITAL_BSE).ToString()] == "ON")
                         {
-                            xmlele1 = xmlDoc.CreateElement("ExchAllowed");
-                            xmlele1.Attributes.Append(CommonMethods.CreateXmlAttribute(xmlDoc, "MktSegId", ((int)CMConstants.MKTSEGMENTID.CAPITAL_BSE).ToString()));
+                            xmlExchAllowed = xmlDoc.CreateElement("ExchAllowed");
+                            xmlExchAllowed.Attributes.Append(CommonMethods.CreateXmlAttribute(xmlDoc, "MktSegId", ((int)CMConstants.MKTSEGMENTID.CAPITAL_BSE).ToString()));
 
-                            xmlNodeParent.AppendChild(xmlele1);
+                            xmlNodeParent.AppendChild(xmlExchAllowed);
                         }
                     }
                     if (SessionManager.GetLoggedinUser.LoginAllowed.ContainsKey(((int)CMConstants.MKTSEGMENTID.CAPITAL_MCX).ToString()))
                     {
                         if (SessionManager.GetLoggedinUser.LoginAllowed[((int)CMConstants.MKTSEGMENTID.CAPITAL_MCX).ToString()] == "ON")
                         {
-                            xmlele1 = xmlDoc.CreateElement("ExchAllowed");
-                            xmlele1.Attributes.Append(CommonMethods.CreateXmlAttribute(xmlDoc, "MktSegId", ((int)CMConstants.MKTSEGMENTID.CAPITAL_MCX).ToString()));
+                            xmlExchAllowed = xmlDoc.CreateElement("ExchAllowed");
+                            xmlExchAllowed.Attributes.Append(CommonMethods.CreateXmlAttribute(xmlDoc, "MktSegId", ((int)CMConstants.MKTSEGMENTID.CAPITAL_MCX).ToString()));
 
-                            xmlNodeParent.AppendChild(xmlele1);
+                            xmlNodeParent.AppendChild(xmlExchAllowed);
                         }
                     }
                 }
@@ -210,7 +210,7 @@ public partial class DPGateway_DPHoldingView : BasePage
 
         // ServerCertificateValidationCallback is a process-wide static, so this handler affects
         // every HTTPS call in the application domain, not just this request.
-        System.Net.ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(customXertificateValidation);
+        System.Net.ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(customCertificateValidation);
 
         string finalString = string.Empty;
 
@@ -282,7 +282,7 @@ public partial class DPGateway_DPHoldingView : BasePage
     /// Accepts the server certificate only when the chain and name checks reported no policy
     /// errors.
     /// </summary>
-    private static bool customXertificateValidation(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
+    private static bool customCertificateValidation(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
     {
         return error == SslPolicyErrors.None;
     }
@@ -307,17 +307,17 @@ public partial class DPGateway_DPHoldingView : BasePage
 
             if (strDPBankId == "HDFC" || strDPBankId == "BOB")
             {
-                string strXmlData = string.Empty;
+                string strMsgtp = string.Empty;
                 // When more than one TXNHDR or TXNDTL is present, the last element that carries
                 // the tag decides the message type, code and text.
-                XmlNodeList xmlNodeTxtHdr = xmlDoc.GetElementsByTagName("TXNHDR");
+                XmlNodeList xmlNodeTxnHdr = xmlDoc.GetElementsByTagName("TXNHDR");
 
-                foreach (XmlNode x in xmlNodeTxtHdr)
+                foreach (XmlNode x in xmlNodeTxnHdr)
                 {
                     XmlElement ele = (XmlElement)x;
                     if (ele.GetElementsByTagName("MSGTP")[0] != null)
                     {
-                        strXmlData = ele.GetElementsByTagName("MSGTP")[0].InnerText;
+                        strMsgtp = ele.GetElementsByTagName("MSGTP")[0].InnerText;
                     }
                 }
 
@@ -325,7 +325,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                 // HDRP and AERP replies keep their codes in TXNDTL1 for HDFC and in TXNDTL for
                 // BOB. With any other MSGTP, xmlNodeList stays null, the foreach throws, and the
                 // catch returns false.
-                if (strXmlData == "HDRP" || strXmlData == "AERP")
+                if (strMsgtp == "HDRP" || strMsgtp == "AERP")
                 {
                     if (strDPBankId == "BOB")
                     {
@@ -336,7 +336,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                         xmlNodeList = xmlDoc.GetElementsByTagName("TXNDTL1");
                     }
                 }
-                else if (strXmlData == "HARP" || strXmlData == "HRRP")
+                else if (strMsgtp == "HARP" || strMsgtp == "HRRP")
                 {
                     xmlNodeList = xmlDoc.GetElementsByTagName("TXNDTL");
                 }
@@ -358,7 +358,7 @@ public partial class DPGateway_DPHoldingView : BasePage
             {
                 // For SHCIL, MessageType comes from the collection, not the XML. Only the bank
                 // request path adds it, so elsewhere it is empty and the RECCNT rule is skipped.
-                string strMsgtp = (nvcResponse["MessageType"] != null) ? Convert.ToString(nvcResponse["MessageType"]) : "";
+                string strMsgtp = nvcResponse["MessageType"] ?? "";
                 XmlNodeList xmlNodeList = xmlDoc.GetElementsByTagName("TXNDTL");
 
                 foreach (XmlNode x in xmlNodeList)
@@ -507,15 +507,12 @@ public partial class DPGateway_DPHoldingView : BasePage
     {
         try
         {
-            string strFinalRequest = string.Empty;
             //For SIB
             string strRequestParm = "sRequestParm=";
-            string strRequestParmValue = string.Empty;
-
-            strRequestParmValue = objDPRequest.FormQueryString(strGroupCode, strTargetUrl);
+            string strRequestParmValue = objDPRequest.FormQueryString(strGroupCode, strTargetUrl);
 
             //For SIB
-            strFinalRequest = strTargetUrl + "?" + strRequestParm + strRequestParmValue;
+            string strFinalRequest = strTargetUrl + "?" + strRequestParm + strRequestParmValue;
 
             String requestMethod = "GET";
             //Provision to Handle POST Method of TLS protocol
@@ -532,7 +529,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                 // For POST, the query string is dropped from the URL because the same sRequestParm
                 // pair goes in the body.
                 strFinalRequest = strTargetUrl;
-                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(customXertificateValidation);
+                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(customCertificateValidation);
                 // These ServicePointManager settings are static, so the TLS version, connection
                 // limit and Expect100Continue then apply to every later request in the process.
                 ServicePointManager.Expect100Continue = true;
@@ -627,11 +624,11 @@ public partial class DPGateway_DPHoldingView : BasePage
 
                     // The hold reply keeps its details in HARPDTL and the release reply in
                     // HRRPDTL, both under TXNDTL.
-                    string strMsgType = objDPRequest.MessageType == "HARQ" ? "HARPDTL" : "HRRPDTL";
+                    string strDetailTag = objDPRequest.MessageType == "HARQ" ? "HARPDTL" : "HRRPDTL";
 
                     XElement xElement = XElement.Parse(strFormattedResponse);
                     var txnElement = xElement.Element("TXNDTL");
-                    var hrpDetail = txnElement.Element(strMsgType);
+                    var hrpDetail = txnElement.Element(strDetailTag);
                     foreach (var element in hrpDetail.Elements())
                     {
                         if (element.Name == "RESPDESC")

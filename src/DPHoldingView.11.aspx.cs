@@ -90,8 +90,8 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
             HtmlTextWriter htw = new HtmlTextWriter(stringwriter);
             gvHoldingView.RenderControl(htw);
             // Replaces the grid's colour with black in the exported file.
-            string style = stringwriter.ToString().Replace("#5D875B", "#000000");
-            Response.Write(styles + style);
+            string strGridHtml = stringwriter.ToString().Replace("#5D875B", "#000000");
+            Response.Write(styles + strGridHtml);
             gvHoldingView.Columns[6].Visible = true;
             gvHoldingView.Columns[7].Visible = true;
             gvHoldingView.Columns[8].Visible = true;
@@ -144,8 +144,8 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
             Response.ContentType = "application/vnd.xls";
             HtmlTextWriter htw = new HtmlTextWriter(swr);
             gvSIBHoldingView.RenderControl(htw);
-            string style = swr.ToString().Replace("#5D875B", "#000000");
-            Response.Write(style);
+            string strGridHtml = swr.ToString().Replace("#5D875B", "#000000");
+            Response.Write(strGridHtml);
             htw.Close();
             htw.Dispose();
             Response.End();
@@ -185,7 +185,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 
             string strODINCommand = "";
             string strMktSegmentId = "";
-            string stroOToken = "";
+            string strOToken = "";
             string strOQty = "";
             string strOPrice = "";
             string strSessionId = "";
@@ -197,19 +197,19 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
             if (scriptInfo.Split('|').Length < 2)
             {
                 strMktSegmentId = "";
-                stroOToken = "";
+                strOToken = "";
             }
             else
             {
                 strMktSegmentId = scriptInfo.Split('|')[0];
-                stroOToken = scriptInfo.Split('|')[1];
+                strOToken = scriptInfo.Split('|')[1];
             }
 
             strSessionId = FT.iNetNet.CommonMethods.GetSessionId(Session["UserId"].ToString(), Session["GroupId"].ToString(), 0);
 
             // Buy sends empty qty and price values, leaving both to be entered in the trading
             // terminal.
-            strODINCommand = "odincommand=BUY&mktsegid=" + strMktSegmentId + "&token=" + stroOToken + "&qty=" + strOQty + "&price=" + strOPrice + "&sessionid=" + strSessionId;
+            strODINCommand = "odincommand=BUY&mktsegid=" + strMktSegmentId + "&token=" + strOToken + "&qty=" + strOQty + "&price=" + strOPrice + "&sessionid=" + strSessionId;
 
             ClientScript.RegisterClientScriptBlock(typeof(DPGateway_DPHoldingView), "Page_Load", "<script>window.location.href='" + strODINCommand + "';</script>");
         }
@@ -226,7 +226,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 
             string strODINCommand = "";
             string strMktSegmentId = "";
-            string stroOToken = "";
+            string strOToken = "";
             string strOQty = "";
             string strOPrice = "";
             string strSessionId = "";
@@ -237,12 +237,12 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
             if (scriptInfo.Split('|').Length < 2)
             {
                 strMktSegmentId = "";
-                stroOToken = "";
+                strOToken = "";
             }
             else
             {
                 strMktSegmentId = scriptInfo.Split('|')[0];
-                stroOToken = scriptInfo.Split('|')[1];
+                strOToken = scriptInfo.Split('|')[1];
             }
 
             strSessionId = FT.iNetNet.CommonMethods.GetSessionId(Session["UserId"].ToString(), Session["GroupId"].ToString(), 0);
@@ -253,7 +253,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
             strOQty = Convert.ToString(Convert.ToInt32(gRow.Cells[4].Text) - Convert.ToInt32(gRow.Cells[14].Text));
             strOPrice = gRow.Cells[15].Text;
 
-            strODINCommand = "odincommand=SELL&mktsegid=" + strMktSegmentId + "&token=" + stroOToken + "&qty=" + strOQty + "&price=" + strOPrice + "&sessionid=" + strSessionId;
+            strODINCommand = "odincommand=SELL&mktsegid=" + strMktSegmentId + "&token=" + strOToken + "&qty=" + strOQty + "&price=" + strOPrice + "&sessionid=" + strSessionId;
 
             ClientScript.RegisterClientScriptBlock(typeof(DPGateway_DPHoldingView), "Page_Load", "<script>window.location.href='" + strODINCommand + "';</script>");
         }
@@ -277,7 +277,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
         string strOPrice = "";
         string strOEBuyOrSell = "";
         string strSessionId = "";
-        string strCurrPage = "";
+        string strCurrProduct = "";
         int oProduct = 0;
 
 
@@ -312,13 +312,13 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 
                     // The product code sent with the session id is 23 for DIET, 26 for CNT, and 0
                     // for anything else or when no product is set.
-                    strCurrPage = Convert.ToString(Session["Product"]).ToUpper();
+                    strCurrProduct = Convert.ToString(Session["Product"]).ToUpper();
 
-                    if (strCurrPage == "DIET")
+                    if (strCurrProduct == "DIET")
                     {
                         oProduct = 23;
                     }
-                    else if (strCurrPage == "CNT")
+                    else if (strCurrProduct == "CNT")
                     {
                         oProduct = 26;
                     }
@@ -370,7 +370,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                 {
                     DataView objView = dsSegments.Tables[0].DefaultView;
                     string marketSegments = string.Empty;
-                    //filtering user mapped segments -si
+                    //filtering user mapped segments
                     if (objUser.MktSegmentsAllowed != null && objUser.MktSegmentsAllowed.Keys.Count > 0)
                     {
                         foreach (string objSegment in objUser.MktSegmentsAllowed.Keys)
@@ -383,10 +383,9 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                     if (marketSegments.Trim() != string.Empty && objView.Count > 0)
                     {
                         if (marketSegments.EndsWith(",")) marketSegments = marketSegments.Remove(marketSegments.LastIndexOf(","), 1);
-                        objView.RowFilter = "nOMMktSegId IN (" + marketSegments + ") AND nOMMktSegId IN (" + 16 + "," + 64 + ") ";
+                        objView.RowFilter = "nOMMktSegId IN (" + marketSegments + ") AND nOMMktSegId IN (16,64) ";
                         objView.Sort = "nOMMktSegId asc";
                     }
-                    //filtering user mapped segments -ei
                     objDtSegments = objView.ToTable().Copy();
                 }
             }
@@ -595,7 +594,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
     /// 1000 and 49000.00 left; fund 10000 at 2% and fixed 500 gives a reserve of 500 and 9500.00
     /// left.
     /// </summary>
-    private GenericResponse TradingReserveBlockBalance(Double TradingAvaliableFund)
+    private GenericResponse TradingReserveBlockBalance(Double TradingAvailableFund)
     {
         GenericResponse objGenRes = new GenericResponse();
 
@@ -605,7 +604,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
         Int32 objTradingABS_amount_value = 0;
 
         Double objTradingRBFBalance = 0;
-        Double objTempTradingRBFBalance = Convert.ToDouble(TradingAvaliableFund);
+        Double objTempTradingRBFBalance = TradingAvailableFund;
         Double objBuyAfterDeductionFund = 0;
 
 

@@ -50,18 +50,18 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                 {
                     if (hidBankId.Value.Trim() == "BOB")
                     {
-                        if ((HtmlTableRow)e.Row.FindControl("trBOBVal1") != null)
+                        if (e.Row.FindControl("trBOBVal1") != null)
                             ((HtmlTableRow)e.Row.FindControl("trBOBVal1")).Style.Add("display", "");
-                        if ((HtmlTableRow)e.Row.FindControl("trBOBVal2") != null)
+                        if (e.Row.FindControl("trBOBVal2") != null)
                             ((HtmlTableRow)e.Row.FindControl("trBOBVal2")).Style.Add("display", "");
-                        if ((HtmlGenericControl)e.Row.FindControl("tdStockVal") != null)
+                        if (e.Row.FindControl("tdStockVal") != null)
                             ((HtmlGenericControl)e.Row.FindControl("tdStockVal")).InnerText = ConfigManager.DP_HOLDINGVIEW_STOCKVALUE_TEXT;
                     }
                     else
                     {
-                        if ((HtmlTableRow)e.Row.FindControl("trBOBVal1") != null)
+                        if (e.Row.FindControl("trBOBVal1") != null)
                             ((HtmlTableRow)e.Row.FindControl("trBOBVal1")).Style.Add("display", "none");
-                        if ((HtmlTableRow)e.Row.FindControl("trBOBVal2") != null)
+                        if (e.Row.FindControl("trBOBVal2") != null)
                             ((HtmlTableRow)e.Row.FindControl("trBOBVal2")).Style.Add("display", "none");
                     }
                 }
@@ -82,8 +82,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                         {
                             if (e.Row.Cells[i].Text != "")
                             {
-                                string ResKey = ResourceManager.GetCultureSpecificNames(e.Row.Cells[i].Text);
-                                e.Row.Cells[i].Text = ResKey;
+                                e.Row.Cells[i].Text = ResourceManager.GetCultureSpecificNames(e.Row.Cells[i].Text);
                             }
                         }
                     }
@@ -151,7 +150,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                     if (Session["DPAXISSegment"] != null)
                     {
                         DropDownList ddlSegment = (DropDownList)e.Row.Cells[18].FindControl("ddlSegment");
-                        ddlSegment.DataSource = (DataTable)Session["DPAXISSegment"];
+                        ddlSegment.DataSource = Session["DPAXISSegment"];
                         ddlSegment.DataValueField = "sProductId";
                         ddlSegment.DataTextField = "sProductName";
                         ddlSegment.DataBind();
@@ -195,7 +194,6 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                 else
                     e.Row.Cells[6].Text = Convert.ToDecimal(e.Row.Cells[6].Text).ToString("0.00");
                 e.Row.Cells[7].Text = Convert.ToDecimal(e.Row.Cells[7].Text).ToString("0.00");
-                DataRowView drv = (DataRowView)e.Row.DataItem;
 
 
             }
@@ -304,8 +302,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
     private bool GetScripDetails()
     {
         bool result = false;
-        DataTable dt = new DataTable();
-        dt = FT.TradingBL.CommonMethods.GetScripDetails(ScripSearchUC.DP, Convert.ToInt32(ScripSearchUC.SearchFlag), SessionManager.GetLoggedinUser.UserInfo.OMConString);
+        DataTable dt = FT.TradingBL.CommonMethods.GetScripDetails(ScripSearchUC.DP, Convert.ToInt32(ScripSearchUC.SearchFlag), SessionManager.GetLoggedinUser.UserInfo.OMConString);
         if (dt != null)
         {
             if (dt.Rows.Count > 0)
@@ -324,12 +321,12 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
             btnPNBHold.Enabled = false;
             txtQty.Disabled = true;
 
-            string querystring = "Exec stp_GetDPDetails '" + ddlDPBank.SelectedValue.Trim().Replace("'", "''") + "'";
+            string strQuery = "Exec stp_GetDPDetails '" + ddlDPBank.SelectedValue.Trim().Replace("'", "''") + "'";
             int retvalue = 0;
             string stMessage = "";
 
             dataFetcher = new GenericDBManipulation.DataFetcher(GenericConfigManager.DPGATEWAY_CONN_STRING);
-            DataTable dtDPBankInfo = dataFetcher.ExecuteTable(querystring, ref retvalue, ref stMessage);
+            DataTable dtDPBankInfo = dataFetcher.ExecuteTable(strQuery, ref retvalue, ref stMessage);
             dataFetcher.CloseConnection();
 
             if (objUser == null)
@@ -354,9 +351,9 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                     {
                         if (ddlClientBeneficiaryId.Items.Count > 0)
                         {
-                            string[] res = ddlClientBeneficiaryId.SelectedValue.Split('#');
-                            string dpId = res[1];
-                            string beneficiaryId = res[0];
+                            string[] arrDPId = ddlClientBeneficiaryId.SelectedValue.Split('#');
+                            string clientId = arrDPId[1];
+                            string beneficiaryId = arrDPId[0];
 
                             if (dpBankId == "PNB")
                             {
@@ -374,7 +371,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                 clsDPSendRequest HoldRequest = new clsDPSendRequest();
                                 HoldRequest.MessageValue = 1;
                                 HoldRequest.DPBankId = dpBankId;
-                                HoldRequest.ClientId = dpId.Trim();
+                                HoldRequest.ClientId = clientId.Trim();
                                 HoldRequest.BrokerId = brokerId.Trim();
                                 HoldRequest.DPBenificiaryId = beneficiaryId.Trim();
                                 HoldRequest.HoldReleaseValue = dt;
@@ -424,7 +421,6 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
             }
             else
             {
-                AllDPResponse resp = new AllDPResponse();
                 String pnbDPBankUrl = Session["PNBDPBANKURL"].ToString();
                 pnbDPBankUrl = pnbDPBankUrl + "&otp=" + Uri.EscapeDataString(txtOPT.Value.Trim());
                 pnbDPBankUrl = pnbDPBankUrl.Replace("msg=1", "msg=3");
@@ -490,8 +486,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
             response.Close();
             strResp = strResp.Trim();
             LogWriter.WriteLog("DPHoldingView.aspx", "ProcessPNBOTPRequest - OTP Response - 001-00-518152", strResp, "DP");
-            NameValueCollection nvClientResponse = null;
-            nvClientResponse = GetQueryStringDetails(strResp);
+            NameValueCollection nvClientResponse = GetQueryStringDetails(strResp);
             if (nvClientResponse["approvalcode"] == "000")
             {
                 AllDPResponse resp = new AllDPResponse();
@@ -553,8 +548,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
         response.Close();
         strResp = strResp.Trim();
         LogWriter.WriteLog("DPHoldingView.aspx", "ProcessPNBCNTRequest - Hold Response - 001-00-518152", strResp, "DP");
-        NameValueCollection nvClientResponse = null;
-        nvClientResponse = GetQueryStringDetails(strResp);
+        NameValueCollection nvClientResponse = GetQueryStringDetails(strResp);
         nvClientResponse.Add("ISIN", hidISIN.Value.Trim());
         nvClientResponse.Add("Qty", txtQty.Value.Trim());
         int retvalue = 0;
@@ -584,38 +578,37 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
     }
     private string GetPNBHoldResponseErrorDesc(string respCode)
     {
-        string resp = "";
-        string strRespCode = respCode;
-        switch (strRespCode)
+        string strErrorDesc = "";
+        switch (respCode)
         {
             case "114":
-                resp = "Invalid Demat Account Number";
+                strErrorDesc = "Invalid Demat Account Number";
                 break;
             case "115":
-                resp = "Access not allowed";
+                strErrorDesc = "Access not allowed";
                 break;
             case "116":
-                resp = "Insufficient Quantity";
+                strErrorDesc = "Insufficient Quantity";
                 break;
             case "117":
-                resp = "Invalid Broker ID";
+                strErrorDesc = "Invalid Broker ID";
                 break;
             case "118":
-                resp = "Invalid Broker Transaction Id";
+                strErrorDesc = "Invalid Broker Transaction Id";
                 break;
             case "120":
-                resp = "Invalid OTP";
+                strErrorDesc = "Invalid OTP";
                 break;
             case "121":
-                resp = "Invalid ISIN";
+                strErrorDesc = "Invalid ISIN";
                 break;
             case "904":
-                resp = "Format Error";
+                strErrorDesc = "Format Error";
                 break;
             default:
                 break;
         }
-        return (respCode + " : " + resp);
+        return (respCode + " : " + strErrorDesc);
     }
 
     private NameValueCollection GetQueryStringDetails(string strResponse)

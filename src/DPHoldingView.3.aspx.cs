@@ -70,9 +70,9 @@ public partial class DPGateway_DPHoldingView : BasePage
                                     //Store the User & DPIds mapping in DB for future LogIn allowance
                                     dataFetcher.ExecuteQuery("Exec stp_InsertDPUserDetails '" + SqlQuote(hidUserId.Value) + "', '" + SqlQuote(hidGroupId.Value) + "', '" + SqlQuote(ddlClientBeneficiaryId.SelectedItem.Text) + "'", ref errorCode, ref errMsg);
 
-                                    string strQuery1 = "Exec stp_DeleteHoldingView '" + SqlQuote(hidUserId.Value.Trim()) + "', '" + SqlQuote(hidGroupId.Value.Trim()) + "','" + SqlQuote(DPBankId) + "'";
+                                    string strDeleteQuery = "Exec stp_DeleteHoldingView '" + SqlQuote(hidUserId.Value.Trim()) + "', '" + SqlQuote(hidGroupId.Value.Trim()) + "','" + SqlQuote(DPBankId) + "'";
                                     dataFetcher = new GenericDBManipulation.DataFetcher(GenericBL.GenericConfigManager.DPGATEWAY_CONN_STRING);
-                                    dataFetcher.ExecuteQuery(strQuery1, ref errorCode, ref errMsg);
+                                    dataFetcher.ExecuteQuery(strDeleteQuery, ref errorCode, ref errMsg);
                                     dataFetcher.CloseConnection();
 
                                     if (DPBankId == "PNB")
@@ -91,29 +91,29 @@ public partial class DPGateway_DPHoldingView : BasePage
 
                                     if (DPBankId == Constant.Constants.C_S_BANK_ID_UCOHOLDSYNC)
                                     {
-                                        clsDPSendRequest objDPSendRequest_191 = new clsDPSendRequest();
-                                        objDPSendRequest_191.ClientId = ClientId.Trim();
-                                        objDPSendRequest_191.BrokerId = BrokerId.Trim();
-                                        objDPSendRequest_191.DPBenificiaryId = ClientId.Trim();
-                                        objDPSendRequest_191.UserId = hidUserId.Value;
-                                        objDPSendRequest_191.TransactionReferenceNo = objDPSendRequest_191.GetDPTransactionRefNo(hidUserId.Value);
+                                        clsDPSendRequest objDPSendRequest_UCO = new clsDPSendRequest();
+                                        objDPSendRequest_UCO.ClientId = ClientId.Trim();
+                                        objDPSendRequest_UCO.BrokerId = BrokerId.Trim();
+                                        objDPSendRequest_UCO.DPBenificiaryId = ClientId.Trim();
+                                        objDPSendRequest_UCO.UserId = hidUserId.Value;
+                                        objDPSendRequest_UCO.TransactionReferenceNo = objDPSendRequest_UCO.GetDPTransactionRefNo(hidUserId.Value);
 
                                         Microsoft.Practices.EnterpriseLibrary.Data.Database database = Microsoft.Practices.EnterpriseLibrary.Data.DatabaseFactory.CreateDatabase(GenericBL.GenericConfigManager.WEBADMIN_CONN_STRING, enableQuerySchemaCaching: true);
                                         DataSet dsBankDetails = database.ExecuteDataSet("stp_GetUserBankDetailsForPG", new object[] { hidUserId.Value, Constant.Constants.C_S_BANK_ID_UCOHOLDSYNC, hidGroupId.Value });
 
                                         if (dsBankDetails != null && dsBankDetails.Tables.Count > 0 && dsBankDetails.Tables[0].Rows.Count > 0)
                                         {
-                                            objDPSendRequest_191.BankAccountNo = Convert.ToString(dsBankDetails.Tables[0].Rows[0]["sAccountNo"]);
+                                            objDPSendRequest_UCO.BankAccountNo = Convert.ToString(dsBankDetails.Tables[0].Rows[0]["sAccountNo"]);
                                         }
                                         else
                                         {
-                                            objDPSendRequest_191.BankAccountNo = "0";
+                                            objDPSendRequest_UCO.BankAccountNo = "0";
                                         }
 
-                                        string HoldingSyncurl = objDPSendRequest_191.FormQueryString("11", DPReturnUrl);
-                                        string DPBankUrl1 = DPBankUrl;
+                                        string HoldingSyncurl = objDPSendRequest_UCO.FormQueryString("11", DPReturnUrl);
+                                        string DPBankBaseUrl = DPBankUrl;
                                         DPBankUrl = DPBankUrl + "&" + HoldingSyncurl;
-                                        DPBankUrl = DPBankUrl + "&UCOHoldSyncurl=" + DPBankUrl1;
+                                        DPBankUrl = DPBankUrl + "&UCOHoldSyncurl=" + DPBankBaseUrl;
                                         LogWriter.WriteLog("DPHoldingView.aspx", "HOLDINGS VIEW REQUEST", DPBankUrl, "DP");
                                         Response.Redirect("RequestUCOHoldSync.aspx?" + DPBankUrl, false);
                                     }

@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 
 public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 {
-    public void FetchHoldingsfromNodeAPI(int source,List<Object> lsTemp = null)
+    public void FetchHoldingsfromNodeAPI(int source,List<Object> lsRequestItems = null)
     {
         bool isException = false;
         try
@@ -46,12 +46,12 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                 else if (source == 2)
                 {
                     strRouting = strRouting + "dpHold";
-                    jObjectBody.Add("HoldRequest", JToken.FromObject(lsTemp));
+                    jObjectBody.Add("HoldRequest", JToken.FromObject(lsRequestItems));
                 }
                 else if (source == 3)
                 {   
                     strRouting = strRouting + "dpRelease";
-                    jObjectBody.Add("ReleaseRequest", JToken.FromObject(lsTemp));
+                    jObjectBody.Add("ReleaseRequest", JToken.FromObject(lsRequestItems));
                 }
                 dynamic response = RestClientHelper.Post<NodeResponse>(strRouting, jObjectBody, false);
                 if (response != null)

@@ -25,7 +25,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                 // Page size comes from configuration. A value that is not numeric throws, which
                 // sends the user to the error page.
                 gvHoldingView.PageSize = Convert.ToInt32(ConfigManager.DP_HOLDINGVIEW_PAGESIZE);
-                gvHoldingView.DataSource = (DataTable)SessionManager.GetSessionObject("HoldingViewData_" + hidUserId.Value.Trim());
+                gvHoldingView.DataSource = SessionManager.GetSessionObject("HoldingViewData_" + hidUserId.Value.Trim());
                 gvHoldingView.AllowPaging = true;
                 gvHoldingView.DataBind();
 
@@ -113,7 +113,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 
     #region "Service"
     /// <summary>
-    /// Returns [available flag "true"/"false", message, message mode]. The defaults at 117-119
+    /// Returns [available flag "true"/"false", message, message mode]. The defaults set at the start
     /// stand unless a later step overwrites them, so a failed lookup still yields "false" with the
     /// generic message and mode "1".
     /// </summary>
@@ -126,15 +126,15 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
             strResult[1] = "Error occurred, kindly try after some time";
             strResult[2] = "1";
 
-            DataSet dsPortfolioData = new DataSet();
+            DataSet dsServiceStatus = new DataSet();
             Database objDatabase = DatabaseFactory.CreateDatabase(GenericConfigManager.WEBADMIN_CONN_STRING);
-            dsPortfolioData = objDatabase.ExecuteDataSet("stp_GetManagerStatus", Convert.ToString(Session["ManagerId"]));
+            dsServiceStatus = objDatabase.ExecuteDataSet("stp_GetManagerStatus", Convert.ToString(Session["ManagerId"]));
 
             // Only a status of exactly "0" counts as available. Any other value, a null or empty
             // status, or no tables leaves the result at "false".
-            if (dsPortfolioData != null && dsPortfolioData.Tables.Count > 0
-                && !String.IsNullOrEmpty(Convert.ToString(dsPortfolioData.Tables[0].Rows[0]["sStatus"]))
-                && Convert.ToString(dsPortfolioData.Tables[0].Rows[0]["sStatus"]) == "0"
+            if (dsServiceStatus != null && dsServiceStatus.Tables.Count > 0
+                && !String.IsNullOrEmpty(Convert.ToString(dsServiceStatus.Tables[0].Rows[0]["sStatus"]))
+                && Convert.ToString(dsServiceStatus.Tables[0].Rows[0]["sStatus"]) == "0"
                 )
             {
                 strResult[0] = "true";
@@ -145,13 +145,13 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
             // index 0.
             if (strResult[0] == "false")
             {
-                dsPortfolioData = new DataSet();
-                Database objDatabase1 = DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING);
-                dsPortfolioData = objDatabase1.ExecuteDataSet("stp_PGBOBGetErrorCodeDetails", "-2");
-                if (dsPortfolioData != null && dsPortfolioData.Tables.Count > 0)
+                dsServiceStatus = new DataSet();
+                Database objPGDatabase = DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING);
+                dsServiceStatus = objPGDatabase.ExecuteDataSet("stp_PGBOBGetErrorCodeDetails", "-2");
+                if (dsServiceStatus != null && dsServiceStatus.Tables.Count > 0)
                 {
-                    strResult[1] = Convert.ToString(dsPortfolioData.Tables[0].Rows[0]["sErrorDesc"]);
-                    strResult[2] = Convert.ToString(dsPortfolioData.Tables[0].Rows[0]["nMessageMode"]);
+                    strResult[1] = Convert.ToString(dsServiceStatus.Tables[0].Rows[0]["sErrorDesc"]);
+                    strResult[2] = Convert.ToString(dsServiceStatus.Tables[0].Rows[0]["nMessageMode"]);
                 }
             }
         }

@@ -21,8 +21,8 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                     CheckBox chkHold;
                     TextBox txtQuantity;
                     string strScripName = string.Empty;
-                    string strScripCode = string.Empty;
-                    bool chkHoldResult = false;
+                    string strIsin = string.Empty;
+                    bool blnChecked = false;
 
                     if (hidProduct.Value.ToUpper() == "IWIN"
                         || hidProduct.Value.ToUpper() == "NET.NET HT MOBILE"
@@ -33,8 +33,8 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                         chkHold = new CheckBox();
                         txtQuantity = (TextBox)gridViewRow.FindControl("txtQuantity");
                         strScripName = ((HtmlGenericControl)gridViewRow.FindControl("lblScrip")).InnerText.Trim();
-                        strScripCode = ((HtmlGenericControl)gridViewRow.FindControl("lblISIN")).InnerText.Trim();
-                        chkHoldResult = txtQuantity.Text.Trim() != string.Empty;
+                        strIsin = ((HtmlGenericControl)gridViewRow.FindControl("lblISIN")).InnerText.Trim();
+                        blnChecked = txtQuantity.Text.Trim() != string.Empty;
                     }
                     else
                     {
@@ -42,13 +42,13 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                         chkHold = (CheckBox)gridViewRow.Cells[6].FindControl("chkHold");
                         txtQuantity = (TextBox)gridViewRow.Cells[8].FindControl("txtQuantity");
                         strScripName = gridViewRow.Cells[1].Text.Trim();
-                        strScripCode = gridViewRow.Cells[2].Text.Trim();
-                        chkHoldResult = chkHold.Checked;
+                        strIsin = gridViewRow.Cells[2].Text.Trim();
+                        blnChecked = chkHold.Checked;
                     }
 
-                    if (chkHoldResult)
+                    if (blnChecked)
                     {
-                        var hold = new { ISIN = strScripCode, Scripcode = strScripName, quantity = txtQuantity.Text.Trim() };
+                        var hold = new { ISIN = strIsin, Scripcode = strScripName, quantity = txtQuantity.Text.Trim() };
                         lstSelectedScrips.Add(hold);
                     }
                 }
@@ -335,20 +335,20 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                             }
                                             else if (sDPBankId == "AXISNSDL" || sDPBankId == "AXISCDSL" || sDPBankId == "SHCIL")
                                             {
-                                                string sDPInt = string.Empty;
+                                                string sGroupCode = string.Empty;
                                                 if (sDPBankId == "AXISNSDL")
                                                 {
-                                                    sDPInt = "13";
+                                                    sGroupCode = "13";
                                                 }
                                                 else if (sDPBankId == "AXISCDSL")
                                                 {
-                                                    sDPInt = "14";
+                                                    sGroupCode = "14";
                                                 }
                                                 else if (sDPBankId == "SHCIL")
                                                 {
-                                                    sDPInt = "15";
+                                                    sGroupCode = "15";
                                                 }
-                                                ProcessBankRequest(strHoldAddress + "/AddHolding", sDPInt, objDPSendRequest);
+                                                ProcessBankRequest(strHoldAddress + "/AddHolding", sGroupCode, objDPSendRequest);
                                                 Session["BOBBankResponseMsgs"] = strBOBResponseMsgs;
                                             }
                                         }
@@ -412,8 +412,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                         }
 
                                         clsDPSendRequest objFedBankHoldRequest = new clsDPSendRequest();
-                                        string FullName = string.Empty;
-                                        FullName = FT.SessionManager.GetLoggedinUser.UserName;
+                                        string FullName = FT.SessionManager.GetLoggedinUser.UserName;
                                         if (FullName.Trim().Length >= 40)
                                         {
                                             FullName = FullName.Substring(0, 40);

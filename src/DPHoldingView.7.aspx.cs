@@ -18,13 +18,13 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
         {
             if (hidIsDPVendorMapped.Value == "true")
             {
-                List<object> requestQtyTupleList = new List<object>();
+                List<object> lstSelectedScrips = new List<object>();
 
                 for (int i = 0; i < gvHoldingView.Rows.Count; i++)
                 {
                     CheckBox chkRelease;
                     TextBox txtQuantity;
-                    string strScriptName = string.Empty;
+                    string strScripName = string.Empty;
                     string strISINCode = string.Empty;
                     Boolean blnChecked = false;
 
@@ -36,7 +36,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                         GridViewRow row = gvHoldingView.Rows[i];
                         chkRelease = new CheckBox();
                         txtQuantity = (TextBox)row.FindControl("txtQuantity");
-                        strScriptName = ((HtmlGenericControl)row.FindControl("lblScrip")).InnerText.Trim();
+                        strScripName = ((HtmlGenericControl)row.FindControl("lblScrip")).InnerText.Trim();
                         strISINCode = ((HtmlGenericControl)row.FindControl("lblISIN")).InnerText.Trim();
                         blnChecked = txtQuantity.Text.Trim() != string.Empty;
 
@@ -46,25 +46,25 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                         GridViewRow row = gvHoldingView.Rows[i];
                         chkRelease = (CheckBox)row.Cells[6].FindControl("chkRelease");
                         txtQuantity = (TextBox)row.Cells[8].FindControl("txtQuantity");
-                        strScriptName = row.Cells[1].Text.Trim();
+                        strScripName = row.Cells[1].Text.Trim();
                         strISINCode = row.Cells[2].Text.Trim();
                         blnChecked = chkRelease.Checked;
                     }
 
                     if (blnChecked)
                     {
-                        var requestQty = new HoldingScrip<string, string, string>(strISINCode, strScriptName, txtQuantity.Text.Trim());
-                        requestQtyTupleList.Add(requestQty);
+                        var selectedScrip = new HoldingScrip<string, string, string>(strISINCode, strScripName, txtQuantity.Text.Trim());
+                        lstSelectedScrips.Add(selectedScrip);
                     }
                 }
 
-                FetchHoldingsfromNodeAPI(3, requestQtyTupleList);
+                FetchHoldingsfromNodeAPI(3, lstSelectedScrips);
             }
             else
             {
                 Session["PageIndex"] = gvHoldingView.PageIndex;
                 Session["BOBBankResponseMsgs"] = null;
-                string strResponse = "";
+                string strErrMsg = "";
                 hidReturnURL.Value = "";
                 Boolean blnReleaseAll = false;
 
@@ -73,9 +73,9 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                     blnReleaseAll = true;
                 }
 
-                if (!CheckValidationsForRelease(out strResponse, blnReleaseAll))
+                if (!CheckValidationsForRelease(out strErrMsg, blnReleaseAll))
                 {
-                    lblDPErrMsg.Text = strResponse;
+                    lblDPErrMsg.Text = strErrMsg;
                     return;
                 }
 
@@ -103,7 +103,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                         string strDPBankURL = Convert.ToString(dtDPBankDetails.Rows[0]["sDPReleaseURL"]);
                         string strBrokerId = Convert.ToString(dtDPBankDetails.Rows[0]["sBrokerId"]);
                         string strDPBankId = Convert.ToString(dtDPBankDetails.Rows[0]["sDPBankId"]);
-                        string stRelationId = Convert.ToString(dtDPBankDetails.Rows[0]["sRelationId"]);
+                        string strRelationId = Convert.ToString(dtDPBankDetails.Rows[0]["sRelationId"]);
                         dtDPBankDetails.Dispose();
                         if (strDPBankURL.Trim() != "")
                         {
@@ -131,11 +131,11 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                     dt.Columns.Add("ISIN", typeof(string));
                                     dt.Columns.Add("Quantity", typeof(string));
                                     dt.Columns.Add("ScripName", typeof(string));
-                                    string strResultMsg1 = "";
+                                    string strResultMsg = "";
 
                                     for (int i = 0; i < gvHoldingView.Rows.Count; i++)
                                     {
-                                        string strScriptName = string.Empty;
+                                        string strScripName = string.Empty;
                                         string strISINCode = string.Empty;
                                         bool blnChecked = false;
                                         CheckBox chkRelease;
@@ -151,7 +151,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                             GridViewRow row = gvHoldingView.Rows[i];
                                             chkRelease = new CheckBox();
                                             txtQuantity = (TextBox)row.FindControl("txtQuantity");
-                                            strScriptName = ((HtmlGenericControl)row.FindControl("lblScrip")).InnerText.Trim();
+                                            strScripName = ((HtmlGenericControl)row.FindControl("lblScrip")).InnerText.Trim();
                                             strISINCode = ((HtmlGenericControl)row.FindControl("lblISIN")).InnerText.Trim();
                                             blnChecked = txtQuantity.Text.Trim() != string.Empty;
 
@@ -161,7 +161,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                             GridViewRow row = gvHoldingView.Rows[i];
                                             chkRelease = (CheckBox)row.Cells[7].FindControl("chkRelease");
                                             txtQuantity = (TextBox)row.Cells[8].FindControl("txtQuantity");
-                                            strScriptName = row.Cells[1].Text.Trim();
+                                            strScripName = row.Cells[1].Text.Trim();
                                             strISINCode = row.Cells[2].Text.Trim();
                                             blnChecked = chkRelease.Checked;
 
@@ -169,48 +169,48 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 
                                         if (blnChecked)
                                         {
-                                            string strResultMsg2 = "";
+                                            string strScripResultMsg = "";
                                             dr1 = dt.NewRow();
                                             dr1[0] = strISINCode;
                                             dr1[1] = txtQuantity.Text.Trim();
-                                            dr1[2] = strScriptName;
+                                            dr1[2] = strScripName;
                                             clsDPSendRequest objSendRequest = new clsDPSendRequest();
                                             int intRequestType = Convert.ToInt32(ConfigManager.DP_DEALLOCATION_MSGCODE.ToString().Trim());
                                             string strTransactionRef = objSendRequest.GetDPTransactionRefNo(hidUserId.Value);
                                             objOmsReq = new clsDPOMSRequest();
                                             objOmsReq.DPAllocDeallocRequest(objUser.UserInfo.OMIP, strOMConString, strDPConString, hidUserId.Value.Trim(), hidGroupId.Value.Trim(), "NSE", "PNB", strISINCode, strDPBenificiaryId.Trim(), (Convert.ToInt32(txtQuantity.Text.Trim())) * (-1), 0, hidUserCode.Value.Trim(), 0, 0, intRequestType, "", strTransactionRef, objUser.ManagerVersion);
                                             string strOMSResMsg = objOmsReq.CheckResponse(strTransactionRef, strDPConString);
-                                            string[] strResponse1 = strOMSResMsg.Split('|');
+                                            string[] strOMSResponseParts = strOMSResMsg.Split('|');
 
                                             LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Release Response from Manager - " + strOMSResMsg, "DP");
 
-                                            if (strResponse1[0].Trim() == "N")
+                                            if (strOMSResponseParts[0].Trim() == "N")
                                             {
                                                 LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
-                                                strResultMsg2 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
+                                                strScripResultMsg = "Scrip Name : " + strScripName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
                                             }
                                             else if (strOMSResMsg == "E")
                                             {
                                                 LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Sql Error occured for ISIN No - " + strISINCode, "DP");
-                                                strResultMsg2 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
+                                                strScripResultMsg = "Scrip Name : " + strScripName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
                                             }
-                                            else if (strResponse1[1].Trim() == "")
+                                            else if (strOMSResponseParts[1].Trim() == "")
                                             {
                                                 LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
-                                                strResultMsg2 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
+                                                strScripResultMsg = "Scrip Name : " + strScripName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
                                             }
-                                            else if (strResponse1[1].Trim() == "-227")
+                                            else if (strOMSResponseParts[1].Trim() == "-227")
                                             {
                                                 LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
-                                                strResultMsg2 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Not enough Quantity available for Release \\n";
+                                                strScripResultMsg = "Scrip Name : " + strScripName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Not enough Quantity available for Release \\n";
                                             }
                                             else
                                             {
-                                                strResultMsg2 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Release Success \\n";
+                                                strScripResultMsg = "Scrip Name : " + strScripName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Release Success \\n";
                                                 dt.Rows.Add(dr1);
                                             }
 
-                                            strResultMsg1 += strResultMsg2;
+                                            strResultMsg += strScripResultMsg;
                                         }
 
                                         dr1 = null;
@@ -218,50 +218,50 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 
                                     if (dt.Rows.Count == 0)
                                     {
-                                        if (strResultMsg1.Trim() != "")
+                                        if (strResultMsg.Trim() != "")
                                         {
-                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg1", "<script language='javascript'>alert('" + ScriptText(strResultMsg1) + "');</script>");
+                                            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg1", "<script language='javascript'>alert('" + ScriptText(strResultMsg) + "');</script>");
                                         }
 
-                                        LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Display Message - " + strResultMsg1, "DP");
+                                        LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Display Message - " + strResultMsg, "DP");
                                         hidReturnURL.Value = "";
                                         return;
                                     }
 
-                                    clsDPSendRequest objOMS = new clsDPSendRequest();
-                                    objOMS.MessageValue = 2;
-                                    objOMS.DPBankId = "PNB";
-                                    objOMS.ClientId = strClientId.Trim();
-                                    objOMS.BrokerId = strBrokerId.Trim();
-                                    objOMS.DPBenificiaryId = strDPBenificiaryId.Trim();
-                                    objOMS.HoldReleaseValue = dt;
-                                    objOMS.Exchange = "NSE";
-                                    objOMS.TransactionReferenceNo = objOMS.GetDPTransactionRefNo(hidUserId.Value);
-                                    objOMS.DateTime = DateTime.Now.ToString("dd-MMM-yyyy");
-                                    objOMS.ManagerId = objUser.UserInfo.OMIP;
-                                    objOMS.Description = "RELEASE REQUEST";
-                                    objOMS.BatchId = hidBatchId.Value;
-                                    objOMS.InsertDPBankRequest("", hidUserId.Value.Trim(), hidGroupId.Value.Trim(), hidUserCode.Value.Trim(), objOMS);
-                                    string strQueryStringValue = objOMS.FormQueryString("1");
+                                    clsDPSendRequest objDPSendRequest = new clsDPSendRequest();
+                                    objDPSendRequest.MessageValue = 2;
+                                    objDPSendRequest.DPBankId = "PNB";
+                                    objDPSendRequest.ClientId = strClientId.Trim();
+                                    objDPSendRequest.BrokerId = strBrokerId.Trim();
+                                    objDPSendRequest.DPBenificiaryId = strDPBenificiaryId.Trim();
+                                    objDPSendRequest.HoldReleaseValue = dt;
+                                    objDPSendRequest.Exchange = "NSE";
+                                    objDPSendRequest.TransactionReferenceNo = objDPSendRequest.GetDPTransactionRefNo(hidUserId.Value);
+                                    objDPSendRequest.DateTime = DateTime.Now.ToString("dd-MMM-yyyy");
+                                    objDPSendRequest.ManagerId = objUser.UserInfo.OMIP;
+                                    objDPSendRequest.Description = "RELEASE REQUEST";
+                                    objDPSendRequest.BatchId = hidBatchId.Value;
+                                    objDPSendRequest.InsertDPBankRequest("", hidUserId.Value.Trim(), hidGroupId.Value.Trim(), hidUserCode.Value.Trim(), objDPSendRequest);
+                                    string strQueryStringValue = objDPSendRequest.FormQueryString("1");
                                     strDPBankURL = strDPBankURL + "?" + strQueryStringValue;
 
                                     LogWriter.WriteLog("DPHoldingView.aspx", "RELEASE REQUEST", strDPBankURL, "DP");
                                     hidReturnURL.Value = strDPBankURL;
 
-                                    this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg2", "<script language='javascript'>alert('" + ScriptText(strResultMsg1) + "');</script>");
+                                    this.ClientScript.RegisterClientScriptBlock(this.GetType(), "ReleaseMsg2", "<script language='javascript'>alert('" + ScriptText(strResultMsg) + "');</script>");
                                     return;
                                 }
                                 else if (strDPBankId == "BOM" || strDPBankId == "SIB" || strDPBankId == "CBI" || strDPBankId == "OBC" || strDPBankId == "HDFC" ||
                                     strDPBankId == "ANDHRA" || strDPBankId == "UBI" || strDPBankId == "BOB" || strDPBankId == "AXISNSDL" || strDPBankId == "AXISCDSL" || strDPBankId == "SHCIL")
                                 {
-                                    String[] strAllocationDetails = new string[3];
-                                    strAllocationDetails[0] = "true";
+                                    String[] status = new string[3];
+                                    status[0] = "true";
                                     if (strDPBankId.Trim() == "BOB" || strDPBankId == "AXISNSDL" || strDPBankId == "AXISCDSL" || strDPBankId == "SHCIL")
                                     {
-                                        strAllocationDetails = CheckNetNetServiceConnection();
+                                        status = CheckNetNetServiceConnection();
                                     }
 
-                                    if (strAllocationDetails[0] == "true")
+                                    if (status[0] == "true")
                                     {
 
                                         int intTotalBlockedQty = 0;
@@ -280,7 +280,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 
                                         for (int i = 0; i < gvHoldingView.Rows.Count; i++)
                                         {
-                                            string strScriptName = string.Empty;
+                                            string strScripName = string.Empty;
                                             string strISINCode = string.Empty;
                                             Boolean blnChecked = false;
                                             string strQuantity = "0";
@@ -295,7 +295,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                                 GridViewRow row = gvHoldingView.Rows[i];
                                                 CheckBox chkRelease = new CheckBox();
                                                 TextBox txtQuantity = (TextBox)row.FindControl("txtQuantity");
-                                                strScriptName = ((HtmlGenericControl)row.FindControl("lblScrip")).InnerText.Trim();
+                                                strScripName = ((HtmlGenericControl)row.FindControl("lblScrip")).InnerText.Trim();
                                                 strISINCode = ((HtmlGenericControl)row.FindControl("lblISIN")).InnerText.Trim();
                                                 blnChecked = txtQuantity.Text.Trim() != string.Empty;
                                                 strQuantity = txtQuantity.Text.Trim();
@@ -305,7 +305,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                                 GridViewRow row = gvHoldingView.Rows[i];
                                                 CheckBox chkRelease = (CheckBox)row.Cells[7].FindControl("chkRelease");
                                                 TextBox txtQuantity = (TextBox)row.Cells[8].FindControl("txtQuantity");
-                                                strScriptName = row.Cells[1].Text.Trim();
+                                                strScripName = row.Cells[1].Text.Trim();
                                                 strISINCode = row.Cells[2].Text.Trim();
                                                 blnChecked = chkRelease.Checked;
 
@@ -329,7 +329,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 
                                             if (blnChecked)
                                             {
-                                                string strResultMsg2 = string.Empty;
+                                                string strScripResultMsg = string.Empty;
                                                 clsDPSendRequest objSendRequest = new clsDPSendRequest();
                                                 int intRequestType = Convert.ToInt32(ConfigManager.DP_DEALLOCATION_MSGCODE);
                                                 string strTransactionRef = objSendRequest.GetDPTransactionRefNo(hidUserId.Value);
@@ -341,12 +341,12 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                                     if (dtHolding != null && dtHolding.Rows.Count > 0)
                                                     {
                                                         int intAlreadyHoldQty = Convert.ToInt32(dtHolding.Rows[0]["nNetHoldQty"]);
-                                                        double dblLCP = Convert.ToDouble(dtHolding.Rows[0]["nCollateralValue"]);
-                                                        LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Axis DP : Hold Qty - " + intAlreadyHoldQty + " | lCollateralValue - " + dblLCP, "DP");
+                                                        double dblCollateralValue = Convert.ToDouble(dtHolding.Rows[0]["nCollateralValue"]);
+                                                        LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Axis DP : Hold Qty - " + intAlreadyHoldQty + " | lCollateralValue - " + dblCollateralValue, "DP");
                                                         if (Convert.ToInt32(strQuantity) > intAlreadyHoldQty)
                                                         {
-                                                            strResultMsg2 = "Scrip Name : " + strScriptName + " | Quantity : " + strQuantity + " | Message : Not enough Quantity available for Release \\n";
-                                                            LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", strResultMsg2, "DP");
+                                                            strScripResultMsg = "Scrip Name : " + strScripName + " | Quantity : " + strQuantity + " | Message : Not enough Quantity available for Release \\n";
+                                                            LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", strScripResultMsg, "DP");
                                                         }
                                                         else
                                                         {
@@ -355,26 +355,26 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                                             database = DatabaseFactory.CreateDatabase(objUser.UserInfo.OMConString, true);
                                                             dataSet = database.ExecuteDataSet("stp_RMSBasedFundsViewForAll", objUser.UserId, objUser.GroupId);
                                                             double dblBalAmount = GetBalanceAmount(intSegmentId, dataSet);
-                                                            dblLCP = dblLCP * Convert.ToInt32(strQuantity);
-                                                            if (dblLCP > dblBalAmount)
+                                                            dblCollateralValue = dblCollateralValue * Convert.ToInt32(strQuantity);
+                                                            if (dblCollateralValue > dblBalAmount)
                                                             {
-                                                                strResultMsg2 = "Scrip Name : " + strScriptName + " | Quantity : " + strQuantity + " | Message : Not enough Collateral available for Release \\n";
-                                                                LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", strResultMsg2, "DP");
+                                                                strScripResultMsg = "Scrip Name : " + strScripName + " | Quantity : " + strQuantity + " | Message : Not enough Collateral available for Release \\n";
+                                                                LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", strScripResultMsg, "DP");
                                                             }
                                                             else
                                                             {
-                                                                objOmsReq.SendDPReleaseResponseToManager(objUser.UserId, objUser.GroupId, strTransactionRef, intSegmentId, strDPBankId, dblLCP, strManagerId, objUser.ManagerVersion);
+                                                                objOmsReq.SendDPReleaseResponseToManager(objUser.UserId, objUser.GroupId, strTransactionRef, intSegmentId, strDPBankId, dblCollateralValue, strManagerId, objUser.ManagerVersion);
 
                                                                 DataRow dr1 = dt.NewRow();
                                                                 dr1["SRNO"] = intRecordCount + 1;
                                                                 dr1["ISIN"] = strISINCode;
                                                                 dr1["Quantity"] = strQuantity;
-                                                                dr1["ScripName"] = strScriptName;
+                                                                dr1["ScripName"] = strScripName;
                                                                 dr1["DuplicateFlag"] = "N";
                                                                 dr1["SegmentId"] = Convert.ToString(intSegmentId);
                                                                 dr1["nLCP"] = 0;
                                                                 dr1["nHairCutPer"] = 0;
-                                                                dr1["nCollateralValue"] = dblLCP;
+                                                                dr1["nCollateralValue"] = dblCollateralValue;
                                                                 dt.Rows.Add(dr1);
 
                                                                 dr1 = null;
@@ -388,29 +388,29 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                                 {
                                                     objOmsReq.DPAllocDeallocRequest(objUser.UserInfo.OMIP, strOMConString, strDPConString, hidUserId.Value.Trim(), hidGroupId.Value.Trim(), "NSE", strDPBankId, strISINCode, strDPBenificiaryId.Trim(), (Convert.ToInt32(strQuantity)) * (-1), 0, hidUserCode.Value.Trim(), 0, 0, intRequestType, "", strTransactionRef, objUser.ManagerVersion);
                                                     string strOMSResMsg = objOmsReq.CheckResponse(strTransactionRef, strDPConString);
-                                                    string[] strResponse1 = strOMSResMsg.Split('|');
+                                                    string[] strOMSResponseParts = strOMSResMsg.Split('|');
 
                                                     LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Release Response from Manager - " + strOMSResMsg, "DP");
 
-                                                    if (strResponse1[0].Trim() == "N")
+                                                    if (strOMSResponseParts[0].Trim() == "N")
                                                     {
                                                         LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
-                                                        strResultMsg2 = "Scrip Name : " + strScriptName + " | Quantity : " + strQuantity + " | Message : Confirmation not received from OMS \\n";
+                                                        strScripResultMsg = "Scrip Name : " + strScripName + " | Quantity : " + strQuantity + " | Message : Confirmation not received from OMS \\n";
                                                     }
                                                     else if (strOMSResMsg == "E")
                                                     {
                                                         LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Sql Error occured for ISIN No - " + strISINCode, "DP");
-                                                        strResultMsg2 = "Scrip Name : " + strScriptName + " | Quantity : " + strQuantity + " | Message : Confirmation not received from OMS \\n";
+                                                        strScripResultMsg = "Scrip Name : " + strScripName + " | Quantity : " + strQuantity + " | Message : Confirmation not received from OMS \\n";
                                                     }
-                                                    else if (strResponse1[1].Trim() == string.Empty)
+                                                    else if (strOMSResponseParts[1].Trim() == string.Empty)
                                                     {
                                                         LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
-                                                        strResultMsg2 = "Scrip Name : " + strScriptName + " | Quantity : " + strQuantity + " | Message : Confirmation not received from OMS \\n";
+                                                        strScripResultMsg = "Scrip Name : " + strScripName + " | Quantity : " + strQuantity + " | Message : Confirmation not received from OMS \\n";
                                                     }
-                                                    else if (strResponse1[1].Trim() == "-227")
+                                                    else if (strOMSResponseParts[1].Trim() == "-227")
                                                     {
                                                         LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
-                                                        strResultMsg2 = "Scrip Name : " + strScriptName + " | Quantity : " + strQuantity + " | Message : Not enough Quantity available for Release \\n";
+                                                        strScripResultMsg = "Scrip Name : " + strScripName + " | Quantity : " + strQuantity + " | Message : Not enough Quantity available for Release \\n";
                                                     }
                                                     else
                                                     {
@@ -418,7 +418,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                                         dr1["SRNO"] = intRecordCount + 1;
                                                         dr1["ISIN"] = strISINCode;
                                                         dr1["Quantity"] = strQuantity;
-                                                        dr1["ScripName"] = strScriptName;
+                                                        dr1["ScripName"] = strScripName;
                                                         dr1["DuplicateFlag"] = "N";
                                                         dt.Rows.Add(dr1);
 
@@ -428,7 +428,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                                     }
                                                 }
 
-                                                strResultMsg += strResultMsg2;
+                                                strResultMsg += strScripResultMsg;
                                             }
                                         }
 
@@ -448,100 +448,100 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                             }
                                         }
 
-                                        clsDPSendRequest objOMS = new clsDPSendRequest();
-                                        objOMS.MessageVersion = "DPIF0200";
+                                        clsDPSendRequest objDPSendRequest = new clsDPSendRequest();
+                                        objDPSendRequest.MessageVersion = "DPIF0200";
                                         if (strDPBankId == "SHCIL")
                                         {
-                                            objOMS.MessageVersion = "DPISHCIL200";
+                                            objDPSendRequest.MessageVersion = "DPISHCIL200";
                                         }
-                                        objOMS.MessageType = "HRRQ";
-                                        objOMS.RelationID = stRelationId;
-                                        objOMS.SystemID = strBrokerId;
-                                        objOMS.Exchange = "NSE";
-                                        objOMS.DateTime = DateTime.Now.ToString("yyyyMMddHH:mm:ss");
-                                        objOMS.RecordCount = intRecordCount;
-                                        objOMS.TotalBlockedQty = intTotalBlockedQty;
-                                        objOMS.DPBenificiaryId = strDPBenificiaryId;
-                                        objOMS.ClientId = strClientId.Trim();
-                                        objOMS.DPBankId = strDPBankId;
-                                        objOMS.BrokerId = strBrokerId.Trim();
-                                        objOMS.DPBenificiaryId = strDPBenificiaryId.Trim();
-                                        objOMS.ManagerId = objUser.UserInfo.OMIP;
-                                        objOMS.Description = "RELEASE REQUEST";
-                                        objOMS.BatchId = hidBatchId.Value;
-                                        objOMS.ClientKey = GetClientKey(strDPBenificiaryId.Trim(), strClientId.Trim());
-                                        objOMS.UserId = hidUserId.Value.Trim();
-                                        objOMS.GroupId = hidGroupId.Value.Trim();
-                                        objOMS.DematAccNo = objOMS.ClientKey;
-                                        objOMS.TransactionReferenceNo = objOMS.GetDPTransactionRefNo(string.Empty);
-                                        objOMS.HoldReleaseDetails = dt;
-                                        objOMS.InsertDPBankRequest(string.Empty, hidUserId.Value.Trim(), hidGroupId.Value.Trim(), hidUserCode.Value.Trim(), objOMS, string.Empty);
+                                        objDPSendRequest.MessageType = "HRRQ";
+                                        objDPSendRequest.RelationID = strRelationId;
+                                        objDPSendRequest.SystemID = strBrokerId;
+                                        objDPSendRequest.Exchange = "NSE";
+                                        objDPSendRequest.DateTime = DateTime.Now.ToString("yyyyMMddHH:mm:ss");
+                                        objDPSendRequest.RecordCount = intRecordCount;
+                                        objDPSendRequest.TotalBlockedQty = intTotalBlockedQty;
+                                        objDPSendRequest.DPBenificiaryId = strDPBenificiaryId;
+                                        objDPSendRequest.ClientId = strClientId.Trim();
+                                        objDPSendRequest.DPBankId = strDPBankId;
+                                        objDPSendRequest.BrokerId = strBrokerId.Trim();
+                                        objDPSendRequest.DPBenificiaryId = strDPBenificiaryId.Trim();
+                                        objDPSendRequest.ManagerId = objUser.UserInfo.OMIP;
+                                        objDPSendRequest.Description = "RELEASE REQUEST";
+                                        objDPSendRequest.BatchId = hidBatchId.Value;
+                                        objDPSendRequest.ClientKey = GetClientKey(strDPBenificiaryId.Trim(), strClientId.Trim());
+                                        objDPSendRequest.UserId = hidUserId.Value.Trim();
+                                        objDPSendRequest.GroupId = hidGroupId.Value.Trim();
+                                        objDPSendRequest.DematAccNo = objDPSendRequest.ClientKey;
+                                        objDPSendRequest.TransactionReferenceNo = objDPSendRequest.GetDPTransactionRefNo(string.Empty);
+                                        objDPSendRequest.HoldReleaseDetails = dt;
+                                        objDPSendRequest.InsertDPBankRequest(string.Empty, hidUserId.Value.Trim(), hidGroupId.Value.Trim(), hidUserCode.Value.Trim(), objDPSendRequest, string.Empty);
 
                                         var strReleaseRedirectionURL = strDPBankURL + "/ReleaseHolding";
 
                                         if (strDPBankId == "BOM")
                                         {
-                                            ProcessBOMRequest(strReleaseRedirectionURL, objOMS);
+                                            ProcessBOMRequest(strReleaseRedirectionURL, objDPSendRequest);
                                             return;
                                         }
                                         else if (strDPBankId == "CBI")
                                         {
-                                            ProcessBankRequest(strReleaseRedirectionURL, "6", objOMS);
+                                            ProcessBankRequest(strReleaseRedirectionURL, "6", objDPSendRequest);
                                             return;
                                         }
                                         else if (strDPBankId == "SIB")
                                         {
-                                            ProcessBankRequest(strReleaseRedirectionURL, "5", objOMS);
+                                            ProcessBankRequest(strReleaseRedirectionURL, "5", objDPSendRequest);
                                         }
                                         else if (strDPBankId == "OBC")
                                         {
-                                            ProcessBankRequest(strReleaseRedirectionURL, "7", objOMS);
+                                            ProcessBankRequest(strReleaseRedirectionURL, "7", objDPSendRequest);
                                         }
                                         else if (strDPBankId == "HDFC")
                                         {
-                                            ProcessBankRequest(strReleaseRedirectionURL, "8", objOMS);
+                                            ProcessBankRequest(strReleaseRedirectionURL, "8", objDPSendRequest);
                                         }
                                         else if (strDPBankId == "ANDHRA")
                                         {
-                                            ProcessBankRequest(strReleaseRedirectionURL, "9", objOMS);
+                                            ProcessBankRequest(strReleaseRedirectionURL, "9", objDPSendRequest);
                                         }
                                         else if (strDPBankId == "UBI")
                                         {
-                                            ProcessBankRequest(strReleaseRedirectionURL, "10", objOMS);
+                                            ProcessBankRequest(strReleaseRedirectionURL, "10", objDPSendRequest);
                                         }
                                         else if (strDPBankId == "BOB")
                                         {
-                                            ProcessBankRequest(strReleaseRedirectionURL, "12", objOMS);
+                                            ProcessBankRequest(strReleaseRedirectionURL, "12", objDPSendRequest);
                                             Session["BOBBankResponseMsgs"] = strBOBResponseMsgs;
                                         }
                                         else if (strDPBankId == "AXISNSDL")
                                         {
-                                            ProcessBankRequest(strReleaseRedirectionURL, "13", objOMS);
+                                            ProcessBankRequest(strReleaseRedirectionURL, "13", objDPSendRequest);
                                             Session["BOBBankResponseMsgs"] = strBOBResponseMsgs;
                                         }
                                         else if (strDPBankId == "AXISCDSL")
                                         {
-                                            ProcessBankRequest(strReleaseRedirectionURL, "14", objOMS);
+                                            ProcessBankRequest(strReleaseRedirectionURL, "14", objDPSendRequest);
                                             Session["BOBBankResponseMsgs"] = strBOBResponseMsgs;
                                         }
                                         else if (strDPBankId == "SHCIL")
                                         {
-                                            ProcessBankRequest(strReleaseRedirectionURL, "15", objOMS);
+                                            ProcessBankRequest(strReleaseRedirectionURL, "15", objDPSendRequest);
                                             Session["BOBBankResponseMsgs"] = strBOBResponseMsgs;
                                         }
                                     }
-                                    else if (strAllocationDetails[2] == "1")
+                                    else if (status[2] == "1")
                                     {
-                                        lblErrMsg.Text = strAllocationDetails[1];
+                                        lblErrMsg.Text = status[1];
                                     }
                                     else
                                     {
-                                        this.ClientScript.RegisterClientScriptBlock(typeof(DPGateway_DPHoldingView), "btnReleaseRequest_Click", "<script>alert('" + strAllocationDetails[1] + "');</script>");
+                                        this.ClientScript.RegisterClientScriptBlock(typeof(DPGateway_DPHoldingView), "btnReleaseRequest_Click", "<script>alert('" + status[1] + "');</script>");
                                     }
                                 }
                                 else if (strDPBankId.Trim() == "ING")
                                 {
-                                    clsDPSendRequest objOMS = new clsDPSendRequest();
+                                    clsDPSendRequest objDPSendRequest = new clsDPSendRequest();
                                     int intRecordCount = 0;
                                     DataTable dt = new DataTable();
                                     dt.Columns.Add("SRNO", typeof(string));
@@ -554,7 +554,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
 
                                     for (int i = 0; i < gvHoldingView.Rows.Count; i++)
                                     {
-                                        string strScriptName = string.Empty;
+                                        string strScripName = string.Empty;
                                         string strISINCode = string.Empty;
                                         Boolean blnChecked = false;
                                         CheckBox chkRelease;
@@ -568,7 +568,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                             GridViewRow row = gvHoldingView.Rows[i];
                                             chkRelease = new CheckBox();
                                             txtQuantity = (TextBox)row.FindControl("txtQuantity");
-                                            strScriptName = ((HtmlGenericControl)row.FindControl("lblScrip")).InnerText.Trim();
+                                            strScripName = ((HtmlGenericControl)row.FindControl("lblScrip")).InnerText.Trim();
                                             strISINCode = ((HtmlGenericControl)row.FindControl("lblISIN")).InnerText.Trim();
                                             blnChecked = txtQuantity.Text.Trim() != string.Empty;
                                         }
@@ -577,7 +577,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                             GridViewRow row = gvHoldingView.Rows[i];
                                             chkRelease = (CheckBox)row.Cells[7].FindControl("chkRelease");
                                             txtQuantity = (TextBox)row.Cells[8].FindControl("txtQuantity");
-                                            strScriptName = row.Cells[1].Text.Trim();
+                                            strScripName = row.Cells[1].Text.Trim();
                                             strISINCode = row.Cells[2].Text.Trim();
                                             blnChecked = chkRelease.Checked;
                                         }
@@ -590,40 +590,40 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                             objOmsReq = new clsDPOMSRequest();
                                             objOmsReq.DPAllocDeallocRequest(objUser.UserInfo.OMIP, strOMConString, strDPConString, hidUserId.Value.Trim(), hidGroupId.Value.Trim(), "NSE", "ING", strISINCode, strDPBenificiaryId.Trim(), (Convert.ToInt32(txtQuantity.Text.Trim())) * (-1), 0, hidUserCode.Value.Trim(), 0, 0, intRequestType, "", strTransactionRef, objUser.ManagerVersion);
                                             string strOMSResMsg = objOmsReq.CheckResponse(strTransactionRef, strDPConString);
-                                            string[] strResponse1 = strOMSResMsg.Split('|');
+                                            string[] strOMSResponseParts = strOMSResMsg.Split('|');
 
                                             LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Release Response from Manager - " + strOMSResMsg, "DP");
 
-                                            string strResultMsg1 = string.Empty;
-                                            if (strResponse1[0].Trim() == "N")
+                                            string strScripResultMsg = string.Empty;
+                                            if (strOMSResponseParts[0].Trim() == "N")
                                             {
                                                 LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
-                                                strResultMsg1 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
+                                                strScripResultMsg = "Scrip Name : " + strScripName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
                                             }
                                             else if (strOMSResMsg == "E")
                                             {
                                                 LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Sql Error occured for ISIN No - " + strISINCode, "DP");
-                                                strResultMsg1 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
+                                                strScripResultMsg = "Scrip Name : " + strScripName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
                                             }
-                                            else if (strResponse1[1].Trim() == "")
+                                            else if (strOMSResponseParts[1].Trim() == "")
                                             {
                                                 LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
-                                                strResultMsg1 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
+                                                strScripResultMsg = "Scrip Name : " + strScripName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Confirmation not received from OMS \\n";
                                             }
-                                            else if (strResponse1[1].Trim() == "-227")
+                                            else if (strOMSResponseParts[1].Trim() == "-227")
                                             {
                                                 LogWriter.WriteLog("DPHoldingView.aspx", "btnReleaseRequest_Click", "Error occured/No response recieved from Manager for ISIN No - " + strISINCode, "DP");
-                                                strResultMsg1 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Not enough Quantity available for Release \\n";
+                                                strScripResultMsg = "Scrip Name : " + strScripName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Not enough Quantity available for Release \\n";
                                             }
                                             else
                                             {
-                                                strResultMsg1 = "Scrip Name : " + strScriptName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Release Request \\n";
+                                                strScripResultMsg = "Scrip Name : " + strScripName + "          -   Quantity : " + txtQuantity.Text.Trim() + "       -   Message : Release Request \\n";
                                                 DataRow dr1 = dt.NewRow();
                                                 dr1["SRNO"] = intRecordCount + 1;
                                                 dr1["TransRefNo"] = strTransactionRef;
                                                 dr1["ISIN"] = strISINCode;
                                                 dr1["Quantity"] = txtQuantity.Text.Trim();
-                                                dr1["ScripName"] = strScriptName;
+                                                dr1["ScripName"] = strScripName;
                                                 dr1["DuplicateFlag"] = "N";
                                                 dt.Rows.Add(dr1);
 
@@ -631,7 +631,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                                 intRecordCount++;
                                             }
 
-                                            strResultMsg += strResultMsg1;
+                                            strResultMsg += strScripResultMsg;
                                         }
                                     }
 
@@ -651,34 +651,34 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage
                                         }
                                     }
 
-                                    objOMS.MessageVersion = "DPIF0100";
-                                    objOMS.MessageType = "HRRQ";
-                                    objOMS.RelationID = stRelationId;
-                                    objOMS.SystemID = strBrokerId;
-                                    objOMS.Exchange = "NSE";
-                                    objOMS.DateTime = DateTime.Now.ToString("yyyyMMddHH:mm:ss");
-                                    objOMS.RecordCount = intRecordCount;
-                                    objOMS.HoldReleaseDetails = dt;
-                                    objOMS.DPBenificiaryId = strDPBenificiaryId;
-                                    objOMS.ClientId = strClientId.Trim();
-                                    objOMS.DPBankId = "ING";
-                                    objOMS.BrokerId = strBrokerId.Trim();
-                                    objOMS.DPBenificiaryId = strDPBenificiaryId.Trim();
-                                    objOMS.ManagerId = objUser.UserInfo.OMIP;
-                                    objOMS.Description = "RELEASE REQUEST";
-                                    objOMS.ClientKey = strDPBenificiaryId.Trim() + strClientId.Trim();
-                                    objOMS.UserId = hidUserId.Value;
-                                    objOMS.AuthCode = "123";
-                                    objOMS.ClientKey = GetClientKey(strDPBenificiaryId.Trim(), strClientId.Trim());
-                                    objOMS.BatchId = hidBatchId.Value;
-                                    objOMS.InsertDPBankRequest("", hidUserId.Value.Trim(), hidGroupId.Value.Trim(), hidUserCode.Value.Trim(), objOMS);
+                                    objDPSendRequest.MessageVersion = "DPIF0100";
+                                    objDPSendRequest.MessageType = "HRRQ";
+                                    objDPSendRequest.RelationID = strRelationId;
+                                    objDPSendRequest.SystemID = strBrokerId;
+                                    objDPSendRequest.Exchange = "NSE";
+                                    objDPSendRequest.DateTime = DateTime.Now.ToString("yyyyMMddHH:mm:ss");
+                                    objDPSendRequest.RecordCount = intRecordCount;
+                                    objDPSendRequest.HoldReleaseDetails = dt;
+                                    objDPSendRequest.DPBenificiaryId = strDPBenificiaryId;
+                                    objDPSendRequest.ClientId = strClientId.Trim();
+                                    objDPSendRequest.DPBankId = "ING";
+                                    objDPSendRequest.BrokerId = strBrokerId.Trim();
+                                    objDPSendRequest.DPBenificiaryId = strDPBenificiaryId.Trim();
+                                    objDPSendRequest.ManagerId = objUser.UserInfo.OMIP;
+                                    objDPSendRequest.Description = "RELEASE REQUEST";
+                                    objDPSendRequest.ClientKey = strDPBenificiaryId.Trim() + strClientId.Trim();
+                                    objDPSendRequest.UserId = hidUserId.Value;
+                                    objDPSendRequest.AuthCode = "123";
+                                    objDPSendRequest.ClientKey = GetClientKey(strDPBenificiaryId.Trim(), strClientId.Trim());
+                                    objDPSendRequest.BatchId = hidBatchId.Value;
+                                    objDPSendRequest.InsertDPBankRequest("", hidUserId.Value.Trim(), hidGroupId.Value.Trim(), hidUserCode.Value.Trim(), objDPSendRequest);
 
                                     foreach (DataRow dr in dt.Rows)
                                     {
-                                        objOMS.ISIN = Convert.ToString(dr["ISIN"]);
-                                        objOMS.TotalBlockedQty = Convert.ToInt32(dr["Quantity"]);
-                                        objOMS.TransactionReferenceNo = Convert.ToString(dr["TransRefNo"]);
-                                        ProcessINGRequest(strDPBankURL, objOMS);
+                                        objDPSendRequest.ISIN = Convert.ToString(dr["ISIN"]);
+                                        objDPSendRequest.TotalBlockedQty = Convert.ToInt32(dr["Quantity"]);
+                                        objDPSendRequest.TransactionReferenceNo = Convert.ToString(dr["TransRefNo"]);
+                                        ProcessINGRequest(strDPBankURL, objDPSendRequest);
                                     }
 
                                     return;

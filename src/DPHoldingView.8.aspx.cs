@@ -120,9 +120,9 @@ public partial class DPGateway_DPHoldingView : BasePage
                 hidProduct.Value.ToUpper() == "APIMOBILE" || (hidProduct.Value.ToUpper() == "WMS" && Utility.DetectMobileDevice(true)))
             {
                 int count = 0;
-                foreach (GridViewRow grid in gvHoldingView.Rows)
+                foreach (GridViewRow row in gvHoldingView.Rows)
                 {
-                    TextBox txtQuantity = (TextBox)grid.FindControl("txtQuantity");
+                    TextBox txtQuantity = (TextBox)row.FindControl("txtQuantity");
 
                     // The radio check sits inside the loop, so an empty grid never reaches it and
                     // ends with "Please enter Quantity" instead.
@@ -153,7 +153,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                             count = 1;
                             break;
                         }
-                        else if (txtQuantity.Text.Trim() != string.Empty && Convert.ToInt32(txtQuantity.Text.Trim()) > Convert.ToInt32(((HtmlGenericControl)grid.FindControl("lblDPBalanceQty")).InnerText))
+                        else if (txtQuantity.Text.Trim() != string.Empty && Convert.ToInt32(txtQuantity.Text.Trim()) > Convert.ToInt32(((HtmlGenericControl)row.FindControl("lblDPBalanceQty")).InnerText))
                         {
                             strMessage = "Quantity to Hold should not be greater than Available DP Balance Quantity";
                             txtQuantity.Focus();
@@ -184,13 +184,13 @@ public partial class DPGateway_DPHoldingView : BasePage
             }
             else
             {
-                foreach (GridViewRow grid in gvHoldingView.Rows)
+                foreach (GridViewRow row in gvHoldingView.Rows)
                 {
                     // The cell indexes tie this code to the grid's column layout. Hold, Release
                     // and Quantity must stay in columns 6, 7 and 8.
-                    CheckBox chkHold = (CheckBox)grid.Cells[6].FindControl("chkHold");
-                    CheckBox chkRelease = (CheckBox)grid.Cells[7].FindControl("chkRelease");
-                    TextBox txtQuantity = (TextBox)grid.Cells[8].FindControl("txtQuantity");
+                    CheckBox chkHold = (CheckBox)row.Cells[6].FindControl("chkHold");
+                    CheckBox chkRelease = (CheckBox)row.Cells[7].FindControl("chkRelease");
+                    TextBox txtQuantity = (TextBox)row.Cells[8].FindControl("txtQuantity");
 
                     // A Release tick on any row aborts the Hold request, and the tick is cleared
                     // so a resubmit can proceed.
@@ -226,7 +226,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                                 txtQuantity.Focus();
                                 break;
                             }
-                            else if (Convert.ToInt32(txtQuantity.Text.Trim()) > Convert.ToInt32(grid.Cells[5].Text.Trim()))
+                            else if (Convert.ToInt32(txtQuantity.Text.Trim()) > Convert.ToInt32(row.Cells[5].Text.Trim()))
                             {
                                 strMessage = "Quantity to Hold should not be greater than Available DP Balance Quantity";
                                 txtQuantity.Focus();
@@ -278,9 +278,9 @@ public partial class DPGateway_DPHoldingView : BasePage
                 hidProduct.Value.ToUpper() == "APIMOBILE" || (hidProduct.Value.ToUpper() == "WMS" && Utility.DetectMobileDevice(true)))
             {
                 int count = 0;
-                foreach (GridViewRow grid in gvHoldingView.Rows)
+                foreach (GridViewRow row in gvHoldingView.Rows)
                 {
-                    TextBox txtQuantity = (TextBox)grid.FindControl("txtQuantity");
+                    TextBox txtQuantity = (TextBox)row.FindControl("txtQuantity");
 
                     if (rbReleaseRequest.Checked == false || rbHoldRequest.Checked == true)
                     {
@@ -307,7 +307,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                             count = 1;
                             break;
                         }
-                        else if (txtQuantity.Text.Trim() != string.Empty && Convert.ToInt32(txtQuantity.Text.Trim()) > Convert.ToInt32(((HtmlGenericControl)grid.FindControl("lblDPBlockedQty")).InnerText))
+                        else if (txtQuantity.Text.Trim() != string.Empty && Convert.ToInt32(txtQuantity.Text.Trim()) > Convert.ToInt32(((HtmlGenericControl)row.FindControl("lblDPBlockedQty")).InnerText))
                         {
                             strMessage = "Quantity to Release should not be greater than Blocked Quantity";
                             txtQuantity.Focus();
@@ -334,11 +334,11 @@ public partial class DPGateway_DPHoldingView : BasePage
             }
             else
             {
-                foreach (GridViewRow grid in gvHoldingView.Rows)
+                foreach (GridViewRow row in gvHoldingView.Rows)
                 {
-                    CheckBox chkHold = (CheckBox)grid.Cells[6].FindControl("chkHold");
-                    CheckBox chkRelease = (CheckBox)grid.Cells[7].FindControl("chkRelease");
-                    TextBox txtQuantity = (TextBox)grid.Cells[8].FindControl("txtQuantity");
+                    CheckBox chkHold = (CheckBox)row.Cells[6].FindControl("chkHold");
+                    CheckBox chkRelease = (CheckBox)row.Cells[7].FindControl("chkRelease");
+                    TextBox txtQuantity = (TextBox)row.Cells[8].FindControl("txtQuantity");
 
                     if (chkHold.Checked == true)
                     {
@@ -372,7 +372,7 @@ public partial class DPGateway_DPHoldingView : BasePage
                                 txtQuantity.Focus();
                                 break;
                             }
-                            else if (Convert.ToInt32(txtQuantity.Text.Trim()) > Convert.ToInt32(grid.Cells[4].Text.Trim()))
+                            else if (Convert.ToInt32(txtQuantity.Text.Trim()) > Convert.ToInt32(row.Cells[4].Text.Trim()))
                             {
                                 strMessage = "Quantity to Release should not be greater than Blocked Quantity";
                                 txtQuantity.Focus();
@@ -457,7 +457,7 @@ public partial class DPGateway_DPHoldingView : BasePage
 
             // UCOHOLDSYNC and SIB (when enabled) never show any request buttons. This second block
             // repeats the hiding for SIB so it overrides the else branch.
-            if (hidBankId.Value.Trim() == "UCOHOLDSYNC" || (PGConfigManager.DP_ARIHANT_SIBHOLD == "ON" && hidBankId.Value.Trim() == "SIB"))
+            if (hidBankId.Value.Trim() == FT.Constant.Constants.C_S_BANK_ID_UCOHOLDSYNC || (PGConfigManager.DP_ARIHANT_SIBHOLD == "ON" && hidBankId.Value.Trim() == "SIB"))
             {
                 btnHoldRequest.Visible = false;
                 btnReleaseRequest.Visible = false;
@@ -504,12 +504,12 @@ public partial class DPGateway_DPHoldingView : BasePage
 
         try
         {
-            string encryptedQueryString = "";
+            string strQueryStringValues = "";
 
             if (Session["UserID"] != null)
             {
                 strDealerID = Convert.ToString(Session["UserID"]);
-                encryptedQueryString += " UserId:" + strDealerID.Trim();
+                strQueryStringValues += " UserId:" + strDealerID.Trim();
             }
             else
             {
@@ -523,7 +523,7 @@ public partial class DPGateway_DPHoldingView : BasePage
             if (Session["GroupId"] != null)
             {
                 strGroupID = Session["GroupId"].ToString().Trim();
-                encryptedQueryString += " GroupId:" + strGroupID.Trim();
+                strQueryStringValues += " GroupId:" + strGroupID.Trim();
             }
             else
             {
@@ -535,7 +535,7 @@ public partial class DPGateway_DPHoldingView : BasePage
             if (Session["Product"] != null)
             {
                 strProduct = Session["Product"].ToString().Trim();
-                encryptedQueryString += " Product:" + strProduct.Trim();
+                strQueryStringValues += " Product:" + strProduct.Trim();
             }
             else
             {
@@ -547,7 +547,7 @@ public partial class DPGateway_DPHoldingView : BasePage
             if (Session["ManagerId"] != null)
             {
                 strManagerId = Session["ManagerId"].ToString().Trim();
-                encryptedQueryString += " ManagerId:" + strManagerId.Trim();
+                strQueryStringValues += " ManagerId:" + strManagerId.Trim();
             }
             else
             {
@@ -559,7 +559,7 @@ public partial class DPGateway_DPHoldingView : BasePage
             if (Session["SessionID"] != null)
             {
                 strKey = Session["SessionID"].ToString().Trim();
-                encryptedQueryString += " Key:" + strKey.Trim();
+                strQueryStringValues += " Key:" + strKey.Trim();
 
                 Session["OCSessionId"] = Session["SessionID"];
                 Session["ChkSessionId"] = Session["SessionID"];
@@ -567,29 +567,29 @@ public partial class DPGateway_DPHoldingView : BasePage
             else
             {
                 LogWriter.WriteLog("DPHoldingView.aspx", "CheckQueryString", "Key is not passed in QueryString", "DP");
-                encryptedQueryString += " Key:";
+                strQueryStringValues += " Key:";
             }
 
             if (Session["DealerCode"] != null)
             {
                 strDealerCode = Session["DealerCode"].ToString().Trim();
-                encryptedQueryString += "DealerCode:" + strDealerCode.Trim();
+                strQueryStringValues += "DealerCode:" + strDealerCode.Trim();
             }
             else
             {
                 LogWriter.WriteLog("DPHoldingView.aspx", "CheckQueryString", "DealerCode is not passed in QueryString", "DP");
-                encryptedQueryString += " DealerCode : ";
+                strQueryStringValues += " DealerCode : ";
             }
 
             if (Session["GroupCode"] != null)
             {
                 strGroupCode = Session["GroupCode"].ToString().Trim();
-                encryptedQueryString += " GroupCode:" + strGroupCode.Trim();
+                strQueryStringValues += " GroupCode:" + strGroupCode.Trim();
             }
             else
             {
                 LogWriter.WriteLog("DPHoldingView.aspx", "CheckQueryString", "GroupCode is not passed in QueryString", "DP");
-                encryptedQueryString += " strGroupCode:";
+                strQueryStringValues += " strGroupCode:";
             }
 
             // Runs even when SessionID is absent. Convert.ToString turns null into an empty
@@ -609,9 +609,8 @@ public partial class DPGateway_DPHoldingView : BasePage
             // later code can read "NetNetUser".
             if (GenericConfigManager.SSO_PRODUCT_LIST.ContainsKey(strProduct.ToUpper()))
             {
-                // This local variable shadows the objUser field, which stays unchanged.
-                User objUser = new User(strDealerID, strGroupID, strDealerCode, strGroupCode, "", "", false);
-                SessionManager.AddSession("NetNetUser", objUser);
+                User objSSOUser = new User(strDealerID, strGroupID, strDealerCode, strGroupCode, "", "", false);
+                SessionManager.AddSession("NetNetUser", objSSOUser);
             }
             LogWriter.WriteLog("DPHoldingView.aspx", "CheckQueryString- Dealer Code", hidUserCode.Value, "DP");
         }
@@ -641,8 +640,7 @@ public partial class DPGateway_DPHoldingView : BasePage
 
             dataFetcher = new DataFetcher(objUser.UserInfo.OMConString);
 
-            DataTable dt = new DataTable();
-            dt = dataFetcher.ExecuteTable(strQuery, ref retCode, ref retMsg, 0);
+            DataTable dt = dataFetcher.ExecuteTable(strQuery, ref retCode, ref retMsg, 0);
 
             dataFetcher.CloseConnection();
 
@@ -706,8 +704,8 @@ public partial class DPGateway_DPHoldingView : BasePage
                 {
                     // A bank is kept only when some mapped account carries its id. The comparison
                     // is exact against the upper-cased, trimmed bank id.
-                    string distinctBank = (from dp in dtODINMappedDP.AsEnumerable() where dp.Field<string>("sDPBankId") == Convert.ToString(drBank["sDPBankId"]).ToUpper().Trim() select dp.Field<string>("sDPBankId")).FirstOrDefault();
-                    if (distinctBank != null)
+                    string mappedBankId = (from dp in dtODINMappedDP.AsEnumerable() where dp.Field<string>("sDPBankId") == Convert.ToString(drBank["sDPBankId"]).ToUpper().Trim() select dp.Field<string>("sDPBankId")).FirstOrDefault();
+                    if (mappedBankId != null)
                     {
                         dtFilteredDPBanks.ImportRow(drBank);
                     }
@@ -742,13 +740,13 @@ public partial class DPGateway_DPHoldingView : BasePage
             {
                 ddlDPBank.SelectedIndex = 1;
             }
-            else if (ConfigManager.DP_DEFAULT_BANK.ToString().Trim().Length == 0)
+            else if (ConfigManager.DP_DEFAULT_BANK.Trim().Length == 0)
             {
                 ddlDPBank.SelectedIndex = 0;
             }
             else
             {
-                ddlDPBank.SelectedValue = ConfigManager.DP_DEFAULT_BANK.ToString().Trim();
+                ddlDPBank.SelectedValue = ConfigManager.DP_DEFAULT_BANK.Trim();
             }
 
             // Called directly so the account list and CNT URL match the initial bank without a

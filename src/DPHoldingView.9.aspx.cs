@@ -133,7 +133,6 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                                                     Convert.ToString(dtHoldingView.Rows[iRow]["IsDPMatch"]) == "0" &&
                                                     Convert.ToString(dtDPStockView.Rows[iRow1]["IsDPMatch"]) == "0"))
                                                 {
-                                                         string Scrip_name = dtHoldingView.Rows[iRow]["sScripName"].ToString();
                                                     double dp_balance = Convert.ToInt32(dtHoldingView.Rows[iRow]["nFreeDPBalanceQty"]);
                                                     double nBlockedQty = Convert.ToInt32(dtHoldingView.Rows[iRow]["nBlockedQty"]);
                                                     double nAvailDPBalanceQty = Convert.ToInt32(dtHoldingView.Rows[iRow]["nAvailDPBalanceQty"]);
@@ -155,7 +154,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                                                     {
                                                         Buy_Av = Convert.ToDouble(dtHoldingView.Rows[iRow]["nHoldPrice"]);
                                                     }
-                                                    #region Reconcile - NewOne
+                                                    #region Reconcile
                                                     double Total_BuyAverage;
                                                     double Total_MktValue;
                                                     double GainPrice;
@@ -187,12 +186,12 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                                                     summaryrow = dtSIBHoldingView.NewRow();
                                                     summaryrow[0] = dtHoldingView.Rows[iRow]["sScripName"].ToString();
                                                     summaryrow[1] = Convert.ToInt32(Total_Qty);
-                                                    summaryrow[2] = Math.Round(Convert.ToDouble(LTP), 2);
-                                                    summaryrow[3] = Math.Round(Convert.ToDouble(Buy_Av),2);
-                                                    summaryrow[4] = Convert.ToDouble(Total_BuyAverage);
-                                                    summaryrow[5] = Math.Round(Convert.ToDouble(GainPrice),2);
-                                                    summaryrow[6] = Math.Round(Convert.ToDouble(pl_percentage),2);
-                                                    summaryrow[7] = Math.Round(Convert.ToDouble(Total_MktValue),2);
+                                                    summaryrow[2] = Math.Round(LTP, 2);
+                                                    summaryrow[3] = Math.Round(Buy_Av, 2);
+                                                    summaryrow[4] = Total_BuyAverage;
+                                                    summaryrow[5] = Math.Round(GainPrice, 2);
+                                                    summaryrow[6] = Math.Round(pl_percentage, 2);
+                                                    summaryrow[7] = Math.Round(Total_MktValue, 2);
                                                     summaryrow[8] = Convert.ToInt32(dp_balance);
                                                     summaryrow[9] = Convert.ToInt32(nBlockedQty);
                                                     summaryrow[10] = Convert.ToInt32(nAvailDPBalanceQty);
@@ -223,7 +222,6 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                                 {
                                     if (Convert.ToString(dtHoldingView.Rows[iRow]["IsDPMatch"]) == "0")
                                     {
-                                        string Scrip_name = dtHoldingView.Rows[iRow]["sScripName"].ToString();
                                         double dp_balance = Convert.ToInt32(dtHoldingView.Rows[iRow]["nFreeDPBalanceQty"]);
                                         double nBlockedQty = Convert.ToInt32(dtHoldingView.Rows[iRow]["nBlockedQty"]);
                                         double nAvailDPBalanceQty = Convert.ToInt32(dtHoldingView.Rows[iRow]["nAvailDPBalanceQty"]);
@@ -240,9 +238,9 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
 
                                         double Total_Qty = (nAvailDPBalanceQty + TPoolA + ReceivablesA + TodayA); //Available+PoolA+ReceivablesA+TodayA
                                         double LTP = Convert.ToDouble(dtHoldingView.Rows[iRow]["nLTP"]);
-                                        double Buy_Av = Convert.ToDouble(dtHoldingView.Rows[iRow]["nHoldPrice"]); ;//BuyAvg
+                                        double Buy_Av = Convert.ToDouble(dtHoldingView.Rows[iRow]["nHoldPrice"]);//BuyAvg
                                         
-                                        #region Reconcile - NewOne
+                                        #region Reconcile
                                         double Total_BuyAverage;
                                         double Total_MktValue;
                                         double GainPrice;
@@ -273,12 +271,12 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                                         summaryrow = dtSIBHoldingView.NewRow();
                                         summaryrow[0] = dtHoldingView.Rows[iRow]["sScripName"].ToString();
                                         summaryrow[1] = Convert.ToInt32(Total_Qty);
-                                        summaryrow[2] = Math.Round(Convert.ToDouble(LTP), 2);
-                                        summaryrow[3] = Math.Round(Convert.ToDouble(Buy_Av),2);
-                                        summaryrow[4] = Convert.ToDouble(Total_BuyAverage);
-                                        summaryrow[5] = Math.Round(Convert.ToDouble(GainPrice),2);
-                                        summaryrow[6] = Math.Round(Convert.ToDouble(pl_percentage),2);
-                                        summaryrow[7] = Math.Round(Convert.ToDouble(Total_MktValue),2);
+                                        summaryrow[2] = Math.Round(LTP, 2);
+                                        summaryrow[3] = Math.Round(Buy_Av, 2);
+                                        summaryrow[4] = Total_BuyAverage;
+                                        summaryrow[5] = Math.Round(GainPrice, 2);
+                                        summaryrow[6] = Math.Round(pl_percentage, 2);
+                                        summaryrow[7] = Math.Round(Total_MktValue, 2);
                                         summaryrow[8] = Convert.ToInt32(dp_balance);
                                         summaryrow[9] = Convert.ToInt32(nBlockedQty);
                                         summaryrow[10] = Convert.ToInt32(nAvailDPBalanceQty);
@@ -303,7 +301,6 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                                 {
                                     if (Convert.ToString(dtDPStockView.Rows[iRow]["IsDPMatch"]) == "0")
                                     {
-                                        string Scrip_name = dtDPStockView.Rows[iRow]["31"].ToString();
                                         double dp_balance = 0;
                                         double nBlockedQty = 0;
                                         double nAvailDPBalanceQty = 0;
@@ -326,7 +323,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                                             Buy_Av = Convert.ToDouble(dtHoldingView.Rows[iRow]["nHoldPrice"]);
                                         }
 
-                                        #region Reconcile - NewOne
+                                        #region Reconcile
                                         double Total_BuyAverage;
                                         double Total_MktValue;
                                         double GainPrice;
@@ -357,12 +354,12 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                                         summaryrow = dtSIBHoldingView.NewRow();
                                         summaryrow[0] = dtDPStockView.Rows[iRow]["31"].ToString();
                                         summaryrow[1] = Convert.ToInt32(Total_Qty);
-                                        summaryrow[2] = Math.Round(Convert.ToDouble(LTP), 2);
-                                        summaryrow[3] = Math.Round(Convert.ToDouble(Buy_Av), 2);
-                                        summaryrow[4] = Convert.ToDouble(Total_BuyAverage);
-                                        summaryrow[5] = Math.Round(Convert.ToDouble(GainPrice), 2);
-                                        summaryrow[6] = Math.Round(Convert.ToDouble(pl_percentage), 2);
-                                        summaryrow[7] = Math.Round(Convert.ToDouble(Total_MktValue), 2);
+                                        summaryrow[2] = Math.Round(LTP, 2);
+                                        summaryrow[3] = Math.Round(Buy_Av, 2);
+                                        summaryrow[4] = Total_BuyAverage;
+                                        summaryrow[5] = Math.Round(GainPrice, 2);
+                                        summaryrow[6] = Math.Round(pl_percentage, 2);
+                                        summaryrow[7] = Math.Round(Total_MktValue, 2);
                                         summaryrow[8] = Convert.ToInt32(dp_balance);
                                         summaryrow[9] = Convert.ToInt32(nBlockedQty);
                                         summaryrow[10] = Convert.ToInt32(nAvailDPBalanceQty);
@@ -469,7 +466,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                             gvHoldingView.Visible = true;
                         }
                         
-                        if (hidBankId.Value.Trim() == "UCOHOLDSYNC")
+                        if (hidBankId.Value.Trim() == FT.Constant.Constants.C_S_BANK_ID_UCOHOLDSYNC)
                         {
                             gvHoldingView.Width = Unit.Pixel(500);
                         }
@@ -545,7 +542,7 @@ public partial class DPGateway_DPHoldingView : FT.DP.BasePage, IRequiresSessionS
                         }
                         catch (Exception ex) { LogWriter.WriteLog("DPHoldingView.aspx", "GetDPStockValue", "Step8c", ex.ToString()); }
 
-                        try { row["nStockValue"] = Convert.ToDecimal(Convert.ToDecimal(row["nFreeDPBalanceQty"]) * Convert.ToDecimal(row["nLTP"])).ToString("0.00"); }
+                        try { row["nStockValue"] = (Convert.ToDecimal(row["nFreeDPBalanceQty"]) * Convert.ToDecimal(row["nLTP"])).ToString("0.00"); }
                         catch (Exception ex) { LogWriter.WriteLog("DPHoldingView.aspx", "GetDPStockValue", "Step8d", ex.ToString()); }
 
                     }

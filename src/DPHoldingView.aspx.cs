@@ -140,13 +140,13 @@ public partial class DPGateway_DPHoldingView : BasePage, System.Web.SessionState
                 txtQty.Visible = false;
                 lblQty.Visible = false;
                 lblOTP.Visible = false;
-                String s = CheckIfDalvezoAPIPage();
+                String sPageName = CheckIfDalvezoAPIPage();
 
-                if (s == "DPHOLDINGVIEWA.ASPX")
+                if (sPageName == "DPHOLDINGVIEWA.ASPX")
                 {
                     hidCSSFileName.Value = ConfigManager.CSS_NETNET_FOLDER_PATH + "RL/styles.css";
                 }
-                else if (s == "DPHOLDINGVIEWAM.ASPX")
+                else if (sPageName == "DPHOLDINGVIEWAM.ASPX")
                 {
                     hidCSSFileName.Value = ConfigManager.CSS_NETNET_FOLDER_PATH + "RL/stylesM.css";
                 }
@@ -228,22 +228,22 @@ public partial class DPGateway_DPHoldingView : BasePage, System.Web.SessionState
                     if (Session["BOBBankResponseMsgs"] != null)
                     {
                         strBOBResponseMsgs = (List<string>)(Session["BOBBankResponseMsgs"]);
-                        string stufirstString = strBOBResponseMsgs.ElementAt(0);
+                        string strRequestType = strBOBResponseMsgs.ElementAt(0);
                         if (strBOBResponseMsgs.Count == 2)
                         {
-                            if (stufirstString == "HOLD REQUEST" && strBOBResponseMsgs.ElementAt(1).ToUpper() == "SUCCESS")
+                            if (strRequestType == "HOLD REQUEST" && strBOBResponseMsgs.ElementAt(1).ToUpper() == "SUCCESS")
                             {
                                 ClientScript.RegisterClientScriptBlock(typeof(DPGateway_DPHoldingView), "Page_Load", "<script>alert('" + MsgManager.GetMsgCodeValue("PG32") + "');</script>");
                             }
-                            else if (stufirstString == "RELEASE REQUEST" && strBOBResponseMsgs.ElementAt(1).ToUpper() == "SUCCESS")
+                            else if (strRequestType == "RELEASE REQUEST" && strBOBResponseMsgs.ElementAt(1).ToUpper() == "SUCCESS")
                             {
                                 ClientScript.RegisterClientScriptBlock(typeof(DPGateway_DPHoldingView), "Page_Load", "<script>alert('" + MsgManager.GetMsgCodeValue("PG33") + "');</script>");
                             }
-                            else if (stufirstString == "HOLD REQUEST" && strBOBResponseMsgs.ElementAt(1).ToUpper() == "FAILURE")
+                            else if (strRequestType == "HOLD REQUEST" && strBOBResponseMsgs.ElementAt(1).ToUpper() == "FAILURE")
                             {
                                 ClientScript.RegisterClientScriptBlock(typeof(DPGateway_DPHoldingView), "Page_Load", "<script>alert('" + MsgManager.GetMsgCodeValue("PG34") + "');</script>");
                             }
-                            else if (stufirstString == "RELEASE REQUEST" && strBOBResponseMsgs.ElementAt(1).ToUpper() == "FAILURE")
+                            else if (strRequestType == "RELEASE REQUEST" && strBOBResponseMsgs.ElementAt(1).ToUpper() == "FAILURE")
                             {
                                 ClientScript.RegisterClientScriptBlock(typeof(DPGateway_DPHoldingView), "Page_Load", "<script>alert('" + MsgManager.GetMsgCodeValue("PG35") + "');</script>");
                             }
@@ -254,19 +254,19 @@ public partial class DPGateway_DPHoldingView : BasePage, System.Web.SessionState
                         }
                         else
                         {
-                            if (stufirstString == "HOLD REQUEST" && strBOBResponseMsgs.Contains("Failure"))
+                            if (strRequestType == "HOLD REQUEST" && strBOBResponseMsgs.Contains("Failure"))
                             {
                                 ClientScript.RegisterClientScriptBlock(typeof(DPGateway_DPHoldingView), "Page_Load", "<script>alert('" + MsgManager.GetMsgCodeValue("PG36") + "');</script>");
                             }
-                            else if (stufirstString == "RELEASE REQUEST" && strBOBResponseMsgs.Contains("Failure"))
+                            else if (strRequestType == "RELEASE REQUEST" && strBOBResponseMsgs.Contains("Failure"))
                             {
                                 ClientScript.RegisterClientScriptBlock(typeof(DPGateway_DPHoldingView), "Page_Load", "<script>alert('" + MsgManager.GetMsgCodeValue("PG37") + "');</script>");
                             }
-                            else if (stufirstString == "HOLD REQUEST" && !strBOBResponseMsgs.Contains("Failure"))
+                            else if (strRequestType == "HOLD REQUEST" && !strBOBResponseMsgs.Contains("Failure"))
                             {
                                 ClientScript.RegisterClientScriptBlock(typeof(DPGateway_DPHoldingView), "Page_Load", "<script>alert('" + MsgManager.GetMsgCodeValue("PG32") + "');</script>");
                             }
-                            else if (stufirstString == "RELEASE REQUEST" && !strBOBResponseMsgs.Contains("Failure"))
+                            else if (strRequestType == "RELEASE REQUEST" && !strBOBResponseMsgs.Contains("Failure"))
                             {
                                 ClientScript.RegisterClientScriptBlock(typeof(DPGateway_DPHoldingView), "Page_Load", "<script>alert('" + MsgManager.GetMsgCodeValue("PG33") + "');</script>");
                             }
