@@ -43,10 +43,10 @@ class Handler(BaseHTTPRequestHandler):
         with lock:
             if path == "/DPAllocDealloc":
                 isin, qty = form.get("ISIN", ""), int(form.get("Quantity", "0"))
-                now = allocated(user, isin)
-                if now + qty < 0:
+                current = allocated(user, isin)
+                if current + qty < 0:
                     return self.answer("-227")
-                allocations[user][isin] = now + qty
+                allocations[user][isin] = current + qty
                 return self.answer("0")
             if path == "/DPReleaseResponse":
                 segments = released.setdefault(user, {})

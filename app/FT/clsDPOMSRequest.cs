@@ -106,7 +106,7 @@ namespace FT
         }
 
         /// <summary>Posts the form to the server and returns its answer, or null (logged) when none came in time.</summary>
-        private static string Post(string url, NameValueCollection fields, string method)
+        private static string Post(string url, NameValueCollection fields, string callerName)
         {
             try
             {
@@ -128,7 +128,7 @@ namespace FT
             }
             catch (WebException ex)
             {
-                LogWriter.WriteLog("clsDPOMSRequest", method, url + " : " + ex.Message, "DP");
+                LogWriter.WriteLog("clsDPOMSRequest", callerName, url + " : " + ex.Message, "DP");
                 return null;
             }
         }

@@ -7,10 +7,10 @@ namespace GenericDBManipulation.DPGateway
         public T2 Scripcode { get; set; }
         public T3 quantity { get; set; }
 
-        public HoldingScrip(T1 isin, T2 scripcode, T3 quantity)
+        public HoldingScrip(T1 isin, T2 scripName, T3 quantity)
         {
             ISIN = isin;
-            Scripcode = scripcode;
+            Scripcode = scripName;
             this.quantity = quantity;
         }
     }

@@ -7,7 +7,7 @@ namespace GenericDBManipulation
 {
     /// <summary>
     /// Runs the page's "Exec stp_X 'a', 'b'" text on MariaDB as "CALL stp_X('a', 'b')". The session
-    /// has NO_BACKSLASH_ESCAPES, so a quoted value means what it means in the original dialect.
+    /// has NO_BACKSLASH_ESCAPES, so a quoted value means what it means in T-SQL (SQL Server).
     /// Errors come back through errorCode (-1) and errorMessage, never as exceptions.
     /// </summary>
     public class DataFetcher
@@ -67,9 +67,9 @@ namespace GenericDBManipulation
             if (connection.State != ConnectionState.Open)
             {
                 connection.Open();
-                using (MySqlCommand mode = new MySqlCommand("SET SESSION sql_mode = CONCAT(@@sql_mode, ',NO_BACKSLASH_ESCAPES')", connection))
+                using (MySqlCommand setSqlMode = new MySqlCommand("SET SESSION sql_mode = CONCAT(@@sql_mode, ',NO_BACKSLASH_ESCAPES')", connection))
                 {
-                    mode.ExecuteNonQuery();
+                    setSqlMode.ExecuteNonQuery();
                 }
             }
             Match m = ExecPattern.Match(sql);
